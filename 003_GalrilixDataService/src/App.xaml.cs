@@ -1,0 +1,13 @@
+using System.Windows;
+
+
+
+namespace Galrilix.DataService
+{
+    /// <summary>
+    /// Plain application class with no added behaviour.
+    /// </summary>
+    public class App : Application
+    {
+    }
+}

@@ -1,0 +1,17 @@
+#region using directives
+using System.Windows.Controls;
+using System.Windows.Markup;
+using GarreLix;
+using Galrilix.DataService.ViewModels;
+#endregion
+
+namespace Galrilix.DataService.Controls {
+	public partial class DataSinkTabHeader : UserControl {
+		/// <summary>
+		/// Only loads the XAML; this control has no logic of its own.
+		/// </summary>
+		public DataSinkTabHeader() {
+			InitializeComponent();
+		}
+	}
+}
