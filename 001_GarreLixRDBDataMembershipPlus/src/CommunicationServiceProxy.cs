@@ -6,7 +6,6 @@ using System.Linq;
 using System.ServiceModel;
 
 using GarreLix.RDB.Data;
-using GarreLix.RDB.Data.DataSvcUtil;
 
 #endregion
 

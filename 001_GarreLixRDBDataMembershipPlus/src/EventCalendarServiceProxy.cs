@@ -1,5 +1,3 @@
-using GarreLix.RDB.Data.Common;
-using GarreLix.RDB.Services.Common;
 
 namespace GarreLix.RDB.Data.MembershipPlus
 {

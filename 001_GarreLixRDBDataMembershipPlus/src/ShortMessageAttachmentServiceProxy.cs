@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq; 
-using GarreLix.RDB.Data.Runtime;
-using GarreLix.RDB.Data.SessionReadOnly;
-using GarreLix.RDB.Data.Database;
 using System.ServiceModel;
 using GarreLix.RDB.Data;
 

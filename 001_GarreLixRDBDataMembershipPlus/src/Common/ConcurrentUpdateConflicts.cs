@@ -1,0 +1,6 @@
+namespace GarreLix.RDB.Data.MembershipPlus
+{
+	public class ConcurrentUpdateConflicts<T>
+	{
+	}
+}

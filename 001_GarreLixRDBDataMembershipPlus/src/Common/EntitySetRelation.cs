@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace GarreLix.RDB.Data.MembershipPlus
+{
+	[DataContract]
+	public class EntitySetRelation
+	{
+	}
+}

@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace GarreLix.RDB.Data.MembershipPlus
+{
+    /// <summary>
+    /// A kind of user association.
+    /// Key: ID. Natural key (LoadEntityByNature): ID.
+    /// </summary>
+    [DataContract]
+    public class UserAssociationType : EntityBase
+    {
+        [DataMember]
+        public int ID
+        {
+            get { return _ID; }
+            set
+            {
+                if (!ValueEquals(_ID, value))
+                {
+                    _ID = value;
+                    MarkChanged();
+                }
+            }
+        }
+        private int _ID;
+
+        /// <summary>
+        /// A new record with the same data values and loaded flags (byte arrays cloned), without
+        /// the navigation references. allData is accepted for the callers; all data is always
+        /// copied. preserveState also copies StartAutoUpdating and IsEntityChanged.
+        /// </summary>
+        public UserAssociationType ShallowCopy(bool allData = false, bool preserveState = false)
+        {
+            UserAssociationType copy = new UserAssociationType();
+            copy._ID = _ID;
+            CopyStateTo(copy, preserveState);
+            return copy;
+        }
+
+        /// <summary>
+        /// Takes over newdata's values outside the key and the natural key through the setters, so
+        /// only a real difference marks this record changed. A delay-loaded value is taken only
+        /// when newdata has it loaded.
+        /// </summary>
+        public void UpdateChanges(UserAssociationType newdata)
+        {
+            // Every field is part of the key or the natural key.
+        }
+
+        /// <summary>
+        /// Brings DateTime values to UTC.
+        /// </summary>
+        public void NormalizeValues()
+        {
+            // No DateTime fields.
+        }
+
+        public override string ToString()
+        {
+            return string.Join("\n", new string[]
+            {
+                "ID = " + FormatValue(_ID)
+            });
+        }
+    }
+
+    [DataContract]
+    public class UserAssociationTypeSet
+    {
+        [DataMember]
+        public int PageSize_ { get; set; }
+
+        [DataMember]
+        public int PageBlockSize { get; set; }
+
+        [DataMember]
+        public long EntityCount { get; set; }
+    }
+
+    [DataContract]
+    public class UserAssociationTypePage
+    {
+        [DataMember]
+        public List<UserAssociationType> Items { get; set; }
+
+        [DataMember]
+        public UserAssociationType LastItem { get; set; }
+    }
+
+    [DataContract]
+    public class UserAssociationTypePageBlock
+    {
+        [DataMember]
+        public UserAssociationTypePage[] Pages { get; set; }
+
+        [DataMember]
+        public bool IsLastBlock { get; set; }
+
+        [DataMember]
+        public int BlockCount { get; set; }
+    }
+
+    [DataContract]
+    public class UserAssociationTypeUpdateResult
+    {
+        [DataMember]
+        public UserAssociationType UpdatedItem { get; set; }
+    }
+}
