@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GarreLix.RDB.Data;
-using MembershipPlusServiceProxy;
 using log4net;
 using GarreLix.RDB.Data.MembershipPlus;
 using System.ServiceModel;
@@ -116,7 +115,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Announcement,
-                ProcState = EntitySetProcState.DataBindingDone,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -332,7 +331,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Announcement,
-                ProcState = EntitySetProcState.EntityProcessing,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = TotalEntities
             });
             List<AnnouncementSetConstraints> fkconslist = new List<AnnouncementSetConstraints>();
@@ -396,7 +395,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Announcement,
-                ProcState = EntitySetProcState.EntityProcessed,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -410,7 +409,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Announcement,
-                ProcState = EntitySetProcState.EntityProcessing,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = TotalEntities
             });
             List<AnnouncementSetConstraints> fkconslist = new List<AnnouncementSetConstraints>();
@@ -466,7 +465,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Announcement,
-                ProcState = EntitySetProcState.EntityProcessed,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -480,7 +479,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Announcement,
-                ProcState = EntitySetProcState.EntityProcessing,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = TotalEntities
             });
             List<AnnouncementSetConstraints> fkconslist = new List<AnnouncementSetConstraints>();
@@ -536,7 +535,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Announcement,
-                ProcState = EntitySetProcState.EntityProcessed,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -561,7 +560,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.Announcement,
-                    ProcState = EntitySetProcState.EntityProcessed,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 });
                 return;
@@ -714,7 +713,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.Announcement,
-                    ProcState = EntitySetProcState.EntityProcessing,
+                    ProcState = EntitySetProcState.Processing,
                     TotalItems = TotalEntities
                 });
             else
@@ -748,7 +747,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.Announcement,
-                    ProcState = EntitySetProcState.EntityProcessed,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 });
                 return;
@@ -806,7 +805,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Announcement,
-                ProcState = EntitySetProcState.EntityProcessed,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -822,7 +821,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     .OnEnumStateChanged(new EnumProgressStateEvent() 
                                         { 
                                             SetType = EntitySetType.Announcement, 
-                                            ProcState = EntitySetProcState.IterationClosed,
+                                            ProcState = EntitySetProcState.Done,
                                             TotalItems = TotalEntities
                                         });
             else
@@ -831,7 +830,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     .OnEnumStateChanged(new EnumProgressStateEvent()
                                         {
                                             SetType = EntitySetType.Announcement, 
-                                            ProcState = EntitySetProcState.IterationAborted,
+                                            ProcState = EntitySetProcState.Partial,
                                             TotalItems = TotalEntities
                                         });
             }

@@ -1,5 +1,3 @@
-using GarreLix.RDB.Data.MembershipPlus.Schema;
-using GarreLix.RDB.Data.MembershipPlus.DataServices;
 
 using System;
 using System.ServiceModel;
@@ -269,7 +267,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.Application_,
-                    ProcState = EntitySetProcState.Searched,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 }
             );
@@ -401,7 +399,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     new EnumProgressStateEvent
                     {
                         SetType = EntitySetType.Application_,
-                        ProcState = EntitySetProcState.Searching,
+                        ProcState = EntitySetProcState.Processing,
                         TotalItems = TotalEntities
                     }
                 );
@@ -471,7 +469,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     new EnumProgressStateEvent
                     {
                         SetType = EntitySetType.Application_,
-                        ProcState = EntitySetProcState.Searched,
+                        ProcState = EntitySetProcState.Idle,
                         TotalItems = TotalEntities
                     }
                 );
@@ -598,7 +596,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.Application_,
-                    ProcState = EntitySetProcState.Searched,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 }
             );
@@ -616,7 +614,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     new EnumProgressStateEvent
                     {
                         SetType = EntitySetType.Application_,
-                        ProcState = EntitySetProcState.Summarized,
+                        ProcState = EntitySetProcState.Done,
                         TotalItems = TotalEntities
                     }
                 );
@@ -626,7 +624,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     new EnumProgressStateEvent
                     {
                         SetType = EntitySetType.Application_,
-                        ProcState = EntitySetProcState.Faulted,
+                        ProcState = EntitySetProcState.Partial,
                         TotalItems = TotalEntities
                     }
                 );

@@ -200,7 +200,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Communication,
-                ProcState = EntitySetProcState.Begin,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -359,7 +359,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 	        {
                 SetType = EntitySetType.Communication,
-	            ProcState = EntitySetProcState.Found,
+	            ProcState = EntitySetProcState.Processing,
 	            TotalItems = TotalEntities
 	        });
             List<CommunicationSetConstraints> tmpList = new List<CommunicationSetConstraints>();
@@ -424,7 +424,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Communication,
-                ProcState = EntitySetProcState.Begin,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
 		}
@@ -436,7 +436,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 	        {
                 SetType = EntitySetType.Communication,
-	            ProcState = EntitySetProcState.Found,
+	            ProcState = EntitySetProcState.Processing,
 	            TotalItems = TotalEntities
 	        });
             List<CommunicationSetConstraints> tmpList = new List<CommunicationSetConstraints>();
@@ -489,7 +489,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Communication,
-                ProcState = EntitySetProcState.Begin,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
 		}
@@ -501,7 +501,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 	        {
                 SetType = EntitySetType.Communication,
-	            ProcState = EntitySetProcState.Found,
+	            ProcState = EntitySetProcState.Processing,
 	            TotalItems = TotalEntities
 	        });
             List<CommunicationSetConstraints> tmpList = new List<CommunicationSetConstraints>();
@@ -554,7 +554,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Communication,
-                ProcState = EntitySetProcState.Begin,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
 		}
@@ -575,7 +575,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.Communication,
-                    ProcState = EntitySetProcState.Begin,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 });
                 return;
@@ -713,7 +713,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Communication,
-                ProcState = EntitySetProcState.Found,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = TotalEntities
             });
         else
@@ -734,7 +734,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.Communication,
-                ProcState = EntitySetProcState.Begin,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -746,14 +746,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.Communication,
-                    ProcState = EntitySetProcState.Finish,
+                    ProcState = EntitySetProcState.Done,
                     TotalItems = TotalEntities
                 });
             else
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.Communication,
-                    ProcState = EntitySetProcState.Abort,
+                    ProcState = EntitySetProcState.Partial,
                     TotalItems = TotalEntities
                 });
             // Turning off context updates makes the resets below affect only this runner's

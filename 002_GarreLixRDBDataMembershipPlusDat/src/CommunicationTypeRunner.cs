@@ -4,17 +4,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using GarreLix.RDB.Data.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.EntityFilters;   
 using System.Diagnostics;   
-using GarreLix.RDB.Data.MembershipPlus.RuleEngineDataService;   
-using GarreLix.RDB.Data.MembershipPlus.CustomLogicDataService;   
-using GarreLix.RDB.Data.MembershipPlus.HighCohesionDataService;
-using MembershipPlusServiceProxy.WCF.ReferenceSetDataService;
-using MembershipPlusServiceProxy.WCF.MembershipPlusDataService; 
-using MembershipPlusServiceProxy.WCF.CustomLogicDataService; 
-using MembershipPlusServiceProxy.WCF.RuleEngineDataService; 
-using MembershipPlusServiceProxy.WCF.HighCohesionDataService;
-using GarreLix.RDB.Data.MembershipPlus.ServiceContracts;   
 namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 {
     internal class CommunicationTypeRunner : IDataSetRunner  
@@ -260,9 +250,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // Completion means every counted entity was processed; any shortfall is reported as an
             // aborted operation.
             if (ProcessedEntities == TotalEntities)
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = GarreLix.RDB.Data.MembershipPlus.EntitySetType.CommunicationType, ProcState = EntitySetProcState.Completed, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = GarreLix.RDB.Data.MembershipPlus.EntitySetType.CommunicationType, ProcState = EntitySetProcState.Done, TotalItems = TotalEntities });
             else
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = GarreLix.RDB.Data.MembershipPlus.EntitySetType.CommunicationType, ProcState = EntitySetProcState.OperationAborted, TotalItems = TotalEntities }); 
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = GarreLix.RDB.Data.MembershipPlus.EntitySetType.CommunicationType, ProcState = EntitySetProcState.Partial, TotalItems = TotalEntities }); 
 
             //clean up membershipPlus            
             _updateContextState = false;

@@ -2,7 +2,6 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CG.Data.MembershipPlusServices;
 using System.Diagnostics;
 using GarreLix.RDB.Data.MembershipPlus;
 
@@ -188,7 +187,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             NotificationTaskScheduleEnum.InitDependencies(ccntxt,visitor, baseAddress);
 
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.FINISHED, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
 
         #region DelayLoad  & Typeref Related Methods
@@ -354,7 +353,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     // not reported and 60 loaded (6%) is.
                     if (cperc - prev_loadpercent > percent_threshold || LoadedEntities == TotalEntities)
                     {
-                        OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendarSet, IsLoadEvent = true, DonePercent = cperc });
+                        OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendar, IsLoadEvent = true, DonePercent = cperc });
                         prev_loadpercent = cperc;
                     }
 
@@ -465,7 +464,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         public void Application_RefKeyAvailable(string _ApplicationID)
         {
             
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.STARTED, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 
 
             List<EventCalendarSetConstraints> ccallist = new List<EventCalendarSetConstraints>();
@@ -535,13 +534,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             // The STARTED and FINISHED events around this method bracket each key event for
             // listeners.
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet,ProcState = EntitySetProcState.FINISHED, TotalItems=TotalEntities});
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar,ProcState = EntitySetProcState.Idle, TotalItems=TotalEntities});
         }
         
                 
         public void EventTypeRefKeyAvailable(int _EventTypeID)
         {
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.STARTED, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 
 
             List<EventCalendarSetConstraints> ccallist = new List<EventCalendarSetConstraints>();
@@ -599,13 +598,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     ccallist.Clear();
                 }
             }
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet,ProcState = EntitySetProcState.FINISHED, TotalItems=TotalEntities});
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar,ProcState = EntitySetProcState.Idle, TotalItems=TotalEntities});
         }
         
                 
         public void UserGroupRefKeyAvailable(string _GroupID)
         {
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.STARTED, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 
 
             List<EventCalendarSetConstraints> ccallist = new List<EventCalendarSetConstraints>();
@@ -663,13 +662,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     ccallist.Clear();
                 }
             }
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet,ProcState = EntitySetProcState.FINISHED, TotalItems=TotalEntities});
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar,ProcState = EntitySetProcState.Idle, TotalItems=TotalEntities});
         }
         
                 
         public void User_UserIDKeyAvailable(string _UserID)
         {
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.STARTED, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 
 
             List<EventCalendarSetConstraints> ccallist = new List<EventCalendarSetConstraints>();
@@ -727,13 +726,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     ccallist.Clear();
                 }
             }
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet,ProcState = EntitySetProcState.FINISHED, TotalItems=TotalEntities});
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar,ProcState = EntitySetProcState.Idle, TotalItems=TotalEntities});
         }
         
                 
         public void User_CreatedUserIDKeyAvailable(string _CreatedUserID)
         {
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.STARTED, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 
 
             List<EventCalendarSetConstraints> ccallist = new List<EventCalendarSetConstraints>();
@@ -791,7 +790,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     ccallist.Clear();
                 }
             }
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet,ProcState = EntitySetProcState.FINISHED, TotalItems=TotalEntities});
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar,ProcState = EntitySetProcState.Idle, TotalItems=TotalEntities});
         }
         
         /// <summary>
@@ -813,7 +812,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             ConstraintsPtr[] counts = repo.ConstraintsFindMatches(cntx, _set, fkeyslist, expr);
             if (counts.Length == 0)
             {
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.FINISHED, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
             }
             else
             {
@@ -861,7 +860,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 // reported, so listeners do not keep a stale higher value.
                 if (cperc < prev_loadpercent || cperc - prev_loadpercent > percent_threshold || LoadedEntities == TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendarSet, IsLoadEvent = true, DonePercent = cperc });
+                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendar, IsLoadEvent = true, DonePercent = cperc });
                     prev_loadpercent = cperc;
                 }
             }
@@ -885,7 +884,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 cperc = 100.0 * ProcessedEntities / TotalEntities;
                 if (cperc < prev_percent || cperc - prev_percent > percent_threshold || LoadedEntities == TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendarSet, DonePercent = cperc });
+                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendar, DonePercent = cperc });
                     prev_percent = cperc;
                 }
 
@@ -962,11 +961,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // With no records, both processing and load are reported as 100% at once, so listeners
             // do not wait for progress that will never come.
             if (TotalEntities > 0) 
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.STARTED, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
             else
             {
-                OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendarSet, IsLoadEvent = false, DonePercent = 100 });
-                OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendarSet, IsLoadEvent = true, DonePercent = 100 });
+                OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendar, IsLoadEvent = false, DonePercent = 100 });
+                OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendar, IsLoadEvent = true, DonePercent = 100 });
 
             }
 
@@ -1000,7 +999,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // skipped.
             if (ccount == 0)
             {
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.FINISHED, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
                 return;
             }
 
@@ -1017,7 +1016,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 var cperc = 100.0 * LoadedEntities / TotalEntities;
                 if (cperc < prev_loadpercent || cperc - prev_loadpercent > percent_threshold || LoadedEntities == TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendarSet, IsLoadEvent = true, DonePercent = cperc });
+                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendar, IsLoadEvent = true, DonePercent = cperc });
                     prev_loadpercent = cperc;
                 }
             }
@@ -1038,7 +1037,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 var cperc = 100.0 * ProcessedEntities / TotalEntities;
                 if (cperc < prev_percent || cperc - prev_percent > percent_threshold || LoadedEntities == TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendarSet, DonePercent = cperc });
+                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.EventCalendar, DonePercent = cperc });
                     prev_percent = cperc;
                 }
 
@@ -1050,7 +1049,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     NotificationTaskScheduleEnum.EventCalendarRefKeyAvailable(ojt.ID);
             }
 
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.FINISHED, TotalItems=TotalEntities});
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Idle, TotalItems=TotalEntities});
 
             #endregion
         }
@@ -1073,9 +1072,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         public void SummarizeState()
         {
             if (ProcessedEntities == TotalEntities)
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.PROC_COMPLETE, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Done, TotalItems = TotalEntities });
             else
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendarSet, ProcState = EntitySetProcState.PROC_WITH_ERROR, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar, ProcState = EntitySetProcState.Partial, TotalItems = TotalEntities });
 
             // Counters are zeroed without changing the shared totals, then the flag is restored so
             // the next run adds to the totals again.

@@ -1,8 +1,5 @@
 #define DEBUG
 using GarreLix.RDB.Data.MembershipPlus.DataProcessing;
-using MembershipPlusServiceContract;
-using MembershipPlusServiceProxy;
-using SharedHelper;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -137,7 +134,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.E_EventType,
+                SetType = EntitySetType.EventType,
                 ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
@@ -205,7 +202,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         {
                             OpContext.OnEnumProgress(new EnumProgressEvent()
                             {
-                                SetType = EntitySetType.E_EventType,
+                                SetType = EntitySetType.EventType,
                                 IsLoadEvent = true,
                                 DonePercent = cur_percent
                             });
@@ -261,22 +258,22 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             if (TotalEntities > 0)
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
-                    SetType = EntitySetType.E_EventType,
-                    ProcState = EntitySetProcState.Running,
+                    SetType = EntitySetType.EventType,
+                    ProcState = EntitySetProcState.Processing,
                     TotalItems = this.TotalEntities
                 });
             else
             {//empty set message
                 OpContext.OnEnumProgress(new EnumProgressEvent()
                 {
-                    SetType = EntitySetType.E_EventType,
+                    SetType = EntitySetType.EventType,
                     IsLoadEvent = false,
                     DonePercent = 100.0
                 });
 
                 OpContext.OnEnumProgress(new EnumProgressEvent()
                 {
-                    SetType = EntitySetType.E_EventType,
+                    SetType = EntitySetType.EventType,
                     IsLoadEvent = true,
                     DonePercent = 100.0
                 });
@@ -296,7 +293,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             {
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
-                    SetType = EntitySetType.E_EventType,
+                    SetType = EntitySetType.EventType,
                     ProcState = EntitySetProcState.Idle,
                     TotalItems = this.TotalEntities
                 });
@@ -328,7 +325,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 {
                     OpContext.OnEnumProgress(new EnumProgressEvent()
                     {
-                        SetType = EntitySetType.E_EventType,
+                        SetType = EntitySetType.EventType,
                         IsLoadEvent = true,
                         DonePercent = cur_loadpercent
                     });
@@ -359,7 +356,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 {
                     OpContext.OnEnumProgress(new EnumProgressEvent()
                     {
-                        SetType = EntitySetType.E_EventType,
+                        SetType = EntitySetType.EventType,
                         DonePercent = cur_percent
                     });
 
@@ -374,7 +371,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.E_EventType,
+                SetType = EntitySetType.EventType,
                 ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
@@ -389,15 +386,15 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             if (this.ProcessedEntities == this.TotalEntities)
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
-                    SetType = EntitySetType.E_EventType,
+                    SetType = EntitySetType.EventType,
                     ProcState = EntitySetProcState.Done,
                     TotalItems = this.TotalEntities
                 });
             else
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
-                    SetType = EntitySetType.E_EventType,
-                    ProcState = EntitySetProcState.DoneWithWarning,
+                    SetType = EntitySetType.EventType,
+                    ProcState = EntitySetProcState.Partial,
                     TotalItems = this.TotalEntities
                 });
 

@@ -155,7 +155,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 		this.prev_loadpercent = 0;
 		// Re-arms StartProcess, which otherwise returns after its first call.
 		this._StartVisited = false;
-		OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Initialized, TotalItems = TotalEntities });
+		OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
 	}
 	private bool _StartVisited = false;
 	/// <summary>
@@ -319,7 +319,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 	/// </summary>
 	public void UserAppMemberRefKeyAvailable(String _ApplicationID, String _UserID)
 	{
-		OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.InProgress, TotalItems = TotalEntities });
+		OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 		List<MemberCallbackSetConstraints> CcsToStore = new List<MemberCallbackSetConstraints>();
 		UserAppMemberRefKeyHolder fkh = new UserAppMemberRefKeyHolder
 		{
@@ -336,7 +336,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 		if (itemscount == 0)
 		{
 			// With nothing found, the state goes straight back to Initialized.
-			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Initialized, TotalItems = TotalEntities });
+			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
 			
 		}
 		else
@@ -379,7 +379,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 					prev_percent = p;
 				}
 			}
-			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Initialized, TotalItems = TotalEntities });
+			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
 		}
 	}
 	private void LogConstraintQuery(String name, long itemCount, MemberCallbackSetConstraints fkeys)
@@ -410,7 +410,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 		_StartVisited = true;
 		if (TotalEntities > 0)
 		{
-			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.InProgress, TotalItems = TotalEntities });
+			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 		}
 		else
 		{
@@ -419,7 +419,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 			OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.MemberCallback, IsLoadEvent = false, DonePercent = 100 });
 			OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.MemberCallback, IsLoadEvent = true, DonePercent = 100 });
 		} 
-		OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Initialized, TotalItems = TotalEntities });
+		OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
 	}
 	public void SummarizeState()
 	{
@@ -428,7 +428,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 		if (ProcessedEntities == TotalEntities)
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Done, TotalItems = TotalEntities });
 		else
-			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Aborted, TotalItems = TotalEntities });
+			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Partial, TotalItems = TotalEntities });
 		// Propagation is turned off while the counters are reset, so the visitor's shared totals
 		// keep this run's counts.
 		this._updateContextState = false;

@@ -133,7 +133,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
       NotificationTaskScheduleEnum.InitDependencies(ccntxt, visitor, baseAddress);
       this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
         SetType = EntitySetType.MemberNotification,
-        ProcState = EntitySetProcState.Processing,
+        ProcState = EntitySetProcState.Idle,
         TotalItems = TotalEntities
       });
     }
@@ -308,7 +308,7 @@ if(!item.IsNoticeDataLoaded)
     {
       this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
         SetType = EntitySetType.MemberNotification,
-        ProcState = EntitySetProcState.Started,
+        ProcState = EntitySetProcState.Processing,
         TotalItems = TotalEntities
       });
       List<MemberNotificationSetConstraints> fkeystrlist = new List<MemberNotificationSetConstraints>();
@@ -361,7 +361,7 @@ if(!item.IsNoticeDataLoaded)
       }
       this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
         SetType = EntitySetType.MemberNotification,
-        ProcState = EntitySetProcState.Processing,
+        ProcState = EntitySetProcState.Idle,
         TotalItems = TotalEntities
       });
     }
@@ -374,7 +374,7 @@ if(!item.IsNoticeDataLoaded)
     {
       this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
         SetType = EntitySetType.MemberNotification,
-        ProcState = EntitySetProcState.Started,
+        ProcState = EntitySetProcState.Processing,
         TotalItems = TotalEntities
       });
       List<MemberNotificationSetConstraints> fkeystrlist = new List<MemberNotificationSetConstraints>();
@@ -423,7 +423,7 @@ if(!item.IsNoticeDataLoaded)
       }
       this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
         SetType = EntitySetType.MemberNotification,
-        ProcState = EntitySetProcState.Processing,
+        ProcState = EntitySetProcState.Idle,
         TotalItems = TotalEntities
       });
     }
@@ -436,7 +436,7 @@ if(!item.IsNoticeDataLoaded)
     {
       this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
         SetType = EntitySetType.MemberNotification,
-        ProcState = EntitySetProcState.Started,
+        ProcState = EntitySetProcState.Processing,
         TotalItems = TotalEntities
       });
       List<MemberNotificationSetConstraints> fkeystrlist = new List<MemberNotificationSetConstraints>();
@@ -485,7 +485,7 @@ if(!item.IsNoticeDataLoaded)
       }
       this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
         SetType = EntitySetType.MemberNotification,
-        ProcState = EntitySetProcState.Processing,
+        ProcState = EntitySetProcState.Idle,
         TotalItems = TotalEntities
       });
     }
@@ -506,7 +506,7 @@ if(!item.IsNoticeDataLoaded)
       {
         OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
           SetType = EntitySetType.MemberNotification,
-          ProcState = EntitySetProcState.Processing,
+          ProcState = EntitySetProcState.Idle,
           TotalItems = TotalEntities
         });
         return;
@@ -643,7 +643,7 @@ if(!item.IsNoticeDataLoaded)
       if(TotalEntities > 0)
         OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
           SetType = EntitySetType.MemberNotification,
-          ProcState = EntitySetProcState.Started,
+          ProcState = EntitySetProcState.Processing,
           TotalItems = TotalEntities});
       else
       {
@@ -663,7 +663,7 @@ if(!item.IsNoticeDataLoaded)
       NotificationTaskScheduleEnum.StartProcess();
       OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
         SetType = EntitySetType.MemberNotification,
-        ProcState = EntitySetProcState.Processing,
+        ProcState = EntitySetProcState.Idle,
         TotalItems = TotalEntities
       });
 
@@ -679,12 +679,12 @@ if(!item.IsNoticeDataLoaded)
       if(this.ProcessedEntities == this.TotalEntities)
         OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
           SetType = EntitySetType.MemberNotification,
-          ProcState = EntitySetProcState.Finished,
+          ProcState = EntitySetProcState.Done,
           TotalItems = TotalEntities});
       else
         OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){
           SetType = EntitySetType.MemberNotification,
-          ProcState = EntitySetProcState.Aborted,
+          ProcState = EntitySetProcState.Partial,
           TotalItems = TotalEntities});
       this._updateContextState = false;
       this.LoadedEntities = 0L;

@@ -7,18 +7,12 @@ using GarreLix.RDB.Data.MembershipPlus;
 
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
 using Lucene.Net.Store;
 
-using MembershipPlusAccessor;
 
 
 namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 {
-    using MemberNotificationTypeServiceProxy = MembershipPlusAccessor.MembershipPlusServiceProxy.MembershipPlus.MemberNotificationTypeServiceProxy;
-	using MemberNotificationTypeSet = MembershipPlusAccessor.MembershipPlusServiceProxy.MembershipPlus.MemberNotificationTypeSet;
-	using MembershipPlusServiceProxy = MembershipPlusAccessor.MembershipPlusServiceProxy;
-	using MemberNotificationSet = MembershipPlusAccessor.MembershipPlusServiceProxy.MembershipPlus.MemberNotificationSet;
 
     internal class MemberNotificationTypeRunner : IDataSetRunner
     {
@@ -164,7 +158,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                                                 {
                                                     SetType = EntitySetType.MemberNotificationType,
-                                                    ProcState = EntitySetProcState.Enum,
+                                                    ProcState = EntitySetProcState.Idle,
                                                     TotalItems = TotalEntities
                                                 });
         }
@@ -279,7 +273,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.MemberNotificationType,
-                    ProcState = EntitySetProcState.Start,
+                    ProcState = EntitySetProcState.Processing,
                     TotalItems = TotalEntities
                 });
             else 
@@ -312,7 +306,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                                                 {
                                                     SetType = EntitySetType.MemberNotificationType,
-                                                    ProcState = EntitySetProcState.Enum,
+                                                    ProcState = EntitySetProcState.Idle,
                                                     TotalItems = TotalEntities
                                                 });
                 return; 
@@ -376,7 +370,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                                                     {
                                                         SetType = EntitySetType.MemberNotificationType,
-                                                        ProcState = EntitySetProcState.Enum,
+                                                        ProcState = EntitySetProcState.Idle,
                                                         TotalItems = TotalEntities
                                                     });
             }
@@ -390,14 +384,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                                                 {
                                                     SetType = EntitySetType.MemberNotificationType,
-                                                    ProcState = EntitySetProcState.Stop,
+                                                    ProcState = EntitySetProcState.Done,
                                                     TotalItems = TotalEntities
                                                 });
             else
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                                                 {
                                                     SetType = EntitySetType.MemberNotificationType,
-                                                    ProcState = EntitySetProcState.Abort,
+                                                    ProcState = EntitySetProcState.Partial,
                                                     TotalItems = TotalEntities
                                                 });
 

@@ -6,7 +6,6 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
     using log4net;
 
-    using GarreLix.RDB.Proxies.MembershipPlus;
 
     /// <summary>
     /// Diagnostic stage that dumps each received record's ToString() text. Every Process override

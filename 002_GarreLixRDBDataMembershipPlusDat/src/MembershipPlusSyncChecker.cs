@@ -52,7 +52,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			// Stored untrimmed; only the endpoint built below drops trailing slashes.
 			SinkBaseAddress = baseAddress;
 			System.ServiceModel.BasicHttpBinding b = GetServiceBinding();
-			System.ServiceModel.EndpointAddress e = new System.ServiceModel.EndpointAddress(baseAddress.TrimEnd(new char[] { '/' }) + "/Services/DataService/MembershipPlus/MembershipPlusSet2.svc");
+			System.ServiceModel.EndpointAddress e = new System.ServiceModel.EndpointAddress(baseAddress.TrimEnd(new char[] { '/' }) + "/Services/DataService/MembershipPlus/MembershipPlusDatabase2.svc");
 			// The proxy is local to this method and is not kept after sign-in; only the returned
 			// context stays on the instance.
 			var p = new MembershipPlusServiceProxy(b, e);
@@ -563,9 +563,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
 		#endregion
 		/// <summary>
-		/// The logger is named after MembershipPlusProcLogger, not this class, so its output
-		/// appears under that logger's name and settings.
+		/// The logger is named after this class.
 		/// </summary>
-		static readonly ILog log = LogManager.GetLogger(typeof(MembershipPlusProcLogger));
+		static readonly ILog log = LogManager.GetLogger(typeof(MembershipPlusSyncChecker));
 	}// end of class
 }// end of namespace

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using System.ServiceModel;
-using GarreLix.RDB.Client.MembershipPlusServiceProxy.Desktop;
-using GarreLix.RDB.Shared.MembershipPlus;
 
 namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 {
@@ -511,10 +509,10 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         }
 
         /// <summary>
-        /// One static logger is shared by all instances, named after MembershipPlusProcLogger.
+        /// One static logger is shared by all instances, named after this class.
         /// Messages are told apart by the TargetInfo prefix.
         /// </summary>
-        private static log4net.ILog log = log4net.LogManager.GetLogger(typeof(MembershipPlusProcLogger));
+        private static log4net.ILog log = log4net.LogManager.GetLogger(typeof(MembershipPlusUpdator));
         public override void Process(Role entity, Action<Role> GetDependOns, Action<Role> LoadDelays)
         {
             if (this.Role_repo == null)

@@ -1,5 +1,4 @@
 using log4net;
-using MembershipPlusServiceProxy;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -167,7 +166,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // A null assigner key is seeded up front, so schedules with no AssignerID are matched
             // through the "is null" filter branch without any parent ever reporting a null key.
             UserRefKeys.Add(new ForeignKeyData<string>() { KeyValue = null });
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Initializing, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
 
         /// <summary>
@@ -415,7 +414,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             // State goes back to Initializing after each key arrives. Processing holds only while
             // this call runs.
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Initializing, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
 
         private List<ForeignKeyData<string>> MemberNotificationRefKeys { get; set; }
@@ -481,7 +480,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 }
             }
 
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Initializing, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
 
         private List<ForeignKeyData<string>> UserRefKeys { get; set; }
@@ -547,7 +546,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 }
             }
 
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Initializing, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
 
         /// <summary>
@@ -565,7 +564,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             var nonEmptyConstraints = repo.ConstraintsFindMatches(cntx, _set, fkeyslist, expression);
             if (nonEmptyConstraints.Length == 0)
             {
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Initializing, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
                 return;
             }
 
@@ -717,7 +716,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.NotificationTaskSchedule, IsLoadEvent = false, DonePercent = 100 });
                 OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.NotificationTaskSchedule, IsLoadEvent = true, DonePercent = 100 });
             }
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Initializing, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
 
         /// <summary>
@@ -728,9 +727,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         public void SummarizeState()
         {
             if (ProcessedEntities == TotalEntities)
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.EmptyOrNotifyCompeleted, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Done, TotalItems = TotalEntities });
             else
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Interrupted, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Partial, TotalItems = TotalEntities });
 
             _updateContextState = false;
             LoadedEntities = 0;

@@ -1,6 +1,4 @@
 using log4net;
-using MembershipPlusServiceProxy;
-using MembershipPlusShared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -129,8 +127,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
           OpContext.OnEnumStateChanged(
             new EnumProgressStateEvent() 
             { 
-              SetType = EntitySetType.est_ShortMessageAttachment, 
-              ProcState = EntitySetProcState.esp_ZeroItems, 
+              SetType = EntitySetType.ShortMessageAttachment, 
+              ProcState = EntitySetProcState.Idle, 
               TotalItems = this.TotalEntities 
             });
         }
@@ -203,7 +201,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumProgress(
                   new EnumProgressEvent() 
                   { 
-                    SetType = EntitySetType.est_ShortMessageAttachment, 
+                    SetType = EntitySetType.ShortMessageAttachment, 
                     IsLoadEvent = true, 
                     DonePercent = percentDone
                   });
@@ -258,7 +256,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
 		public void ShortMessageRefKeyAvailable(string _MessageID)
           {
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.est_ShortMessageAttachment, ProcState = EntitySetProcState.esp_ItemsLoading, TotalItems = this.TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.ShortMessageAttachment, ProcState = EntitySetProcState.Processing, TotalItems = this.TotalEntities });
             List<ShortMessageAttachmentSetConstraints> availableCcList = new List<ShortMessageAttachmentSetConstraints>();
 
 			ForeignKeyData<string> fkeyMessageIDWrap = new ForeignKeyData<string>{ KeyValue = _MessageID };
@@ -273,7 +271,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             long itemCount = repo.ConstraintQueryEntityCount(cntx, this._set, constraints, queryExpr);
             if (itemCount == 0)
             {
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.est_ShortMessageAttachment, ProcState = EntitySetProcState.esp_ZeroItems, TotalItems = this.TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.ShortMessageAttachment, ProcState = EntitySetProcState.Idle, TotalItems = this.TotalEntities });
                 return;
             }
 
@@ -301,7 +299,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     OpContext.OnEnumProgress(
                       new EnumProgressEvent() 
                       { 
-                        SetType = EntitySetType.est_ShortMessageAttachment, 
+                        SetType = EntitySetType.ShortMessageAttachment, 
                         IsLoadEvent = true, 
                         DonePercent = percentDone 
                       });
@@ -333,11 +331,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 // step.
                 if (percentDone < prev_percent || (percentDone - prev_percent) > percent_threshold || (LoadedEntities == TotalEntities))
                 {
-                  OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.est_ShortMessageAttachment, DonePercent = percentDone });
+                  OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessageAttachment, DonePercent = percentDone });
                   prev_percent = percentDone;
                 }
             }
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.est_ShortMessageAttachment, ProcState = EntitySetProcState.esp_ZeroItems, TotalItems = this.TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.ShortMessageAttachment, ProcState = EntitySetProcState.Idle, TotalItems = this.TotalEntities });
         }
 
           private void LogConstraintQuery(string name, long itemCount, ShortMessageAttachmentSetConstraints fkeys)
@@ -372,7 +370,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             _StartVisited = true;
 
             if (this.TotalEntities > 0)
-                  OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.est_ShortMessageAttachment, ProcState = EntitySetProcState.esp_ItemsLoading, TotalItems = this.TotalEntities });
+                  OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.ShortMessageAttachment, ProcState = EntitySetProcState.Processing, TotalItems = this.TotalEntities });
             else
                   {
                     // With nothing to load, both processing and loading are reported as complete
@@ -380,20 +378,20 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     OpContext.OnEnumProgress(
                       new EnumProgressEvent() 
                       { 
-                        SetType = EntitySetType.est_ShortMessageAttachment, 
+                        SetType = EntitySetType.ShortMessageAttachment, 
                         IsLoadEvent = false, 
                         DonePercent = 100.0 
                       });
                     OpContext.OnEnumProgress(
                       new EnumProgressEvent() 
                       { 
-                        SetType = EntitySetType.est_ShortMessageAttachment, 
+                        SetType = EntitySetType.ShortMessageAttachment, 
                         IsLoadEvent = true, 
                         DonePercent = 100.0
                       });
                   }
 
-          OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.est_ShortMessageAttachment, ProcState = EntitySetProcState.esp_ZeroItems, TotalItems = this.TotalEntities });
+          OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.ShortMessageAttachment, ProcState = EntitySetProcState.Idle, TotalItems = this.TotalEntities });
         }
 
         public void SummarizeState()
@@ -401,9 +399,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
           // The outcome depends on exact equality between processed and total counts, taken before
           // those counters are reset below.
           if (ProcessedEntities == TotalEntities)
-              OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.est_ShortMessageAttachment, ProcState = EntitySetProcState.esp_AllItemsProcessed, TotalItems = this.TotalEntities });
+              OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.ShortMessageAttachment, ProcState = EntitySetProcState.Done, TotalItems = this.TotalEntities });
           else
-              OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.est_ShortMessageAttachment, ProcState = EntitySetProcState.esp_NotAllItemsProcessed, TotalItems = this.TotalEntities });
+              OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.ShortMessageAttachment, ProcState = EntitySetProcState.Partial, TotalItems = this.TotalEntities });
 
           // Context updates are switched off while the counters are zeroed, so the totals already
           // added to the visitor stay as they are. They are switched back on before returning.

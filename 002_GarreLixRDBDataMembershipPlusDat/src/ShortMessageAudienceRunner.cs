@@ -105,7 +105,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             UserRefKeys = new List<ForeignKeyData<string>>();
 
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent() 
-                { SetType = EntitySetType.ShortMessageAudience, ProcState = EntitySetProcState.Ready, TotalItems = TotalEntities });
+                { SetType = EntitySetType.ShortMessageAudience, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
 
         private QueryExpresion getBaseQueryExpr()
@@ -245,7 +245,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.ShortMessageAudience,
-                ProcState = EntitySetProcState.NotReady, TotalItems = TotalEntities
+                ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities
             });
 
             List<ShortMessageAudienceSetConstraints> consList = new List<ShortMessageAudienceSetConstraints>();
@@ -314,7 +314,7 @@ UserIDWrap = foreignKey
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.ShortMessageAudience,
-                ProcState = EntitySetProcState.Ready, TotalItems = TotalEntities
+                ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities
             });
 
         }
@@ -326,7 +326,7 @@ UserIDWrap = foreignKey
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.ShortMessageAudience,
-                ProcState = EntitySetProcState.NotReady, TotalItems = TotalEntities
+                ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities
             });
 
             List<ShortMessageAudienceSetConstraints> consList = new List<ShortMessageAudienceSetConstraints>();
@@ -389,7 +389,7 @@ UserIDWrap = fk
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.ShortMessageAudience,
-                ProcState = EntitySetProcState.Ready, TotalItems = TotalEntities
+                ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities
             });
 
         }
@@ -406,7 +406,7 @@ UserIDWrap = fk
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.ShortMessageAudience,
-                    ProcState = EntitySetProcState.Ready, TotalItems = TotalEntities
+                    ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities
                 });
 
                 return;
@@ -540,7 +540,7 @@ UserIDWrap = fk
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.ShortMessageAudience,
-                    ProcState = EntitySetProcState.NotReady, TotalItems = TotalEntities
+                    ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities
                 });
             else
             {
@@ -550,7 +550,7 @@ UserIDWrap = fk
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.ShortMessageAudience,
-                ProcState = EntitySetProcState.Ready, TotalItems = TotalEntities
+                ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities
             });
 
         }
@@ -563,13 +563,13 @@ UserIDWrap = fk
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.ShortMessageAudience,
-                    ProcState = EntitySetProcState.Completed, TotalItems = TotalEntities
+                    ProcState = EntitySetProcState.Done, TotalItems = TotalEntities
                 });
             else
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.ShortMessageAudience,
-                    ProcState = EntitySetProcState.Stopped, TotalItems = TotalEntities
+                    ProcState = EntitySetProcState.Partial, TotalItems = TotalEntities
                 });
 
             // Context updates are switched off while the local counters reset, so the visitor's

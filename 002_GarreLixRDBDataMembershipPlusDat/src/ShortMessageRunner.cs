@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarreLix.RDB.Data.MembershipPlus.Service;
 using log4net;
 using GarreLix.RDB.Data.MembershipPlus.DataProcessing;
 using GarreLix.RDB.Data.MembershipPlus;
@@ -196,8 +195,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             ShortMessageAudienceEnum.InitDependencies(ccntxt, visitor, baseAddress);
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Loading,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -352,7 +351,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     if (percent - prev_loadpercent > percent_threshold || this.LoadedEntities == this.TotalEntities)
                     {
 
-                        OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessageSet, IsLoadEvent = true, DonePercent = percent });
+                        OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessage, IsLoadEvent = true, DonePercent = percent });
                         prev_loadpercent = percent;
                     }
                     // Items are yielded one page at a time. Processing of one page runs before the
@@ -468,8 +467,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Querying,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
             List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
@@ -554,8 +553,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // Restores the Loading state that was left on entry, when Querying was announced.
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Loading,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -571,8 +570,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Querying,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
             List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
@@ -644,8 +643,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Loading,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -656,8 +655,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Querying,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
             List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
@@ -727,8 +726,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Loading,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -739,8 +738,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Querying,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
             List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
@@ -810,8 +809,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Loading,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -822,8 +821,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Querying,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
             List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
@@ -893,8 +892,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Loading,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -905,8 +904,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Querying,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
             List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
@@ -976,8 +975,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Loading,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -1000,8 +999,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             {
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
-                    SetType = EntitySetType.ShortMessageSet,
-                    ProcState = EntitySetProcState.Loading,
+                    SetType = EntitySetType.ShortMessage,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = this.TotalEntities
                 });
                 return;
@@ -1046,7 +1045,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 // old value.
                 if (percent < prev_loadpercent || percent - prev_loadpercent > percent_threshold || this.LoadedEntities == this.TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessageSet, IsLoadEvent = true, DonePercent = percent });
+                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessage, IsLoadEvent = true, DonePercent = percent });
                     prev_loadpercent = percent;
                 }
             }
@@ -1074,7 +1073,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 double percent = (100.0 * this.ProcessedEntities) / this.TotalEntities;
                 if (percent < prev_percent || percent - prev_percent > percent_threshold || this.LoadedEntities == this.TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessageSet, DonePercent = percent });
+                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessage, DonePercent = percent });
                     prev_percent = percent;
                 }
 
@@ -1164,8 +1163,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             {
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
-                    SetType = EntitySetType.ShortMessageSet,
-                    ProcState = EntitySetProcState.Querying,
+                    SetType = EntitySetType.ShortMessage,
+                    ProcState = EntitySetProcState.Processing,
                     TotalItems = this.TotalEntities
                 });
             }
@@ -1173,8 +1172,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             {
                 // An empty set is reported as fully loaded and fully processed straight away,
                 // since no item events will ever arrive.
-                OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessageSet, IsLoadEvent = false, DonePercent = 100.0 });
-                OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessageSet, IsLoadEvent = true, DonePercent = 100.0 });
+                OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessage, IsLoadEvent = false, DonePercent = 100.0 });
+                OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.ShortMessage, IsLoadEvent = true, DonePercent = 100.0 });
             }
             ShortMessageAttachmentEnum.InitSetSummary();
             ShortMessageAttachmentEnum.StartProcess();
@@ -1182,8 +1181,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             ShortMessageAudienceEnum.StartProcess();
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                SetType = EntitySetType.ShortMessageSet,
-                ProcState = EntitySetProcState.Loading,
+                SetType = EntitySetType.ShortMessage,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -1197,15 +1196,15 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             if (this.ProcessedEntities == this.TotalEntities)
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
-                    SetType = EntitySetType.ShortMessageSet,
-                    ProcState = EntitySetProcState.Correct,
+                    SetType = EntitySetType.ShortMessage,
+                    ProcState = EntitySetProcState.Done,
                     TotalItems = this.TotalEntities
                 });
             else
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
-                    SetType = EntitySetType.ShortMessageSet,
-                    ProcState = EntitySetProcState.Broken,
+                    SetType = EntitySetType.ShortMessage,
+                    ProcState = EntitySetProcState.Partial,
                     TotalItems = this.TotalEntities
                 });
             // The shared visitor totals are left untouched while this runner's counters are reset.

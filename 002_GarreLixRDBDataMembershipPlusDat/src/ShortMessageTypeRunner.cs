@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using log4net;
-using MembershipPlus;
-using MembershipPlus.Client;
 
 namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 {
@@ -83,7 +81,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent
             {
                 SetType = EntitySetType.ShortMessageType,
-                ProcState = EntitySetProcState.StateSummarized,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -195,7 +193,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.ShortMessageType,
-                    ProcState = EntitySetProcState.StateStarted,
+                    ProcState = EntitySetProcState.Processing,
                     TotalItems = this.TotalEntities
                 });
             else// Send notification events
@@ -229,7 +227,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.ShortMessageType,
-                    ProcState = EntitySetProcState.StateFinished,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = this.TotalEntities
                 });
             }
@@ -283,7 +281,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.ShortMessageType,
-                    ProcState = EntitySetProcState.StateFinished,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = this.TotalEntities
                 });
             }
@@ -298,14 +296,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                     {
                         SetType = EntitySetType.ShortMessageType,
-                        ProcState = EntitySetProcState.StateEnded,
+                        ProcState = EntitySetProcState.Done,
                         TotalItems = this.TotalEntities
                     });
                 else
                     OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                     {
                         SetType = EntitySetType.ShortMessageType,
-                        ProcState = EntitySetProcState.StateAborted,
+                        ProcState = EntitySetProcState.Partial,
                         TotalItems = this.TotalEntities
                     });
             // Context updates are suspended while counters are zeroed, so the shared totals keep

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using log4net;
-using MembershipPlus;
-using MembershipPlus.Client;
 
 namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 {
@@ -70,7 +68,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent
             {
                 SetType = EntitySetType.SignalRHostState,
-                ProcState = EntitySetProcState.StateSummarized,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -191,7 +189,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent
             {
                 SetType = EntitySetType.SignalRHostState,
-                ProcState = EntitySetProcState.StateStarted,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
             var currAvailableCcs = new List<SignalRHostStateSetConstraints>();
@@ -215,7 +213,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.SignalRHostState,
-                    ProcState = EntitySetProcState.StateFinished,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = this.TotalEntities
                 });
                 return;
@@ -262,7 +260,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent
             {
                 SetType = EntitySetType.SignalRHostState,
-                ProcState = EntitySetProcState.StateFinished,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -300,7 +298,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.SignalRHostState,
-                    ProcState = EntitySetProcState.StateStarted,
+                    ProcState = EntitySetProcState.Processing,
                     TotalItems = this.TotalEntities
                 });
             else// Send notification events
@@ -323,7 +321,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent
             {
                 SetType = EntitySetType.SignalRHostState,
-                ProcState = EntitySetProcState.StateFinished,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = this.TotalEntities
             });
         }
@@ -337,14 +335,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                     {
                         SetType = EntitySetType.SignalRHostState,
-                        ProcState = EntitySetProcState.StateEnded,
+                        ProcState = EntitySetProcState.Done,
                         TotalItems = this.TotalEntities
                     });
                 else
                     OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                     {
                         SetType = EntitySetType.SignalRHostState,
-                        ProcState = EntitySetProcState.StateAborted,
+                        ProcState = EntitySetProcState.Partial,
                         TotalItems = this.TotalEntities
                     });
             // Context updates are suspended while counters are zeroed, so the shared totals are

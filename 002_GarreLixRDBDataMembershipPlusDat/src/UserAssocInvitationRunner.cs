@@ -5,9 +5,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Diagnostics;
 using log4net;
-using GarreLix.RDB.MembershipPlus;
-using GarreLix.RDB.MembershipPlus.Data.Shared;
-using GarreLix.RDB.MembershipPlus.Data.ServiceProxy;
 
 namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 {
@@ -146,8 +143,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             User_FromUserIDKeys = new List<ForeignKeyData<string>>();
             User_ToUserIDKeys = new List<ForeignKeyData<string>>();
             
-			OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitationSet, 
-				ProcState = EntitySetProcState.StateChange, TotalItems = this.TotalEntities
+			OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, 
+				ProcState = EntitySetProcState.Idle, TotalItems = this.TotalEntities
 			});
 		}
 
@@ -213,11 +210,10 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 for(int idx = 0; idx < bblock.Pages.Length; idx++)
                 {
                     UserAssocInvitationPage page = bblock.Pages[idx];
-                    // If the first page of a block has no LastItem, there are no matching items,
-                    // and the rest of the block is skipped.
+                    // If the first page of a block has no LastItem, that page is skipped.
                     if (idx == 0 && page.LastItem == null)
                     { 
-                        break; 
+                        continue; 
                     }
                     // The first page is fetched with a null cursor. Each later page starts after
                     // the last item of the page before it.
@@ -230,7 +226,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     double percent = (100.0 * LoadedEntities) / TotalEntities;
                     if (percent - prev_loadpercent > percent_threshold || LoadedEntities == TotalEntities)
                     {
-                        OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.UserAssocInvitationSet, 
+                        OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.UserAssocInvitation, 
 							IsLoadEvent = true, DonePercent = percent });
 						prev_loadpercent = percent;
                     }
@@ -294,7 +290,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         public void User_FromUserIDKeyAvailable(string _FromUserID)
         {
             // Each key arrival is wrapped in a Start event and a StateChange event.
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitationSet, ProcState = EntitySetProcState.Start, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 
             List<UserAssocInvitationSetConstraints> fkeyslist = new List<UserAssocInvitationSetConstraints>();
             ForeignKeyData<string> wrap = new ForeignKeyData<string>() { KeyValue = _FromUserID };
@@ -353,12 +349,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 				}
 			}
 
-			OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitationSet, ProcState = EntitySetProcState.StateChange, TotalItems = TotalEntities });
+			OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
 		}
 
         public void User_ToUserIDKeyAvailable(string _ToUserID)
         {
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitationSet, ProcState = EntitySetProcState.Start, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 
             List<UserAssocInvitationSetConstraints> fkeyslist = new List<UserAssocInvitationSetConstraints>();
             ForeignKeyData<string> wrap = new ForeignKeyData<string>() { KeyValue = _ToUserID };
@@ -410,7 +406,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 				}
 			}
 
-			OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitationSet, ProcState = EntitySetProcState.StateChange, TotalItems = TotalEntities });
+			OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
 		}
 
   
@@ -429,7 +425,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             ConstraintsPtr[] pointers = repo.ConstraintsFindMatches(cntx, _set, fkeyslist, qexpr);
             if(pointers.Length == 0)
             {
-			    OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitationSet, ProcState = EntitySetProcState.StateChange, TotalItems = TotalEntities });
+			    OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
 				return;
             }
             foreach (ConstraintsPtr ptr in pointers)
@@ -463,7 +459,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 // reported again.
                 if (percent < prev_loadpercent || (percent - prev_loadpercent) > percent_threshold || LoadedEntities == TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.UserAssocInvitationSet, IsLoadEvent = true, DonePercent = percent });
+                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.UserAssocInvitation, IsLoadEvent = true, DonePercent = percent });
                     prev_loadpercent = percent;
                 }
             }
@@ -490,7 +486,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 // This completion test uses LoadedEntities, not ProcessedEntities.
                 if (percent < prev_percent || (percent - prev_percent) > percent_threshold || LoadedEntities == TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.UserAssocInvitationSet, DonePercent = percent });
+                    OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.UserAssocInvitation, DonePercent = percent });
                     prev_percent = percent;
                 }
             }
@@ -554,25 +550,25 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			
 			if (this.TotalEntities > 0)
 			{
-				OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitationSet, ProcState = EntitySetProcState.Start, TotalItems = TotalEntities });
+				OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 			}
 			else
 			{
 				// With nothing to process, both processing and loading are reported as already
 				// 100% done.
-				OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.UserAssocInvitationSet, IsLoadEvent = false, DonePercent = 100.0 });
-                OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.UserAssocInvitationSet, IsLoadEvent = true, DonePercent = 100.0 });
+				OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.UserAssocInvitation, IsLoadEvent = false, DonePercent = 100.0 });
+                OpContext.OnEnumProgress(new EnumProgressEvent() { SetType = EntitySetType.UserAssocInvitation, IsLoadEvent = true, DonePercent = 100.0 });
             }
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitationSet, ProcState = EntitySetProcState.StateChange, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
 
         public void SummarizeState()
         {
 			// The run counts as finished only if every counted entity was processed.
 			if (ProcessedEntities == this.TotalEntities)
-				OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitationSet, ProcState = EntitySetProcState.Finish, TotalItems = TotalEntities });
+				OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, ProcState = EntitySetProcState.Done, TotalItems = TotalEntities });
 			else
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitationSet, ProcState = EntitySetProcState.Terminate, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, ProcState = EntitySetProcState.Partial, TotalItems = TotalEntities });
 			// Context updates are turned off while the counters are reset, so the totals already
 			// added to the context stay there. The repo is released here, so InitDependencies must
 			// run before this runner is used again.

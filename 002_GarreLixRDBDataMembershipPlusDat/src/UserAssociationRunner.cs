@@ -109,7 +109,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			UserAssociationTypeRefKeys = new List<ForeignKeyData<int>>();
 			User_FromUserIDKeys = new List<ForeignKeyData<string>>();
 			User_ToUserIDKeys = new List<ForeignKeyData<string>>();
-			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityKeysProcessed, TotalItems = this.TotalEntities });
+			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Idle, TotalItems = this.TotalEntities });
 		}
 
 		UserAssociationSetConstraints[] CurrAvailableCcs = null;
@@ -202,7 +202,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 					{
                         this.OpContext.OnEnumProgress(new EnumProgressEvent
                         {
-							SetType = EntitySetType.UserAssociationSetType,
+							SetType = EntitySetType.UserAssociation,
                             IsLoadEvent = true,
                             DonePercent = donepercent
                         });
@@ -273,7 +273,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 		/// </summary>
 		public void UserAssociationTypeRefKeyAvailable(int _TypeID)
 		{
-			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityKeysProcessing, TotalItems = this.TotalEntities });
+			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Processing, TotalItems = this.TotalEntities });
 			var constraintsList = new List<UserAssociationSetConstraints>();
 			var UserAssociationTypeRefKey = new ForeignKeyData<int> { KeyValue = _TypeID };
 			UserAssociationTypeRefKeys.Add(UserAssociationTypeRefKey);
@@ -331,12 +331,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 					constraintsList.Clear();
 				}
 			}
-			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityKeysProcessed, TotalItems = this.TotalEntities });
+			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Idle, TotalItems = this.TotalEntities });
 		}
 		private List<ForeignKeyData<string>> User_FromUserIDKeys { get; set; }
 		public void User_FromUserIDKeyAvailable(string _FromUserID)
 		{
-			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityKeysProcessing, TotalItems = this.TotalEntities });
+			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Processing, TotalItems = this.TotalEntities });
 			var constraintsList = new List<UserAssociationSetConstraints>();
 			var User_FromUserIDKey = new ForeignKeyData<string> { KeyValue = _FromUserID };
 			User_FromUserIDKeys.Add(User_FromUserIDKey);
@@ -382,12 +382,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 					constraintsList.Clear();
 				}
 			}
-			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityKeysProcessed, TotalItems = this.TotalEntities });
+			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Idle, TotalItems = this.TotalEntities });
 		}
 		private List<ForeignKeyData<string>> User_ToUserIDKeys { get; set; }
 		public void User_ToUserIDKeyAvailable(string _ToUserID)
 		{
-			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityKeysProcessing, TotalItems = this.TotalEntities });
+			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Processing, TotalItems = this.TotalEntities });
 			var constraintsList = new List<UserAssociationSetConstraints>();
 			var User_ToUserIDKey = new ForeignKeyData<string> { KeyValue = _ToUserID };
 			User_ToUserIDKeys.Add(User_ToUserIDKey);
@@ -433,7 +433,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 					constraintsList.Clear();
 				}
 			}
-			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityKeysProcessed, TotalItems = this.TotalEntities });
+			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Idle, TotalItems = this.TotalEntities });
 		}
 
         private void HandleConstraintBlock(string name, UserAssociationSetConstraints[] fkeyslist)
@@ -450,7 +450,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             var ptrs = this.repo.ConstraintsFindMatches(this.cntx, this._set, fkeyslist, query);
 			if(ptrs.Length == 0)
             {
-                this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityKeysProcessed, TotalItems = this.TotalEntities });
+                this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Idle, TotalItems = this.TotalEntities });
 				return;
             }
 			foreach (var p in ptrs)
@@ -490,7 +490,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 				{
 					this.OpContext.OnEnumProgress(new EnumProgressEvent
 					{
-						SetType = EntitySetType.UserAssociationSetType,
+						SetType = EntitySetType.UserAssociation,
 						IsLoadEvent = true,
 						DonePercent = donepercent
 					});
@@ -516,7 +516,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 				{
 					this.OpContext.OnEnumProgress(new EnumProgressEvent
 					{
-						SetType = EntitySetType.UserAssociationSetType,
+						SetType = EntitySetType.UserAssociation,
 						DonePercent = donepercent
 					});
 					this.prev_percent = donepercent;
@@ -578,23 +578,23 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			// An empty set reports both processing and loading as 100% straight away, since no
 			// items will arrive to drive progress.
 			if (this.TotalEntities > 0)
-				this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityKeysProcessing, TotalItems = this.TotalEntities });
+				this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Processing, TotalItems = this.TotalEntities });
 			else
 			{
                 this.OpContext.OnEnumProgress(new EnumProgressEvent
                 {
-                    SetType = EntitySetType.UserAssociationSetType,
+                    SetType = EntitySetType.UserAssociation,
                     IsLoadEvent = false,
                     DonePercent = 100
                 });
                 this.OpContext.OnEnumProgress(new EnumProgressEvent
                 {
-                    SetType = EntitySetType.UserAssociationSetType,
+                    SetType = EntitySetType.UserAssociation,
                     IsLoadEvent = true,
                     DonePercent = 100
                 });
 			}
-			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityKeysProcessed, TotalItems = this.TotalEntities });
+			this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Idle, TotalItems = this.TotalEntities });
         }
 
         public void SummarizeState()
@@ -602,9 +602,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // The run counts as complete only when every counted entity was processed;
             // filtered-out or missing combinations leave it marked uncompleted.
             if (this.ProcessedEntities == this.TotalEntities)
-                this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityLoadLastCompleted, TotalItems = this.TotalEntities });
+                this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Done, TotalItems = this.TotalEntities });
             else
-                this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociationSetType, ProcState = EntitySetProcState.EntityLoadUnCompleted, TotalItems = this.TotalEntities });
+                this.OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserAssociation, ProcState = EntitySetProcState.Partial, TotalItems = this.TotalEntities });
 
 			// Turning off context updates first makes the counter resets below clear only this
 			// runner's counts; with it on, resetting to zero would subtract this runner's loaded

@@ -12,8 +12,6 @@ using System.Xml.XPath;
 
 using log4net;
 
-using GarreLix.RDB.Data.MembershipPlus.SilverlightProxy;
-using CBW = GarreLix.RDB.Data.MembershipPlus.SilverlightProxy;
 
 
 namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
@@ -123,7 +121,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
             SetType = EntitySetType.UserAssociationType, 
-            ProcState = EntitySetProcState.LoadingComplete, 
+            ProcState = EntitySetProcState.Idle, 
             TotalItems = TotalEntities
             });
         }
@@ -231,7 +229,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                   SetType = EntitySetType.UserAssociationType,
-                  ProcState = EntitySetProcState.Loading,
+                  ProcState = EntitySetProcState.Processing,
                   TotalItems = TotalEntities
                 });
             else
@@ -265,7 +263,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.UserAssociationType,
-                    ProcState = EntitySetProcState.LoadingComplete,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 });
             else
@@ -330,7 +328,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.UserAssociationType,
-                    ProcState = EntitySetProcState.LoadingComplete,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 });
             }
@@ -344,14 +342,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                 SetType = EntitySetType.UserAssociationType,
-                ProcState = EntitySetProcState.LoadAndProcessComplete,
+                ProcState = EntitySetProcState.Done,
                 TotalItems = TotalEntities
                 });
             else
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                 SetType = EntitySetType.UserAssociationType,
-                ProcState = EntitySetProcState.LoadAndProcessDataFragment,
+                ProcState = EntitySetProcState.Partial,
                 TotalItems = TotalEntities
                 });
 

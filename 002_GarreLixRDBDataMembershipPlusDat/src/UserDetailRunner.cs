@@ -10,7 +10,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using log4net;
 
-using GarreLix.RDB.Services.ServiceClient.MembershipPlus;
 
 namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 {
@@ -168,7 +167,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.UserDetail,
-                ProcState = EntitySetProcState.Running,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -317,7 +316,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.UserDetail,
-                ProcState = EntitySetProcState.Reading,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = TotalEntities
             });
             List<UserDetailSetConstraints> PendingFkeys = new List<UserDetailSetConstraints>();
@@ -383,7 +382,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.UserDetail,
-                ProcState = EntitySetProcState.Running,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -396,7 +395,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.UserDetail,
-                ProcState = EntitySetProcState.Reading,
+                ProcState = EntitySetProcState.Processing,
                 TotalItems = TotalEntities
             });
             List<UserDetailSetConstraints> PendingFkeys = new List<UserDetailSetConstraints>();
@@ -454,7 +453,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.UserDetail,
-                ProcState = EntitySetProcState.Running,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -477,7 +476,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.UserDetail,
-                    ProcState = EntitySetProcState.Running,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 });
             }
@@ -618,7 +617,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.UserDetail,
-                    ProcState = EntitySetProcState.Reading,
+                    ProcState = EntitySetProcState.Processing,
                     TotalItems = TotalEntities
                 });
             else
@@ -639,7 +638,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.UserDetail,
-                ProcState = EntitySetProcState.Running,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -662,7 +661,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
                     SetType = EntitySetType.UserDetail,
-                    ProcState = EntitySetProcState.Failed,
+                    ProcState = EntitySetProcState.Partial,
                     TotalItems = TotalEntities
                 });
             }

@@ -9,7 +9,6 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 	using System.Collections.Generic;
 	using log4net;
 
-	using MembershipPlusProxy;
 
 	internal class UserGroupAdminRoleRunner : IDataSetRunner
 	{
@@ -128,7 +127,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
       OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 			{ 
 				SetType = EntitySetType.UserGroupAdminRole
-				, ProcState = EntitySetProcState.Ready
+				, ProcState = EntitySetProcState.Idle
 				, TotalItems = TotalEntities
 			});
     }
@@ -277,7 +276,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 				{ 
 					SetType = EntitySetType.UserGroupAdminRole
-					, ProcState = EntitySetProcState.InProgress
+					, ProcState = EntitySetProcState.Processing
 					, TotalItems = TotalEntities
 				});
 			
@@ -345,7 +344,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 				{ 
 					SetType = EntitySetType.UserGroupAdminRole
-					, ProcState = EntitySetProcState.Ready
+					, ProcState = EntitySetProcState.Idle
 					, TotalItems = TotalEntities
 				});
 		}
@@ -358,7 +357,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 				{ 
 					SetType = EntitySetType.UserGroupAdminRole
-					, ProcState = EntitySetProcState.InProgress
+					, ProcState = EntitySetProcState.Processing
 					, TotalItems = TotalEntities
 				});
 			
@@ -419,7 +418,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 				{ 
 					SetType = EntitySetType.UserGroupAdminRole
-					, ProcState = EntitySetProcState.Ready
+					, ProcState = EntitySetProcState.Idle
 					, TotalItems = TotalEntities
 				});
 		}
@@ -441,7 +440,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 				OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 				{ 
 					SetType = EntitySetType.UserGroupAdminRole
-					, ProcState = EntitySetProcState.Ready
+					, ProcState = EntitySetProcState.Idle
 					, TotalItems = TotalEntities
 				});
 				return;
@@ -596,7 +595,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
           {
             SetType = EntitySetType.UserGroupAdminRole
-            , ProcState = EntitySetProcState.InProgress
+            , ProcState = EntitySetProcState.Processing
             , TotalItems = TotalEntities
           });
       }
@@ -619,7 +618,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
       OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
         {
           SetType = EntitySetType.UserGroupAdminRole
-          , ProcState = EntitySetProcState.Ready
+          , ProcState = EntitySetProcState.Idle
           , TotalItems = TotalEntities
         });
     }
@@ -644,7 +643,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
           {
             SetType = EntitySetType.UserGroupAdminRole
-            , ProcState = EntitySetProcState.Failed
+            , ProcState = EntitySetProcState.Partial
             , TotalItems = TotalEntities
           });
       }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using GarreLix.RDB.Data.MembershipPlus.DataProcessing;
-using MembershipPlusDataService;
 using System.ServiceModel;
 
 namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
@@ -120,7 +119,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                ProcState = EntitySetProcState.Setting,
+                ProcState = EntitySetProcState.Idle,
                 SetType = EntitySetType.UserGroupMember,
                 TotalItems = TotalEntities,                                                                 
             });
@@ -266,7 +265,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                ProcState = EntitySetProcState.Busy,
+                ProcState = EntitySetProcState.Processing,
                 SetType = EntitySetType.UserGroupMember,
                 TotalItems = TotalEntities,
             });
@@ -335,7 +334,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                ProcState = EntitySetProcState.Setting,
+                ProcState = EntitySetProcState.Idle,
                 SetType = EntitySetType.UserGroupMember,
                 TotalItems = TotalEntities
             });
@@ -345,7 +344,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                ProcState = EntitySetProcState.Busy,
+                ProcState = EntitySetProcState.Processing,
                 SetType = EntitySetType.UserGroupMember,
                 TotalItems = TotalEntities
             });
@@ -404,7 +403,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                ProcState = EntitySetProcState.Setting,
+                ProcState = EntitySetProcState.Idle,
                 SetType = EntitySetType.UserGroupMember,
                 TotalItems = TotalEntities
             });
@@ -426,7 +425,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             {
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
-                    ProcState = EntitySetProcState.Setting,
+                    ProcState = EntitySetProcState.Idle,
                     SetType = EntitySetType.UserGroupMember,
                     TotalItems = TotalEntities
                 });
@@ -580,7 +579,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             if (TotalEntities > 0)
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {
-                    ProcState = EntitySetProcState.Busy,
+                    ProcState = EntitySetProcState.Processing,
                     SetType = EntitySetType.UserGroupMember,
                     TotalItems = TotalEntities
                 });
@@ -601,7 +600,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
-                ProcState = EntitySetProcState.Setting,
+                ProcState = EntitySetProcState.Idle,
                 SetType = EntitySetType.UserGroupMember,
                 TotalItems = TotalEntities
             });
@@ -616,8 +615,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             };
             // Anything short of every counted row being processed is reported as Interrupted.
             if (ProcessedEntities == TotalEntities)
-                state.ProcState = EntitySetProcState.Completed;
-            else state.ProcState = EntitySetProcState.Interrupted;
+                state.ProcState = EntitySetProcState.Done;
+            else state.ProcState = EntitySetProcState.Partial;
 
             OpContext.OnEnumStateChanged(state);
 

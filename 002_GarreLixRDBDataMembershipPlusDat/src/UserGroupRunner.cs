@@ -3,10 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
-using GarreLix.RDB.Data.MembershipPlus.ServiceProxies;
-using GarreLix.RDB.Data.MembershipPlus.EventDefinitions;
 using GarreLix.RDB.Data.MembershipPlus.DataProcessing;
-using GarreLix.RDB.Data.MembershipPlus.DataProcessing.Common;
 using System.Diagnostics;
 #pragma warning disable 0162
 
@@ -258,7 +255,7 @@ internal class UserGroupRunner : IDataSetRunner
                 UserGroupAdminRoleEnum.InitDependencies(ccntxt, visitor, baseAddress);
                 UserGroupMemberEnum.InitDependencies(ccntxt, visitor, baseAddress);
 
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.InitializingSet, TotalItems = TotalEntities});
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities});
             }
 
         #region Key Queries
@@ -375,7 +372,7 @@ internal class UserGroupRunner : IDataSetRunner
                     if (((loadPercent - prev_loadpercent) > percent_threshold)
                         || LoadedEntities == TotalEntities)
                         {
-                        OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.UserGroups, IsLoadEvent = true, DonePercent = loadPercent });
+                        OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.UserGroup, IsLoadEvent = true, DonePercent = loadPercent });
                         prev_loadpercent = loadPercent;
                     }
                 foreach (var item in pg.Items)
@@ -487,7 +484,7 @@ internal class UserGroupRunner : IDataSetRunner
         public void Application_RefKeyAvailable(string _ApplicationID)
              {
             
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.ProcessingSet, TotalItems = TotalEntities});
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities});
 
                 var constraintsblock = new List<UserGroupSetConstraints>();
 
@@ -579,7 +576,7 @@ internal class UserGroupRunner : IDataSetRunner
 
             // After the combinations are done, the state goes back to initializing until another
             // key arrives.
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.InitializingSet, TotalItems = TotalEntities});
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities});
             }
 
         /// <summary>
@@ -589,7 +586,7 @@ internal class UserGroupRunner : IDataSetRunner
         public void UpperRefKeyAvailable(string _ParentID)
              {
             
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.ProcessingSet, TotalItems = TotalEntities});
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities});
 
                 var constraintsblock = new List<UserGroupSetConstraints>();
 
@@ -667,7 +664,7 @@ internal class UserGroupRunner : IDataSetRunner
 
         }
 
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.InitializingSet, TotalItems = TotalEntities});
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities});
             }
 
         /// <summary>
@@ -676,7 +673,7 @@ internal class UserGroupRunner : IDataSetRunner
         public void UserGroupTypeRefKeyAvailable(int _GroupTypeID)
              {
             
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.ProcessingSet, TotalItems = TotalEntities});
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities});
 
                 var constraintsblock = new List<UserGroupSetConstraints>();
 
@@ -754,7 +751,7 @@ internal class UserGroupRunner : IDataSetRunner
 
         }
 
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.InitializingSet, TotalItems = TotalEntities});
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities});
             }
 
         #endregion Parents
@@ -777,7 +774,7 @@ internal class UserGroupRunner : IDataSetRunner
             // If nothing matched, only the state is reset and no groups are processed.
             if (fkeycounts.Length == 0)
             {
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.InitializingSet, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
 
                 return;
             }
@@ -824,7 +821,7 @@ internal class UserGroupRunner : IDataSetRunner
                     (loadPercent - prev_loadpercent) > percent_threshold
                     || LoadedEntities == TotalEntities)
                     {
-                    OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.UserGroups, IsLoadEvent = true, DonePercent = loadPercent });
+                    OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.UserGroup, IsLoadEvent = true, DonePercent = loadPercent });
                     prev_loadpercent = loadPercent;
                 }
 
@@ -857,7 +854,7 @@ internal class UserGroupRunner : IDataSetRunner
                         || (percent - prev_percent) > percent_threshold
                         || LoadedEntities == TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.UserGroups, DonePercent = percent });
+                    OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.UserGroup, DonePercent = percent });
                     prev_percent = percent;
                 }
 
@@ -974,11 +971,11 @@ internal class UserGroupRunner : IDataSetRunner
             _StartVisited = true;
 
             if (TotalEntities > 0)
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.ProcessingSet, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
             else
                 {
-                OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.UserGroups, IsLoadEvent = false, DonePercent = 100 });
-                OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.UserGroups, IsLoadEvent = true, DonePercent = 100 });
+                OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.UserGroup, IsLoadEvent = false, DonePercent = 100 });
+                OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.UserGroup, IsLoadEvent = true, DonePercent = 100 });
             }
 
             // Start Children
@@ -999,7 +996,7 @@ internal class UserGroupRunner : IDataSetRunner
             UserGroupMemberEnum.StartProcess();
 
 
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.InitializingSet, TotalItems = TotalEntities});
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent{SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities});
         }
 
         /// <summary>
@@ -1009,9 +1006,9 @@ internal class UserGroupRunner : IDataSetRunner
         public void SummarizeState()
         {
             if (ProcessedEntities == TotalEntities)
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.CompleteSet, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Done, TotalItems = TotalEntities });
             else
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserGroups, ProcState = EntitySetProcState.ErrorSet, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.UserGroup, ProcState = EntitySetProcState.Partial, TotalItems = TotalEntities });
 
             // Context updates are switched off so these resets do not subtract this runner's
             // counts from the shared totals. They are switched back on afterwards.

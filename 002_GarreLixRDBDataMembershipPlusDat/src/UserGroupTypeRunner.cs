@@ -14,28 +14,15 @@ using System.ServiceModel.Channels;
 using System.Diagnostics;
 using AppLogger = log4net.ILog;
 using LogManager = log4net.LogManager;
-using MShared = MembershipPlus.Shared;
-using MPlusSvc = MembershipPlus.Shared.ServiceStack;
 using Lucene.Net;
 
 namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 {
-    using MembershipPlusServiceProxy.Desktop;
 
-	using MPWS = MembershipPlusService.Contracts.Desktop;
 
-using EventArgs = MShared.EventArgs ;
-using Directive = MShared.Directive;
-using QToken = MShared.QToken;
-using Token = MShared.Token;
-using ResultSet = MShared.ResultSet;
-using MembershipPlus.Shared;
-using MembershipPlus.Lucene;
 
 using RDB = GarreLix.RDB.Data.MembershipPlus;
 using ENT = GarreLix.RDB.Data.MembershipPlus;
-using WMS = MembershipPlusService.Contracts.Desktop;
-using MPWSEntMsgs = MembershipPlusService.Contracts.Desktop;
 
 
 internal class UserGroupTypeRunner : IDataSetRunner
@@ -127,7 +114,7 @@ internal class UserGroupTypeRunner : IDataSetRunner
 
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){ 
 					SetType = EntitySetType.UserGroupType,
-					ProcState = EntitySetProcState.Done,
+					ProcState = EntitySetProcState.Idle,
 					TotalItems = TotalEntities});
     }
     
@@ -221,7 +208,7 @@ internal class UserGroupTypeRunner : IDataSetRunner
         {
     		OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){ 
 					SetType = EntitySetType.UserGroupType,
-					ProcState = EntitySetProcState.Progress,
+					ProcState = EntitySetProcState.Processing,
 					TotalItems = TotalEntities});
         } else {
     		OpContext.OnEnumProgress(new EnumProgressEvent() 
@@ -244,7 +231,7 @@ internal class UserGroupTypeRunner : IDataSetRunner
     	if (total == 0) {
     		OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){ 
 					SetType = EntitySetType.UserGroupType,
-					ProcState = EntitySetProcState.Done,
+					ProcState = EntitySetProcState.Idle,
 					TotalItems = TotalEntities});
     		return ;
     	}
@@ -291,7 +278,7 @@ internal class UserGroupTypeRunner : IDataSetRunner
 
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){ 
 					SetType = EntitySetType.UserGroupType,
-					ProcState = EntitySetProcState.Done,
+					ProcState = EntitySetProcState.Idle,
 					TotalItems = TotalEntities});
     }
 
@@ -301,14 +288,14 @@ internal class UserGroupTypeRunner : IDataSetRunner
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.UserGroupType,
-                ProcState = EntitySetProcState.Completed,
+                ProcState = EntitySetProcState.Done,
                 TotalItems = TotalEntities
             });
         else
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.UserGroupType,
-                ProcState = EntitySetProcState.InComplete,
+                ProcState = EntitySetProcState.Partial,
                 TotalItems = TotalEntities
             });
         _updateContextState = false;

@@ -110,7 +110,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent
             {
                 SetType = EntitySetType.UserProfileType,
-                ProcState = EntitySetProcState.Working,
+                ProcState = EntitySetProcState.Idle,
                 TotalItems = TotalEntities
             });
         }
@@ -222,7 +222,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.UserProfileType,
-                    ProcState = EntitySetProcState.Init,
+                    ProcState = EntitySetProcState.Processing,
                     TotalItems = TotalEntities
                 });
             else // fire 2 events immideately
@@ -258,7 +258,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.UserProfileType,
-                    ProcState = EntitySetProcState.Working,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 });
             }
@@ -323,7 +323,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.UserProfileType,
-                    ProcState = EntitySetProcState.Working,
+                    ProcState = EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 });
             }
@@ -337,7 +337,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                 {
                     SetType = EntitySetType.UserProfileType,
-                    ProcState = EntitySetProcState.Ready,
+                    ProcState = EntitySetProcState.Done,
                     TotalItems = TotalEntities
                 });
             else

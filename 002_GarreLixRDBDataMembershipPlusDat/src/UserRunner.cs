@@ -178,7 +178,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             UsersRoleHistory_OperatorIDEnum.InitDependencies(ccntxt, visitor, baseAddress);
             // Reports LoadSuccess with whatever TotalEntities holds now. InitSetSummary has not
             // run yet at this point.
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.xUser, ProcState = EntitySetProcState.LoadSuccess, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.User, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
         #endregion
 
@@ -240,7 +240,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         // With a quanta of 5, going from 30 to 34 reports nothing.
                         if (percent - prev_loadpercent > percent_threshold || LoadedEntities == TotalEntities)
                         {
-                            OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.xUser, IsLoadEvent = true, DonePercent = percent });
+                            OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.User, IsLoadEvent = true, DonePercent = percent });
                             prev_loadpercent = percent;
                         }
 
@@ -307,12 +307,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // With nothing to load, both the processing and load percentages are reported as 100
             // straight away so observers do not wait.
             if (TotalEntities > 0)
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.xUser, ProcState = EntitySetProcState.LoadStarted, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.User, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
             else
             {
                 // DonePercent 100 is sent without dividing by TotalEntities, which is zero here.
-                OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.xUser, IsLoadEvent = false, DonePercent = 100 });
-                OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.xUser, IsLoadEvent = true, DonePercent = 100 });
+                OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.User, IsLoadEvent = false, DonePercent = 100 });
+                OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.User, IsLoadEvent = true, DonePercent = 100 });
             }
 
             // Every dependent runner is summarised and started before any user is walked. The key
@@ -367,7 +367,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // With no users at all, LoadSuccess is still reported so the set's state is closed.
             if (total_entities == 0)
             {
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.xUser, ProcState = EntitySetProcState.LoadSuccess, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.User, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
                 return;
             }
 
@@ -386,7 +386,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 // quanta step and full completion.
                 if (percent < prev_loadpercent || percent - prev_loadpercent > percent_threshold || LoadedEntities == TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.xUser, IsLoadEvent = true, DonePercent = percent });
+                    OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.User, IsLoadEvent = true, DonePercent = percent });
                     prev_loadpercent = percent;
                 }
             }
@@ -408,7 +408,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 // is loaded, every processed item raises an event.
                 if (percent < prev_percent || percent - prev_percent > percent_threshold || LoadedEntities == TotalEntities)
                 {
-                    OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.xUser, DonePercent = percent });
+                    OpContext.OnEnumProgress(new EnumProgressEvent { SetType = EntitySetType.User, DonePercent = percent });
                     prev_percent = percent;
                 }
                 //---! Materialize N Dependent Set(s)
@@ -484,7 +484,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             // LoadSuccess is sent after every user and every dependent notification has been
             // handled.
-            OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.xUser, ProcState = EntitySetProcState.LoadSuccess, TotalItems = TotalEntities });
+            OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.User, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
 
 
@@ -493,9 +493,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // Success is reported only when the processed count equals the filtered total. Any
             // other outcome is reported as EntitySizeMismatch.
             if (ProcessedEntities == TotalEntities)
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.xUser, ProcState = EntitySetProcState.Success, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.User, ProcState = EntitySetProcState.Done, TotalItems = TotalEntities });
             else
-                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.xUser, ProcState = EntitySetProcState.EntitySizeMismatch, TotalItems = TotalEntities });
+                OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.User, ProcState = EntitySetProcState.Partial, TotalItems = TotalEntities });
 
             // Context updates are switched off so that zeroing the local counters does not
             // subtract them from the visitor's totals. They are switched back on once the counters

@@ -1,10 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using GarreLix.RDB.Data.Membership;
-using GarreLix.RDB.Data.MembershipPlus.ErrorHandling;
-using GarreLix.RDB.Data.MembershipPlus.Repositories.MembershipPlus;
-using GarreLix.RDB.Data.MembershipPlus.Repositories.MembershipPlus.ServiceDAO;
 
 using log4net;
 using log4net.Config;
@@ -136,8 +132,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 			User_AdminIDKeys.Add(new ForeignKeyData<string>{KeyValue = null});
 
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-				SetType=EntitySetType.UsersInRoles,
-				ProcState = EntitySetProcState.Done,
+				SetType=EntitySetType.UsersInRole,
+				ProcState = EntitySetProcState.Idle,
 				TotalItems = TotalEntities
 			});
 		}
@@ -243,7 +239,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 					double percent = 100.0 * LoadedEntities / TotalEntities;
 					if( (percent - prev_loadpercent) > percent_threshold || LoadedEntities == TotalEntities){ 
 						OpContext.OnEnumProgress(new EnumProgressEvent{
-							SetType=EntitySetType.UsersInRoles, 
+							SetType=EntitySetType.UsersInRole, 
 							IsLoadEvent=true, 
 							DonePercent = percent
 						});
@@ -305,8 +301,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 		/// </summary>
 		public void RoleRefKeyAvailable(int _RoleID) {
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-				SetType=EntitySetType.UsersInRoles,
-				ProcState = EntitySetProcState.Exec,
+				SetType=EntitySetType.UsersInRole,
+				ProcState = EntitySetProcState.Processing,
 				TotalItems = TotalEntities
 			});
 
@@ -375,8 +371,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 				}
 
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-				SetType=EntitySetType.UsersInRoles,
-				ProcState=EntitySetProcState.Done,
+				SetType=EntitySetType.UsersInRole,
+				ProcState=EntitySetProcState.Idle,
 				TotalItems = TotalEntities
 			});
 		}
@@ -386,8 +382,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 		/// </summary>
 		public void User_UserIDKeyAvailable(string _UserID) {
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-				SetType=EntitySetType.UsersInRoles,
-				ProcState = EntitySetProcState.Exec,
+				SetType=EntitySetType.UsersInRole,
+				ProcState = EntitySetProcState.Processing,
 				TotalItems = TotalEntities
 			});
 
@@ -450,8 +446,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 				}
 
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-				SetType=EntitySetType.UsersInRoles,
-				ProcState=EntitySetProcState.Done,
+				SetType=EntitySetType.UsersInRole,
+				ProcState=EntitySetProcState.Idle,
 				TotalItems = TotalEntities
 			});
 		}
@@ -461,8 +457,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 		/// </summary>
 		public void User_AdminIDKeyAvailable(string _AdminID) {
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-				SetType=EntitySetType.UsersInRoles,
-				ProcState = EntitySetProcState.Exec,
+				SetType=EntitySetType.UsersInRole,
+				ProcState = EntitySetProcState.Processing,
 				TotalItems = TotalEntities
 			});
 
@@ -525,8 +521,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 				}
 
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-				SetType=EntitySetType.UsersInRoles,
-				ProcState=EntitySetProcState.Done,
+				SetType=EntitySetType.UsersInRole,
+				ProcState=EntitySetProcState.Idle,
 				TotalItems = TotalEntities
 			});
 		}
@@ -545,8 +541,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 			var ptrs = repo.ConstraintsFindMatches(cntx, _set, fkeyslist, expr);
 			if(ptrs.Length == 0){
 				OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-                    SetType=EntitySetType.UsersInRoles,
-                    ProcState=EntitySetProcState.Done,
+                    SetType=EntitySetType.UsersInRole,
+                    ProcState=EntitySetProcState.Idle,
                     TotalItems = TotalEntities
                 });
 				return;
@@ -588,7 +584,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 					|| LoadedEntities == TotalEntities
 				){ 
 					OpContext.OnEnumProgress(new EnumProgressEvent{
-						SetType=EntitySetType.UsersInRoles, 
+						SetType=EntitySetType.UsersInRole, 
 						IsLoadEvent=true, 
 						DonePercent = percent
 					});
@@ -611,7 +607,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 					|| LoadedEntities == TotalEntities
 				){ 
 					OpContext.OnEnumProgress(new EnumProgressEvent{
-						SetType=EntitySetType.UsersInRoles, 
+						SetType=EntitySetType.UsersInRole, 
 						DonePercent = percent
 					});
 					prev_percent = percent;
@@ -672,26 +668,26 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 			// it complete without any records.
 			if(TotalEntities > 0)
 				OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-					SetType=EntitySetType.UsersInRoles,
-					ProcState = EntitySetProcState.Exec,
+					SetType=EntitySetType.UsersInRole,
+					ProcState = EntitySetProcState.Processing,
 					TotalItems = TotalEntities
 				});
 			else {
 				OpContext.OnEnumProgress(new EnumProgressEvent{
-					SetType=EntitySetType.UsersInRoles, 
+					SetType=EntitySetType.UsersInRole, 
 					IsLoadEvent=false, 
 					DonePercent = 100
 				});
 				OpContext.OnEnumProgress(new EnumProgressEvent{
-					SetType=EntitySetType.UsersInRoles, 
+					SetType=EntitySetType.UsersInRole, 
 					IsLoadEvent=true, 
 					DonePercent = 100
 				});
 			}
 
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-				SetType=EntitySetType.UsersInRoles,
-				ProcState=EntitySetProcState.Done,
+				SetType=EntitySetType.UsersInRole,
+				ProcState=EntitySetProcState.Idle,
 				TotalItems = TotalEntities
 			});
 		}
@@ -700,14 +696,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 			// Any gap between processed and total records is reported as Error.
 			if(ProcessedEntities == TotalEntities)
 				OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-					SetType=EntitySetType.UsersInRoles,
-					ProcState = EntitySetProcState.Finish,
+					SetType=EntitySetType.UsersInRole,
+					ProcState = EntitySetProcState.Done,
 					TotalItems = TotalEntities
 				});
 			else
 				OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
-					SetType=EntitySetType.UsersInRoles,
-					ProcState = EntitySetProcState.Error,
+					SetType=EntitySetType.UsersInRole,
+					ProcState = EntitySetProcState.Partial,
 					TotalItems = TotalEntities
 				});
 

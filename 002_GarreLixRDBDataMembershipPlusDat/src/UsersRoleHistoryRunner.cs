@@ -155,8 +155,8 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		_NDKs_User_OperatorID = new List<ForeignKeyData<string>>();
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 		                             {
-		                             	SetType = EntitySetType.UsersRoleHistorySet,
-		                             	ProcState = EntitySetProcState.Init,
+		                             	SetType = EntitySetType.UsersRoleHistory,
+		                             	ProcState = EntitySetProcState.Idle,
 		                             	TotalItems = TotalEntities
 		                             });
         		
@@ -254,7 +254,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 				{
 					OpContext.OnEnumProgress(new EnumProgressEvent()
 					                         {
-					                         	SetType = EntitySetType.UsersRoleHistorySet,
+					                         	SetType = EntitySetType.UsersRoleHistory,
 					                         	IsLoadEvent = true,
 					                         	DonePercent = loadpercent
 					                         });
@@ -325,8 +325,8 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 	{
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 		             {
-		             	SetType = EntitySetType.UsersRoleHistorySet,
-		             	ProcState = EntitySetProcState.Start,
+		             	SetType = EntitySetType.UsersRoleHistory,
+		             	ProcState = EntitySetProcState.Processing,
 		             	TotalItems = TotalEntities
 		             });
 		var Constraints = new List<UsersRoleHistorySetConstraints>();
@@ -383,8 +383,8 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		}
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 		             {
-		             	SetType = EntitySetType.UsersRoleHistorySet,
-		             	ProcState = EntitySetProcState.Init,
+		             	SetType = EntitySetType.UsersRoleHistory,
+		             	ProcState = EntitySetProcState.Idle,
 		             	TotalItems = TotalEntities
 		             });
 	}
@@ -398,8 +398,8 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 	{
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 		             {
-		             	SetType = EntitySetType.UsersRoleHistorySet,
-		             	ProcState = EntitySetProcState.Start,
+		             	SetType = EntitySetType.UsersRoleHistory,
+		             	ProcState = EntitySetProcState.Processing,
 		             	TotalItems = TotalEntities
 		             });
 		var Constraints = new List<UsersRoleHistorySetConstraints>();
@@ -451,8 +451,8 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		}
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 		             {
-		             	SetType = EntitySetType.UsersRoleHistorySet,
-		             	ProcState = EntitySetProcState.Init,
+		             	SetType = EntitySetType.UsersRoleHistory,
+		             	ProcState = EntitySetProcState.Idle,
 		             	TotalItems = TotalEntities
 		             });
 	}
@@ -466,8 +466,8 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 	{
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 		             {
-		             	SetType = EntitySetType.UsersRoleHistorySet,
-		             	ProcState = EntitySetProcState.Start,
+		             	SetType = EntitySetType.UsersRoleHistory,
+		             	ProcState = EntitySetProcState.Processing,
 		             	TotalItems = TotalEntities
 		             });
 		var Constraints = new List<UsersRoleHistorySetConstraints>();
@@ -519,8 +519,8 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		}
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 		             {
-		             	SetType = EntitySetType.UsersRoleHistorySet,
-		             	ProcState = EntitySetProcState.Init,
+		             	SetType = EntitySetType.UsersRoleHistory,
+		             	ProcState = EntitySetProcState.Idle,
 		             	TotalItems = TotalEntities
 		             });
 	}
@@ -539,8 +539,8 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		{
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 		             {
-		             	SetType = EntitySetType.UsersRoleHistorySet,
-		             	ProcState = EntitySetProcState.Init,
+		             	SetType = EntitySetType.UsersRoleHistory,
+		             	ProcState = EntitySetProcState.Idle,
 		             	TotalItems = TotalEntities
 		             });
 			return;
@@ -587,7 +587,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 			{
 				OpContext.OnEnumProgress(new EnumProgressEvent()
 			                             {
-			                             	SetType = EntitySetType.UsersRoleHistorySet,
+			                             	SetType = EntitySetType.UsersRoleHistory,
 			                             	IsLoadEvent = true,
 			                             	DonePercent = loadpercent
 			                             });
@@ -609,7 +609,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 			{
 				OpContext.OnEnumProgress(new EnumProgressEvent()
 		                                 {
-		                                 	SetType = EntitySetType.UsersRoleHistorySet,
+		                                 	SetType = EntitySetType.UsersRoleHistory,
 		                                 	DonePercent = percent
 		                                 });
 				prev_percent = percent;
@@ -668,13 +668,13 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		{
 			OpContext.OnEnumProgress(new EnumProgressEvent()
 									 {
-									 	SetType = EntitySetType.UsersRoleHistorySet,
+									 	SetType = EntitySetType.UsersRoleHistory,
 									 	IsLoadEvent = false,
 									 	DonePercent = 100.0
 									 });
 			OpContext.OnEnumProgress(new EnumProgressEvent()
 									 {
-									 	SetType = EntitySetType.UsersRoleHistorySet,
+									 	SetType = EntitySetType.UsersRoleHistory,
 									 	IsLoadEvent = true,
 									 	DonePercent = 100.0
 									 });
@@ -682,14 +682,14 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		else
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 			             {
-			             	SetType = EntitySetType.UsersRoleHistorySet,
-			             	ProcState = EntitySetProcState.Start,
+			             	SetType = EntitySetType.UsersRoleHistory,
+			             	ProcState = EntitySetProcState.Processing,
 			             	TotalItems = TotalEntities
 			             });
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 		             {
-		             	SetType = EntitySetType.UsersRoleHistorySet,
-		             	ProcState = EntitySetProcState.Init,
+		             	SetType = EntitySetType.UsersRoleHistory,
+		             	ProcState = EntitySetProcState.Idle,
 		             	TotalItems = TotalEntities
 		             });
 	}
@@ -701,15 +701,15 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		if (ProcessedEntities == TotalEntities)
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 			             {
-			             	SetType = EntitySetType.UsersRoleHistorySet,
-			             	ProcState = EntitySetProcState.Finished,
+			             	SetType = EntitySetType.UsersRoleHistory,
+			             	ProcState = EntitySetProcState.Done,
 			             	TotalItems = TotalEntities
 			             });
 		else
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 			             {
-			             	SetType = EntitySetType.UsersRoleHistorySet,
-			             	ProcState = EntitySetProcState.Cancelled,
+			             	SetType = EntitySetType.UsersRoleHistory,
+			             	ProcState = EntitySetProcState.Partial,
 			             	TotalItems = TotalEntities
 			             });
 		// The counters are reset with context updates turned off, so the shared OpContext totals
