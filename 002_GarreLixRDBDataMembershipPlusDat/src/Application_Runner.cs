@@ -461,7 +461,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             log.Info("[[StartProcess]] Root entities of type <<Application_>>, " + count + " found ...");
 
-            // Nothing to walk: report Searched and return, so no processing events are raised.
+            // Nothing to walk: report Idle and return, so no processing events are raised.
             if (count == 0)
             {
                 OpContext.OnEnumStateChanged
@@ -603,8 +603,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         }
 
         /// <summary>
-        /// Summarized is reported only when every counted entity was processed; any other count is
-        /// reported as Faulted.
+        /// Done is reported only when every counted entity was processed; any other count is
+        /// reported as Partial.
         /// </summary>
         public void SummarizeState()
         {

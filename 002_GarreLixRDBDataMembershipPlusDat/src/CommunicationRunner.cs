@@ -740,8 +740,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         }
         public void SummarizeState()
         {
-            // Finish is reported only when every counted entity was processed. Any shortfall, such
-            // as a key combination that was never offered, is reported as Abort.
+            // Done is reported only when every counted entity was processed. Any shortfall, such
+            // as a key combination that was never offered, is reported as Partial.
             if (ProcessedEntities == TotalEntities)
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {

@@ -532,7 +532,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     ccallist.Clear();
                 }
             }
-            // The STARTED and FINISHED events around this method bracket each key event for
+            // The Processing and Idle events around this method bracket each key event for
             // listeners.
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.EventCalendar,ProcState = EntitySetProcState.Idle, TotalItems=TotalEntities});
         }

@@ -382,7 +382,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         public void SummarizeState()
         {
             // Done only when every counted entity was processed; any shortfall or excess is
-            // reported as DoneWithWarning.
+            // reported as Partial.
             if (this.ProcessedEntities == this.TotalEntities)
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {

@@ -335,7 +335,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 		long itemscount = repo.ConstraintQueryEntityCount(cntx, this._set, ccs, baseQueryExp);
 		if (itemscount == 0)
 		{
-			// With nothing found, the state goes straight back to Initialized.
+			// With nothing found, the state goes straight back to Idle.
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
 			
 		}
@@ -424,7 +424,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 	public void SummarizeState()
 	{
 		// The run counts as Done only if every counted entity was processed. Anything less is
-		// reported as Aborted.
+		// reported as Partial.
 		if (ProcessedEntities == TotalEntities)
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Done, TotalItems = TotalEntities });
 		else

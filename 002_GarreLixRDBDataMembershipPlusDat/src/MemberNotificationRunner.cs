@@ -670,7 +670,7 @@ if(!item.IsNoticeDataLoaded)
     }
 
     /// <summary>
-    /// Finished only when every counted item was processed, and Aborted otherwise. The counters are
+    /// Done only when every counted item was processed, and Partial otherwise. The counters are
     /// then reset with shared updates turned off, and the proxy is dropped, so InitDependencies
     /// must run again before the next use.
     /// </summary>

@@ -378,8 +378,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
         public void SummarizeState() 
         {
-            // Stop is reported only when every counted entity was processed; any shortfall,
-            // including the filtered count differing from the processed one, is reported as Abort.
+            // Done is reported only when every counted entity was processed; any shortfall,
+            // including the filtered count differing from the processed one, is reported as Partial.
             if (ProcessedEntities == TotalEntities)
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent
                                                 {

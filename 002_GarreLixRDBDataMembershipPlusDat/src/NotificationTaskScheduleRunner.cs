@@ -412,7 +412,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 }
             }
 
-            // State goes back to Initializing after each key arrives. Processing holds only while
+            // State goes back to Idle after each key arrives. Processing holds only while
             // this call runs.
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.NotificationTaskSchedule, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
@@ -721,7 +721,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
         /// <summary>
         /// Reports completion only when every counted entity was processed; otherwise the state is
-        /// Interrupted. It then clears per-run state and drops repo, so InitDependencies must run
+        /// Partial. It then clears per-run state and drops repo, so InitDependencies must run
         /// again before further use.
         /// </summary>
         public void SummarizeState()

@@ -558,7 +558,7 @@ UserIDWrap = fk
         public void SummarizeState()
         {
             // The run counts as complete only if every counted entity was processed. Any
-            // shortfall, or an overshoot, is reported as Stopped.
+            // shortfall, or an overshoot, is reported as Partial.
             if (ProcessedEntities == TotalEntities) // Otherwise process is interrupted prematurely
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
                 {

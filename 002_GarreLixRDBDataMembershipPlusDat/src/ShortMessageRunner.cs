@@ -550,7 +550,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     ccntxs.Clear();
                 }
             }
-            // Restores the Loading state that was left on entry, when Querying was announced.
+            // Restores the Idle state that was left on entry, when Processing was announced.
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
                 SetType = EntitySetType.ShortMessage,
@@ -993,7 +993,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             if (CurrFilter != null && CurrFilter.Count > 0)
                 qexpr.FilterTks = CurrFilter;
             var counts = repo.ConstraintsFindMatches(cntx, this._set, fkeyslist, qexpr);
-            // If no combination in the batch matches, the state is put back to Loading and nothing
+            // If no combination in the batch matches, the state is put back to Idle and nothing
             // is processed.
             if (counts.Length == 0)
             {
@@ -1188,8 +1188,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         }
 
         /// <summary>
-        /// The set is reported Correct only when every counted entity was processed. Any shortfall
-        /// or excess is reported Broken.
+        /// The set is reported Done only when every counted entity was processed. Any shortfall
+        /// or excess is reported Partial.
         /// </summary>
         public void SummarizeState()
         {

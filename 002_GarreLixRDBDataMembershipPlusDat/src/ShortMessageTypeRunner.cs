@@ -287,7 +287,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
         }
         /// <summary>
-        /// Reports Ended only if every counted entity was processed, and Aborted otherwise; it then
+        /// Reports Done only if every counted entity was processed, and Partial otherwise; it then
         /// resets the run.
         /// </summary>
         public void SummarizeState()

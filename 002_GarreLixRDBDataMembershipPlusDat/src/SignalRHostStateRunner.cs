@@ -206,7 +206,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // Here the user filter replaces the base filter list, and the key travels separately
             // as constraints.
             var count = repo.ConstraintQueryEntityCount(cntx, _set, constraints, qexpr);
-            // With no matching rows, Finished is still raised so that the Started event sent above
+            // With no matching rows, Idle is still raised so that the Processing event sent above
             // is closed.
             if (count == 0)
             {
@@ -326,7 +326,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             });
         }
         /// <summary>
-        /// Reports Ended only when every counted entity was processed, otherwise Aborted, and then
+        /// Reports Done only when every counted entity was processed, otherwise Partial, and then
         /// clears the run state.
         /// </summary>
         public void SummarizeState()

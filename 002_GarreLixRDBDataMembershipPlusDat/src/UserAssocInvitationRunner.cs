@@ -289,7 +289,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
         public void User_FromUserIDKeyAvailable(string _FromUserID)
         {
-            // Each key arrival is wrapped in a Start event and a StateChange event.
+            // Each key arrival is wrapped in a Processing event and an Idle event.
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = EntitySetType.UserAssocInvitation, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
 
             List<UserAssocInvitationSetConstraints> fkeyslist = new List<UserAssocInvitationSetConstraints>();
@@ -480,7 +480,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     OpContext.EntityProc.Process(item, BuildDepsAction, DelayLoadsAction);
                 }
                 // Items are counted as processed even when no EntityProc is set. This lets
-                // SummarizeState reach Finish.
+                // SummarizeState reach Done.
                 this.ProcessedEntities += 1;
                 double percent = (100.0 * this.ProcessedEntities) / TotalEntities;
                 // This completion test uses LoadedEntities, not ProcessedEntities.

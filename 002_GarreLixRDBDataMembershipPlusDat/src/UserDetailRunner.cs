@@ -377,7 +377,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     PendingFkeys.Clear();
                 }
             }
-            // Returns the state to Running after the Reading phase above, even when no pair
+            // Returns the state to Idle after the Processing phase above, even when no pair
             // matched.
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
             {
@@ -646,7 +646,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         public void SummarizeState()
         {
             // Done only when every counted item was processed. Any shortfall is reported as
-            // Failed.
+            // Partial.
             if (ProcessedEntities == TotalEntities)
             {
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent()

@@ -425,7 +425,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 		
 		/// <summary>
 		/// The service returns only the constraint pairs that match, each with its index into
-		/// fkeyslist and its item count. When none match, the Ready state is reported again and
+		/// fkeyslist and its item count. When none match, the Idle state is reported again and
 		/// nothing is processed.
 		/// </summary>
 		private void HandleConstraintBlock(string name, UserGroupAdminRoleSetConstraints[] fkeyslist)
@@ -625,7 +625,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
     /// <summary>
     /// The set counts as Done only when the number processed equals the total. Any other result is
-    /// reported as Failed.
+    /// reported as Partial.
     /// </summary>
     public void SummarizeState()
     {

@@ -419,7 +419,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 qexpr.FilterTks = CurrFilter;
 
             var cntsblock = repo.ConstraintsFindMatches(cntx, _set, fkeyslist, qexpr);
-            // No matches leaves the set in the Setting state. The caller also sends Setting
+            // No matches leaves the set in the Idle state. The caller also sends Idle
             // afterwards.
             if (cntsblock.Length == 0)
             {
@@ -613,7 +613,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 SetType = EntitySetType.UserGroupMember,
                 TotalItems = TotalEntities
             };
-            // Anything short of every counted row being processed is reported as Interrupted.
+            // Anything short of every counted row being processed is reported as Partial.
             if (ProcessedEntities == TotalEntities)
                 state.ProcState = EntitySetProcState.Done;
             else state.ProcState = EntitySetProcState.Partial;

@@ -330,7 +330,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         }
 
         /// <summary>
-        /// Reports Ready when every counted entity was processed, and Partial otherwise.
+        /// Reports Done when every counted entity was processed, and Partial otherwise.
         /// </summary>
         public void SummarizeState() {
             if (ProcessedEntities == TotalEntities)

@@ -176,7 +176,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             UsersInRole_AdminIDEnum.InitDependencies(ccntxt, visitor, baseAddress);
             UsersRoleHistory_UserIDEnum.InitDependencies(ccntxt, visitor, baseAddress);
             UsersRoleHistory_OperatorIDEnum.InitDependencies(ccntxt, visitor, baseAddress);
-            // Reports LoadSuccess with whatever TotalEntities holds now. InitSetSummary has not
+            // Reports Idle with whatever TotalEntities holds now. InitSetSummary has not
             // run yet at this point.
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.User, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
@@ -364,7 +364,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             var total_entities = repo.QueryEntityCount(cntx, this._set, null);
             // This count is taken without the filter, so it can differ from TotalEntities.
             log.Info("[[StartProcess]] Root entities of type <<User>>, " + total_entities + " found ...");
-            // With no users at all, LoadSuccess is still reported so the set's state is closed.
+            // With no users at all, Idle is still reported so the set's state is closed.
             if (total_entities == 0)
             {
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.User, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
@@ -482,7 +482,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     UsersRoleHistory_OperatorIDEnum.User_OperatorIDKeyAvailable(item.ID);
             }
 
-            // LoadSuccess is sent after every user and every dependent notification has been
+            // Idle is sent after every user and every dependent notification has been
             // handled.
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.User, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });
         }
@@ -490,8 +490,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
         public void SummarizeState()
         {
-            // Success is reported only when the processed count equals the filtered total. Any
-            // other outcome is reported as EntitySizeMismatch.
+            // Done is reported only when the processed count equals the filtered total. Any
+            // other outcome is reported as Partial.
             if (ProcessedEntities == TotalEntities)
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.User, ProcState = EntitySetProcState.Done, TotalItems = TotalEntities });
             else

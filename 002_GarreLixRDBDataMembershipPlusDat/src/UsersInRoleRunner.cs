@@ -594,7 +594,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 
 			foreach(var item in entenum) {
 				// Without an EntityProc records are still counted as processed, so SummarizeState
-				// can still report Finish.
+				// can still report Done.
 				if(OpContext.EntityProc!=null) {
 					item.NormalizeValues();
 					OpContext.EntityProc.Process(item, (e)=>{ BuildDependOns(e); });
@@ -693,7 +693,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing {
 		}
 
 		public void SummarizeState(){
-			// Any gap between processed and total records is reported as Error.
+			// Any gap between processed and total records is reported as Partial.
 			if(ProcessedEntities == TotalEntities)
 				OpContext.OnEnumStateChanged(new EnumProgressStateEvent{
 					SetType=EntitySetType.UsersInRole,

@@ -696,8 +696,8 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 	
     public void SummarizeState()
 	{
-		// A run counts as Finished only when every counted record was processed. Anything else is
-		// reported as Cancelled.
+		// A run counts as Done only when every counted record was processed. Anything else is
+		// reported as Partial.
 		if (ProcessedEntities == TotalEntities)
 			OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 			             {
