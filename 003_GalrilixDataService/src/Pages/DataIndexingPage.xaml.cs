@@ -36,7 +36,7 @@ namespace Galrilix.DataService.Pages {
 			Task.Factory.StartNew(() => {
 				SyncContext.Current.SourceIndexer.StartProcess(
 					SyncContext.Current.IndexSource.IndexOutpuDir,
-					new StandardAnalyzer(Lucene.Net.Util.Version.LUCENE_30),
+					new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_30),
 					SyncContext.Current.IndexSource.BuildNewIndices);
 			}).ContinueWith((task) => Dispatcher.Invoke(() => {
 				SyncContext.Current.ShutdownIndexProc();
