@@ -7,6 +7,7 @@ using System.Reflection;
 using System.ServiceModel;
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus.DataProcessing;
+using Galrilix.DataService.ViewModels;
 using log4net.Appender;
 using log4net.Config;
 using log4net.Core;
@@ -18,8 +19,8 @@ namespace MembershipPlusDataSync.Tests
     /// <summary>
     /// A source and two sink stand-ins on free loopback ports. The source holds a small graph that
     /// reaches every kind of runner; the first sink already holds a role at the id of a source role,
-    /// so its role ids differ from the source's. The first walk runs here, joined as
-    /// SyncContext.SetupSyncProc joins the program's classes, with a logger in the group.
+    /// so its role ids differ from the source's. The first walk runs here, joined by the program's
+    /// own SyncContext as DataSyncPage joins it, with a logger in the group.
     /// </summary>
     public class SyncFixture : IDisposable
     {
@@ -37,6 +38,8 @@ namespace MembershipPlusDataSync.Tests
         public readonly List<EnumProgressEvent> Progress = new List<EnumProgressEvent>();
         public readonly List<EnumProgressStateEvent> States = new List<EnumProgressStateEvent>();
         public readonly LoggingEvent[] FirstWalkLog;
+        public readonly SyncContext Context = new SyncContext();
+        public readonly List<TimeSpan> Estimates = new List<TimeSpan>();
 
         public SyncFixture()
         {
@@ -62,30 +65,28 @@ namespace MembershipPlusDataSync.Tests
             new CommunicationServiceProxy(Binding(), At(SourceBase, "Communication")).AddOrUpdateEntities(cntx, new CommunicationSet(), new[] { new Communication { ID = "c1", ApplicationID = "app1", TypeID = 1, UserID = "u1", Comment = "call me" } });
             new RoleServiceProxy(Binding(), At(SinkABase, "Role")).AddOrUpdateEntities(SignIn(SinkABase), new RoleSet(), new[] { new Role { ID = 7, RoleName = "guests", ApplicationID = "other" } });
 
+            Context.Source.ServiceAddress = SourceBase;
+            foreach (string sink in new[] { SinkABase, SinkBBase })
+                Context.CommitedSinks.Add(new DataServiceTab { ServiceName = sink, ServiceAddress = sink });
+            Context.SourceWalker.EnumProgress += e => Progress.Add(e);
+            Context.SourceWalker.EnumStateChanged += e => States.Add(e);
+            Context.PropertyChanged += (s, e) => { if (e.PropertyName == "ApproximateTime") Estimates.Add(Context.ApproximateTime); };
             Walk();
             FirstWalkLog = Log.GetEvents();
             Log.Clear();
         }
 
         /// <summary>
-        /// Joins the classes as SetupSyncProc does (an updator per sink, Init-ed with its address),
-        /// then walks the source.
+        /// Runs a sync as DataSyncPage does: SetupSyncProc joins an updator per sink, ShutdownSyncProc
+        /// takes off the sinks' WPF-bound handlers (they can't run here), a logger joins the group,
+        /// and the source is walked.
         /// </summary>
         public void Walk()
         {
-            MembershipPlusGroupProcessor group = new MembershipPlusGroupProcessor();
-            group.AddProcessor(new MembershipPlusProcLogger("log"));
-            foreach (string sink in new[] { SinkABase, SinkBBase })
-            {
-                MembershipPlusUpdator updator = new MembershipPlusUpdator(sink);
-                updator.Init(sink, null);
-                group.AddProcessor(updator);
-            }
-            MembershipPlusVisitor visitor = new MembershipPlusVisitor();
-            visitor.EnumProgress += e => Progress.Add(e);
-            visitor.EnumStateChanged += e => States.Add(e);
-            visitor.Init(group, SourceBase, null);
-            visitor.StartProcess();
+            Context.SetupSyncProc();
+            Context.ShutdownSyncProc();
+            Context.SinkProcGroup.AddProcessor(new MembershipPlusProcLogger("log"));
+            Context.SourceWalker.StartProcess();
         }
 
         /// <summary>
@@ -210,6 +211,13 @@ namespace MembershipPlusDataSync.Tests
                 Assert.Equal(EntitySetProcState.Done, f.States.First(e => e.SetType == set && (e.ProcState == EntitySetProcState.Done || e.ProcState == EntitySetProcState.Partial)).ProcState);
                 Assert.All(f.Progress.Where(e => e.SetType == set && !e.IsLoadEvent), e => Assert.True(e.EstimatedTime.HasValue));
             }
+        }
+
+        [Fact]
+        public void TheWalkSetsTheEstimatedTimeFromItsHandleEvents()
+        {
+            Assert.NotEmpty(f.Estimates);
+            Assert.Equal(f.Progress.Last(e => !e.IsLoadEvent && e.EstimatedTime.HasValue).EstimatedTime, f.Context.ApproximateTime);
         }
 
         static IEnumerable<string> Texts(IEnumerable<object> records)

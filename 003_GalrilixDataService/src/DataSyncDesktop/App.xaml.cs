@@ -8,5 +8,10 @@ namespace DataSyncDesktop
     /// </summary>
     public partial class App : System.Windows.Application
     {
+        public App()
+        {
+            // log4net reads its settings from App.config before any window logs.
+            log4net.Config.XmlConfigurator.Configure();
+        }
     }
 }

@@ -459,10 +459,13 @@ namespace Galrilix.DataService.ViewModels
         public void SetupSyncProc()
         {
             // Only committed and enabled sinks are wired. A sink added but never committed through
-            // an edit takes no part in the run.
+            // an edit takes no part in the run. The group starts empty, so each sink is written once.
+            SinkProcGroup.ClearProcessors();
             foreach (var d in CommitedSinks.Where(d => d.IsEnabled))
             {
                 var updator = new MembershipPlusUpdator(d.ServiceName);
+                updator.Init(d.ServiceAddress, d.AgentCredentials);
+                SinkProcGroup.AddProcessor(updator);
 
                 d.DelProcStateChanged = d.OnProcStateChanged;
                 SourceWalker.EnumStateChanged += d.DelProcStateChanged;
@@ -497,9 +500,9 @@ namespace Galrilix.DataService.ViewModels
 
         void SourceWalker_EnumProgress(EnumProgressEvent evt)
         {
-            // Only the Exposures set's handle phase, when it carries an estimate, drives the
-            // remaining-time display. Other sets and load events leave it as it is.
-            if ( evt.SetType == EntitySetType.Exposures && !evt.IsLoadEvent && evt.EstimatedTime.HasValue )
+            // Any set's handle events, which carry the walk's estimate, drive the remaining-time
+            // display. Load events and events without an estimate leave it as it is.
+            if ( !evt.IsLoadEvent && evt.EstimatedTime.HasValue )
             {
                 ApproximateTime = evt.EstimatedTime.Value; 
             }
