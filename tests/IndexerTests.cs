@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus.DataProcessing;
@@ -31,11 +29,7 @@ namespace MembershipPlusDataSync.Tests
 
         public IndexerTests()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            baseAddress = "http://127.0.0.1:" + port + "/";
+            baseAddress = SyncFixture.FreeBase();
             service.Start(baseAddress);
         }
 

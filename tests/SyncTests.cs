@@ -113,13 +113,25 @@ namespace MembershipPlusDataSync.Tests
             return new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue };
         }
 
-        static string FreeBase()
+        static readonly HashSet<int> takenPorts = new HashSet<int>();
+
+        /// <summary>
+        /// A free loopback port that no other test of this run was given.
+        /// </summary>
+        public static string FreeBase()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return "http://127.0.0.1:" + port + "/";
+            lock (takenPorts)
+            {
+                int port;
+                do
+                {
+                    TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+                    l.Start();
+                    port = ((IPEndPoint)l.LocalEndpoint).Port;
+                    l.Stop();
+                } while (!takenPorts.Add(port));
+                return "http://127.0.0.1:" + port + "/";
+            }
         }
 
         public void Dispose()
