@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.ServiceModel;
 using GarreLix.RDB.Data.MembershipPlus;
 using GarreLix.RDB.Data.MembershipPlus.DataProcessing;
 using Lucene.Net.Analysis.Standard;
@@ -40,19 +39,9 @@ namespace MembershipPlusDataSync.Tests
                 System.IO.Directory.Delete(outDir, true);
         }
 
-        static BasicHttpBinding Binding()
-        {
-            return new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue };
-        }
-
-        EndpointAddress Address(string set)
-        {
-            return new EndpointAddress(baseAddress + "Services/DataService/MembershipPlus/" + set + "Set2.svc");
-        }
-
         void AddAnnouncement(string id, string description)
         {
-            new AnnouncementServiceProxy(Binding(), Address("Announcement"))
+            new AnnouncementServiceProxy(SyncFixture.Binding(), SyncFixture.At(baseAddress, "Announcement"))
                 .AddOrUpdateEntities(new CallContext(), new AnnouncementSet(), new[] { new Announcement { ID = id, Description = description } });
         }
 
@@ -92,7 +81,7 @@ namespace MembershipPlusDataSync.Tests
             AddAnnouncement("a2", "Lions sleep");
             // The user group service has no QueryDatabase: its records are always paged.
             var groups = Enumerable.Range(1, 60).Select(i => new UserGroup { ID = "g" + i.ToString("000"), GroupDescription = "group number" + i }).ToArray();
-            new UserGroupServiceProxy(Binding(), Address("UserGroup"))
+            new UserGroupServiceProxy(SyncFixture.Binding(), SyncFixture.At(baseAddress, "UserGroup"))
                 .AddOrUpdateEntities(new CallContext(), new UserGroupSet(), groups);
 
             RunIndexer(true);
