@@ -187,7 +187,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             CommunicationEnum.InitSetSummary();
             CommunicationEnum.StartProcess();
             //enum and store incrementally
-            QueryExpresion expr = null;
+            QueryExpresion expr = getBaseQueryExpr();
+            if (CurrFilter != null && CurrFilter.Count > 0) expr.FilterTks.AddRange(CurrFilter);
 
             //load main enum
             long cntRoot = repo.QueryEntityCount(cntx, _set, expr);
