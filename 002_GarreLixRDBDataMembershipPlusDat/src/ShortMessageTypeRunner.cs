@@ -216,9 +216,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // The child set is summarized and started before any key is handed to it.
             ShortMessageEnum.InitSetSummary();
             ShortMessageEnum.StartProcess();
-            // Counts without the filter, unlike TotalEntities, so the two can differ when a filter
-            // is set.
-            var rootEntityCount = repo.QueryEntityCount(cntx, _set, null);
+            // Counts with the current filter, as TotalEntities does.
+            var qexpr = getBaseQueryExpr();
+            if ((CurrFilter != null) && (CurrFilter.Count > 0))
+            {
+                qexpr.FilterTks.AddRange(CurrFilter);
+            }
+            var rootEntityCount = repo.QueryEntityCount(cntx, _set, qexpr);
             log.Info("[[StartProcess]] Root entities of type <<ShortMessageType>>, " + rootEntityCount + " found ...");
 
             if (rootEntityCount == 0)
@@ -239,7 +243,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     enumerable = PagedEntityEnum(cntx, rootEntityCount); 
                 else// retrieve the entities with a single database query..
                 {
-                    enumerable = repo.QueryDatabase(cntx, _set, null);
+                    enumerable = repo.QueryDatabase(cntx, _set, qexpr);
                     // The whole small set is counted as loaded at once, before it is enumerated.
                     LoadedEntities += rootEntityCount;
                     var percent = 100.0 * LoadedEntities / TotalEntities;
