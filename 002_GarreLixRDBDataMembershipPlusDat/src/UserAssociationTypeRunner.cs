@@ -273,8 +273,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 // enumerator.
                 if (total <= DataEntityBlockSize)
                 {
-                    entities = repo.QueryDatabase(cntx, _set, null);
-                    LoadedEntities += total;
+                    var qexpr = getBaseQueryExpr();
+                    if (CurrFilter != null && CurrFilter.Count > 0)
+                        qexpr.FilterTks.AddRange(CurrFilter);
+                    var loaded = repo.QueryDatabase(cntx, _set, qexpr).ToList();
+                    entities = loaded;
+                    LoadedEntities += loaded.Count;
                     var percentDone = (100.0 * LoadedEntities) / TotalEntities;
                     // The check percentDone < prev_loadpercent also reports when progress appears
                     // to move backwards.
