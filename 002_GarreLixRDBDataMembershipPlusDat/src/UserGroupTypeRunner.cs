@@ -224,7 +224,9 @@ internal class UserGroupTypeRunner : IDataSetRunner
         UserGroupEnum.InitSetSummary();
         UserGroupEnum.StartProcess();
 
-    	long total = repo.QueryEntityCount(cntx, _set, null) ;
+    	QueryExpresion rootqex = getBaseQueryExpr();
+    	if ((CurrFilter != null) && (CurrFilter.Count > 0)) rootqex.FilterTks.AddRange(CurrFilter) ;
+    	long total = repo.QueryEntityCount(cntx, _set, rootqex) ;
     	log.Info("[[StartProcess]] Root entities of type <<UserGroupType>>, " + total + " found ...") ;
     	
     	IEnumerable<UserGroupType> agr ;
@@ -238,7 +240,7 @@ internal class UserGroupTypeRunner : IDataSetRunner
 
     	if (total <= DataEntityBlockSize)
     	{
-        	agr =  repo.QueryDatabase(cntx, _set, null) ;
+        	agr =  repo.QueryDatabase(cntx, _set, rootqex) ;
             LoadedEntities += total;
             double percent = (100.0 * LoadedEntities) / TotalEntities;
             if ((percent < prev_loadpercent) || (percent - prev_loadpercent > percent_threshold) || (LoadedEntities == TotalEntities))
