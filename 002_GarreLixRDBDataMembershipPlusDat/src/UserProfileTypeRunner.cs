@@ -264,9 +264,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             else
             {
-                // Sets larger than one block are read page by page; smaller ones are read in a
-                // single call.
-                if (nNormalTotal > DataEntityBlockSize)
+                // Filtered sets and sets larger than one block are read page by page; smaller
+                // unfiltered ones are read in a single call.
+                if (nNormalTotal > DataEntityBlockSize || (CurrFilter != null && CurrFilter.Count > 0))
                     itms = PagedEntityEnum(cntx, nNormalTotal);
                 else
                 {
