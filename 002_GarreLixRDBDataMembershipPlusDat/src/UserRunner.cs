@@ -379,8 +379,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 items = PagedEntityEnum(cntx, total_entities);
             else
             {
-                items = repo.QueryDatabase(cntx, this._set, null);
-                LoadedEntities += total_entities;
+                QueryExpresion qe = getBaseQueryExpr();
+                if (CurrFilter != null && CurrFilter.Count > 0)
+                    qe.FilterTks.AddRange(CurrFilter);
+                var loaded = repo.QueryDatabase(cntx, this._set, qe).ToList();
+                items = loaded;
+                LoadedEntities += loaded.Count;
                 percent = (100.0 * LoadedEntities) / TotalEntities;
                 // A percentage below the previous report also triggers an event, along with the
                 // quanta step and full completion.
