@@ -42,6 +42,8 @@ namespace Galrilix.DataService.Pages {
 				SyncContext.Current.ShutdownIndexProc();
 				Cursor = Cursors.Arrow;
 				IsProcessing = false;
+				if (task.IsFaulted)
+					MessageBox.Show(task.Exception.GetBaseException().Message, "Indexing failed", MessageBoxButton.OK, MessageBoxImage.Error);
 			})
 			);
 		}
