@@ -83,7 +83,7 @@ namespace Galrilix.DataService.ViewModels
             get { return _serviceAddress; }
             set
             {
-                string address = value.ToLower().StartsWith("http://") ? value : "http://" + value;
+                string address = value.ToLower().StartsWith("http://") || value.ToLower().StartsWith("https://") ? value : "http://" + value;
                 if (_serviceAddress != address)
                 {
                     _serviceAddress = address;
