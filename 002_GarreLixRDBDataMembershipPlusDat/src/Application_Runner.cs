@@ -454,10 +454,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             UserProfileEnum.InitSetSummary();
             UserProfileEnum.StartProcess();
 
-            // This count is taken without the current filter, while TotalEntities comes from the
-            // filtered count in InitSetSummary; both percentages below divide by TotalEntities, so
-            // the two may disagree.
-            long count = repo.QueryEntityCount(cntx, _set, null);
+            // Counted and read with the current filter, as TotalEntities is in InitSetSummary.
+            QueryExpresion expr = getBaseQueryExpr();
+            if (CurrFilter != null && CurrFilter.Count > 0)
+                expr.FilterTks.AddRange(CurrFilter);
+            long count = repo.QueryEntityCount(cntx, _set, expr);
 
             log.Info("[[StartProcess]] Root entities of type <<Application_>>, " + count + " found ...");
 
@@ -487,7 +488,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             else
             {
-                set = repo.QueryDatabase(cntx, _set, null);
+                set = repo.QueryDatabase(cntx, _set, expr);
                 
                 LoadedEntities += count;
                 double cpercent = 100.0 * LoadedEntities / TotalEntities;

@@ -284,7 +284,10 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             EventCalendarEnum.InitSetSummary();
             EventCalendarEnum.StartProcess();
             //get root set summary (required)
-            long total = repo.QueryEntityCount(cntx, this._set, null);
+            QueryExpresion query_expression = getBaseQueryExpr();
+            if (CurrFilter != null && CurrFilter.Count > 0)
+                query_expression.FilterTks.AddRange(CurrFilter);
+            long total = repo.QueryEntityCount(cntx, this._set, query_expression);
             log.Info("[[StartProcess]] Root entities of type <<EventType>>, " + total + " found ...");
 
             IEnumerable<EventType> data_enum = null;
@@ -312,7 +315,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             else
             {//or, fetch all at once (this one-shot retrieval happens only for smaller entities)
                 //count this
-                data_enum = this.repo.QueryDatabase(cntx, this._set, null);
+                data_enum = this.repo.QueryDatabase(cntx, this._set, query_expression);
 
                 // The one-shot path counts every item as loaded before enumeration begins, since
                 // QueryDatabase returns the whole set in one call.

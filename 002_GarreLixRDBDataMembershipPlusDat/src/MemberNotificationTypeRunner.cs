@@ -297,9 +297,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             MemberNotificationEnum.InitSetSummary();
             MemberNotificationEnum.StartProcess();
 
-            // This count is taken without the current filter, so it can differ from TotalEntities;
-            // it only picks the loading path and the early exit.
-            long total = repo.QueryEntityCount(cntx, this._set, null);
+            // Counted and read with the current filter, as TotalEntities is in InitSetSummary.
+            QueryExpresion qExpr = getBaseQueryExpr();
+            if (CurrFilter != null && CurrFilter.Count > 0)
+               qExpr.FilterTks.AddRange(CurrFilter);
+            long total = repo.QueryEntityCount(cntx, this._set, qExpr);
             log.Info("[[StartProcess]] Root entities of type <<MemberNotificationType>>, " + total + " found ...");
             if (total == 0) 
             {
@@ -319,7 +321,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 source = PagedEntityEnum(cntx, total);
             else 
             {
-                source = repo.QueryDatabase(cntx, _set, null);
+                source = repo.QueryDatabase(cntx, _set, qExpr);
                 // The single query is counted as loaded all at once, before its items are
                 // enumerated.
                 LoadedEntities += total;
