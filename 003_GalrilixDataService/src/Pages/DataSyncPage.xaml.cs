@@ -37,6 +37,8 @@ namespace Galrilix.DataService.Pages {
 					SyncContext.Current.ShutdownSyncProc();
 					Cursor = Cursors.Arrow;
 					IsProcessing = false;
+					if (task.IsFaulted)
+						MessageBox.Show(task.Exception.GetBaseException().Message, "Sync failed", MessageBoxButton.OK, MessageBoxImage.Error);
 				})
 			);
 		}
