@@ -232,6 +232,23 @@ namespace MembershipPlusDataSync.Tests
             Assert.Equal(f.Progress.Last(e => !e.IsLoadEvent && e.EstimatedTime.HasValue).EstimatedTime, f.Context.ApproximateTime);
         }
 
+        [Fact]
+        public void AFilteredRootSetIsReadWithItsFilterAndEndsDone()
+        {
+            MembershipPlusVisitor walker = new MembershipPlusVisitor();
+            List<EnumProgressEvent> progress = new List<EnumProgressEvent>();
+            List<EnumProgressStateEvent> states = new List<EnumProgressStateEvent>();
+            walker.EnumProgress += e => progress.Add(e);
+            walker.EnumStateChanged += e => states.Add(e);
+            walker.Init(new MembershipPlusProcLogger("log"), f.SourceBase, null);
+            walker.UserFilter = new List<QToken> { new QToken { TkName = "Username" }, new QToken { TkName = "==" }, new QToken { TkName = "\"alice\"" } };
+
+            walker.StartProcess();
+
+            Assert.Equal(100.0, progress.Where(e => e.SetType == EntitySetType.User && !e.IsLoadEvent).Max(e => e.DonePercent));
+            Assert.Equal(EntitySetProcState.Done, states.Last(e => e.SetType == EntitySetType.User).ProcState);
+        }
+
         static IEnumerable<string> Texts(IEnumerable<object> records)
         {
             return records.Select(r => r.GetType().Name + ": " + r).OrderBy(s => s, StringComparer.Ordinal);
