@@ -10,7 +10,7 @@ using AppContext = Galrilix.DataService.AppContext;
 namespace MembershipPlusDataSync.Tests
 {
     /// <summary>
-    /// The program's settings file and sink list, through 003's own classes (run with MONO_IOMAP=all).
+    /// The program's settings file and sink list, through the program's own classes (run with MONO_IOMAP=all).
     /// </summary>
     public class AppContextTests : IDisposable
     {

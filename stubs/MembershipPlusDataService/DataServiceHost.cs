@@ -1,6 +1,6 @@
 // Stand-in for the remote membership data service, which can't be had: one ServiceHost for all
 // service paths and one handler for all contracts, which reads the SOAP action, finds the
-// operation on the project's own contract interface (001) and lets the store carry it out.
+// operation on the project's own contract interface (GarreLix.RDB.Data.MembershipPlus) and lets the store carry it out.
 using System;
 using System.Linq;
 using System.Reflection;

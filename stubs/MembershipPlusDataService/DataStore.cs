@@ -1,5 +1,5 @@
 // Stand-in for the remote membership data service, which can't be had: the entities in memory
-// and the operations the project's code calls on them, by reflection over the model of 001.
+// and the operations the project's code calls on them, by reflection over the model in GarreLix.RDB.Data.MembershipPlus.
 using System;
 using System.Collections;
 using System.Collections.Generic;
