@@ -15,8 +15,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 	/// </summary>
 	public class MembershipPlusSyncChecker : MembershipPlusProcBase
 	{
-		string sn = null;
-		string so = null;
+		string targetInfo = null;
+		string sinkBaseAddress = null;
 
 		/// <summary>
 		/// The target name is kept only through TargetInfo; no check is made on it, so null or
@@ -33,14 +33,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 		/// </summary>
 		public string TargetInfo
 		{
-			get { return sn; }
-			set { sn = value; }
+			get { return targetInfo; }
+			set { targetInfo = value; }
 		}
 
 		/// <summary>
 		/// Base address last passed to Init; null until Init runs.
 		/// </summary>
-		public string SinkBaseAddress { get { return so; } set { so = value; } }
+		public string SinkBaseAddress { get { return sinkBaseAddress; } set { sinkBaseAddress = value; } }
 
 		/// <summary>
 		/// Points the checker at a remote membership data service and signs in with the given
@@ -51,14 +51,14 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 		{
 			// Stored untrimmed; only the endpoint built below drops trailing slashes.
 			SinkBaseAddress = baseAddress;
-			System.ServiceModel.BasicHttpBinding b = GetServiceBinding();
-			System.ServiceModel.EndpointAddress e = new System.ServiceModel.EndpointAddress(baseAddress.TrimEnd(new char[] { '/' }) + "/Services/DataService/MembershipPlus/MembershipPlusDatabase2.svc");
+			System.ServiceModel.BasicHttpBinding binding = GetServiceBinding();
+			System.ServiceModel.EndpointAddress address = new System.ServiceModel.EndpointAddress(baseAddress.TrimEnd(new char[] { '/' }) + "/Services/DataService/MembershipPlus/MembershipPlusDatabase2.svc");
 			// The proxy is local to this method and is not kept after sign-in; only the returned
 			// context stays on the instance.
-			var p = new MembershipPlusServiceProxy(b, e);
+			var proxy = new MembershipPlusServiceProxy(binding, address);
 			// The call context from signing in is kept in cntx; a failed sign-in leaves cntx
 			// unchanged, while SinkBaseAddress already holds the new address.
-			cntx = p.SignInService(new CallContext(), credentials);
+			cntx = proxy.SignInService(new CallContext(), credentials);
 		}
 
 		#region Announcements

@@ -11,15 +11,15 @@ namespace Galrilix.DataService.Converters {
 		/// fails to parse in the current culture, the result is 0.
 		/// </summary>
 		public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-			double val0;
-			if(!double.TryParse(values[0].ToString(), out val0))
+			double ratio;
+			if(!double.TryParse(values[0].ToString(), out ratio))
 				return 0;
 			
-			double val1;
-			if (!double.TryParse(values[1].ToString(), out val1))
+			double width;
+			if (!double.TryParse(values[1].ToString(), out width))
 				return 0;
 
-			return val0 * val1;
+			return ratio * width;
 		}
 
 		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) {
