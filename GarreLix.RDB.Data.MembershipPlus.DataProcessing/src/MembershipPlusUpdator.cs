@@ -49,8 +49,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         /// </summary>
         public void Init(string baseAddress, CallerCredentials credentials = null)
         {
-            var self = this;
-            self.SinkBaseAddress = baseAddress;
+            this.SinkBaseAddress = baseAddress;
             BasicHttpBinding binding = this. GetServiceBinding();
             EndpointAddress address = new EndpointAddress(baseAddress.TrimEnd(new[] { '/'}) + "/Services/DataService/MembershipPlus/MembershipPlusDatabase2.svc");
             MembershipPlusServiceProxy proxy = new MembershipPlusServiceProxy(binding, address);
@@ -66,10 +65,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // NullReferenceException.
             if (this.Announcement_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/AnnouncementSet2.svc");
-                self.Announcement_repo = new AnnouncementServiceProxy(binding, address);
+                this.Announcement_repo = new AnnouncementServiceProxy(binding, address);
             }
             AnnouncementServiceProxy repo = this.Announcement_repo;
             // LoadDelays runs before the lookup, so the source entity carries its delayed-load
@@ -84,12 +82,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // match is ever used.
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 // The stored Description is fetched when it was not returned with the record, so
                 // that UpdateChanges compares against the stored value.
                 if (!existing[0].IsDescriptionLoaded)
                 {
-                    existing[0].Description = self.Announcement_repo.LoadEntityDescription(self.cntx, existing[0].ID);
+                    existing[0].Description = this.Announcement_repo.LoadEntityDescription(this.cntx, existing[0].ID);
                     existing[0].IsDescriptionLoaded = true;
                 }
                 // Merges the source values into the stored record. IsEntityChanged then decides
@@ -98,7 +95,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<Announcement>> ...");
-                    ChangeOpResults<AnnouncementUpdateResult> result = self.Announcement_repo.AddOrUpdateEntities(self.cntx, new AnnouncementSet(), new Announcement[] { existing[0] });
+                    ChangeOpResults<AnnouncementUpdateResult> result = this.Announcement_repo.AddOrUpdateEntities(this.cntx, new AnnouncementSet(), new Announcement[] { existing[0] });
                 }
                 else
                 {
@@ -124,10 +121,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.Application__repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/Application_Set2.svc");
-                self.Application__repo = new Application_ServiceProxy(binding, address);
+                this.Application__repo = new Application_ServiceProxy(binding, address);
             }
             Application_ServiceProxy repo = this.Application__repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -136,12 +132,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<Application_> existing = repo.LoadEntityByNature(this.cntx, entity.Name);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<Application_>> ...");
-                    ChangeOpResults<Application_UpdateResult> result = self.Application__repo.AddOrUpdateEntities(self.cntx, new Application_Set(), new Application_[] { existing[0] });
+                    ChangeOpResults<Application_UpdateResult> result = this.Application__repo.AddOrUpdateEntities(this.cntx, new Application_Set(), new Application_[] { existing[0] });
                 }
                 else
                 {
@@ -162,10 +157,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.Communication_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/CommunicationSet2.svc");
-                self.Communication_repo = new CommunicationServiceProxy(binding, address);
+                this.Communication_repo = new CommunicationServiceProxy(binding, address);
             }
             CommunicationServiceProxy repo = this.Communication_repo;
             LoadDelays.Invoke(entity);
@@ -174,19 +168,18 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<Communication> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 // The stored Comment is loaded first, when it has not been loaded yet, so the
                 // comparison sees it.
                 if (!existing[0].IsCommentLoaded)
                 {
-                    existing[0].Comment = self.Communication_repo.LoadEntityComment(self.cntx, existing[0].ID);
+                    existing[0].Comment = this.Communication_repo.LoadEntityComment(this.cntx, existing[0].ID);
                     existing[0].IsCommentLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<Communication>> ...");
-                    ChangeOpResults<CommunicationUpdateResult> result = self.Communication_repo.AddOrUpdateEntities(self.cntx, new CommunicationSet(), new Communication[] { existing[0] });
+                    ChangeOpResults<CommunicationUpdateResult> result = this.Communication_repo.AddOrUpdateEntities(this.cntx, new CommunicationSet(), new Communication[] { existing[0] });
                 }
                 else
                 {
@@ -207,10 +200,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.CommunicationType_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/CommunicationTypeSet2.svc");
-                self.CommunicationType_repo = new CommunicationTypeServiceProxy(binding, address);
+                this.CommunicationType_repo = new CommunicationTypeServiceProxy(binding, address);
             }
             CommunicationTypeServiceProxy repo = this.CommunicationType_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -218,12 +210,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<CommunicationType> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<CommunicationType>> ...");
-                    ChangeOpResults<CommunicationTypeUpdateResult> result = self.CommunicationType_repo.AddOrUpdateEntities(self.cntx, new CommunicationTypeSet(), new CommunicationType[] { existing[0] });
+                    ChangeOpResults<CommunicationTypeUpdateResult> result = this.CommunicationType_repo.AddOrUpdateEntities(this.cntx, new CommunicationTypeSet(), new CommunicationType[] { existing[0] });
                 }
                 else
                 {
@@ -244,10 +235,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.EventCalendar_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/EventCalendarSet2.svc");
-                self.EventCalendar_repo = new EventCalendarServiceProxy(binding, address);
+                this.EventCalendar_repo = new EventCalendarServiceProxy(binding, address);
             }
             EventCalendarServiceProxy repo = this.EventCalendar_repo;
             LoadDelays.Invoke(entity);
@@ -256,17 +246,16 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<EventCalendar> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 if (!existing[0].IsDescriptionLoaded)
                 {
-                    existing[0].Description = self.EventCalendar_repo.LoadEntityDescription(self.cntx, existing[0].ID);
+                    existing[0].Description = this.EventCalendar_repo.LoadEntityDescription(this.cntx, existing[0].ID);
                     existing[0].IsDescriptionLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<EventCalendar>> ...");
-                    ChangeOpResults<EventCalendarUpdateResult> result = self.EventCalendar_repo.AddOrUpdateEntities(self.cntx, new EventCalendarSet(), new EventCalendar[] { existing[0] });
+                    ChangeOpResults<EventCalendarUpdateResult> result = this.EventCalendar_repo.AddOrUpdateEntities(this.cntx, new EventCalendarSet(), new EventCalendar[] { existing[0] });
                 }
                 else
                 {
@@ -287,10 +276,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.EventCalendarShareCircle_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/EventCalendarShareCircleSet2.svc");
-                self.EventCalendarShareCircle_repo = new EventCalendarShareCircleServiceProxy(binding, address);
+                this.EventCalendarShareCircle_repo = new EventCalendarShareCircleServiceProxy(binding, address);
             }
             EventCalendarShareCircleServiceProxy repo = this.EventCalendarShareCircle_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -298,12 +286,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<EventCalendarShareCircle> existing = repo.LoadEntityByNature(this.cntx, entity.AssocTypeID, entity.EventID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<EventCalendarShareCircle>> ...");
-                    ChangeOpResults<EventCalendarShareCircleUpdateResult> result = self.EventCalendarShareCircle_repo.AddOrUpdateEntities(self.cntx, new EventCalendarShareCircleSet(), new EventCalendarShareCircle[] { existing[0] });
+                    ChangeOpResults<EventCalendarShareCircleUpdateResult> result = this.EventCalendarShareCircle_repo.AddOrUpdateEntities(this.cntx, new EventCalendarShareCircleSet(), new EventCalendarShareCircle[] { existing[0] });
                 }
                 else
                 {
@@ -324,10 +311,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.EventType_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/EventTypeSet2.svc");
-                self.EventType_repo = new EventTypeServiceProxy(binding, address);
+                this.EventType_repo = new EventTypeServiceProxy(binding, address);
             }
             EventTypeServiceProxy repo = this.EventType_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -335,12 +321,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<EventType> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<EventType>> ...");
-                    ChangeOpResults<EventTypeUpdateResult> result = self.EventType_repo.AddOrUpdateEntities(self.cntx, new EventTypeSet(), new EventType[] { existing[0] });
+                    ChangeOpResults<EventTypeUpdateResult> result = this.EventType_repo.AddOrUpdateEntities(this.cntx, new EventTypeSet(), new EventType[] { existing[0] });
                 }
                 else
                 {
@@ -361,10 +346,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.MemberCallback_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/MemberCallbackSet2.svc");
-                self.MemberCallback_repo = new MemberCallbackServiceProxy(binding, address);
+                this.MemberCallback_repo = new MemberCallbackServiceProxy(binding, address);
             }
             MemberCallbackServiceProxy repo = this.MemberCallback_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -373,12 +357,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<MemberCallback> existing = repo.LoadEntityByNature(this.cntx, entity.ChannelID, entity.HubID, entity.ApplicationID, entity.UserID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<MemberCallback>> ...");
-                    ChangeOpResults<MemberCallbackUpdateResult> result = self.MemberCallback_repo.AddOrUpdateEntities(self.cntx, new MemberCallbackSet(), new MemberCallback[] { existing[0] });
+                    ChangeOpResults<MemberCallbackUpdateResult> result = this.MemberCallback_repo.AddOrUpdateEntities(this.cntx, new MemberCallbackSet(), new MemberCallback[] { existing[0] });
                 }
                 else
                 {
@@ -399,10 +382,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.MemberNotification_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/MemberNotificationSet2.svc");
-                self.MemberNotification_repo = new MemberNotificationServiceProxy(binding, address);
+                this.MemberNotification_repo = new MemberNotificationServiceProxy(binding, address);
             }
             MemberNotificationServiceProxy repo = this.MemberNotification_repo;
             LoadDelays.Invoke(entity);
@@ -411,24 +393,23 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<MemberNotification> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 // Both deferred fields, NoticeMsg and NoticeData, are filled before comparing.
                 // Each one is loaded only when it is not yet loaded.
                 if (!existing[0].IsNoticeMsgLoaded)
                 {
-                    existing[0].NoticeMsg = self.MemberNotification_repo.LoadEntityNoticeMsg(self.cntx, existing[0].ID);
+                    existing[0].NoticeMsg = this.MemberNotification_repo.LoadEntityNoticeMsg(this.cntx, existing[0].ID);
                     existing[0].IsNoticeMsgLoaded = true;
                 }
                 if (!existing[0].IsNoticeDataLoaded)
                 {
-                    existing[0].NoticeData = self.MemberNotification_repo.LoadEntityNoticeData(self.cntx, existing[0].ID);
+                    existing[0].NoticeData = this.MemberNotification_repo.LoadEntityNoticeData(this.cntx, existing[0].ID);
                     existing[0].IsNoticeDataLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<MemberNotification>> ...");
-                    ChangeOpResults<MemberNotificationUpdateResult> result = self.MemberNotification_repo.AddOrUpdateEntities(self.cntx, new MemberNotificationSet(), new MemberNotification[] { existing[0] });
+                    ChangeOpResults<MemberNotificationUpdateResult> result = this.MemberNotification_repo.AddOrUpdateEntities(this.cntx, new MemberNotificationSet(), new MemberNotification[] { existing[0] });
                 }
                 else
                 {
@@ -449,10 +430,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.MemberNotificationType_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/MemberNotificationTypeSet2.svc");
-                self.MemberNotificationType_repo = new MemberNotificationTypeServiceProxy(binding, address);
+                this.MemberNotificationType_repo = new MemberNotificationTypeServiceProxy(binding, address);
             }
             MemberNotificationTypeServiceProxy repo = this.MemberNotificationType_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -460,12 +440,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<MemberNotificationType> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<MemberNotificationType>> ...");
-                    ChangeOpResults<MemberNotificationTypeUpdateResult> result = self.MemberNotificationType_repo.AddOrUpdateEntities(self.cntx, new MemberNotificationTypeSet(), new MemberNotificationType[] { existing[0] });
+                    ChangeOpResults<MemberNotificationTypeUpdateResult> result = this.MemberNotificationType_repo.AddOrUpdateEntities(this.cntx, new MemberNotificationTypeSet(), new MemberNotificationType[] { existing[0] });
                 }
                 else
                 {
@@ -486,10 +465,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.NotificationTaskSchedule_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/NotificationTaskScheduleSet2.svc");
-                self.NotificationTaskSchedule_repo = new NotificationTaskScheduleServiceProxy(binding, address);
+                this.NotificationTaskSchedule_repo = new NotificationTaskScheduleServiceProxy(binding, address);
             }
             NotificationTaskScheduleServiceProxy repo = this.NotificationTaskSchedule_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -517,10 +495,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.Role_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/RoleSet2.svc");
-                self.Role_repo = new RoleServiceProxy(binding, address);
+                this.Role_repo = new RoleServiceProxy(binding, address);
             }
             RoleServiceProxy repo = this.Role_repo;
             LoadDelays.Invoke(entity);
@@ -532,22 +509,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<Role> existing = repo.LoadEntityByNature(this.cntx, entity.RoleName, entity.ApplicationID, entity.ParentID != null ? this.Role_IDMap[((int)entity.ParentID)] : default(int?));
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 // The source-to-target id pair is recorded before the change check, so even an
                 // unchanged role that returns early is mapped for later dependents. Dictionary.Add
                 // throws ArgumentException if the same source role id is processed twice on one
                 // instance.
-                self.Role_IDMap.Add(entity.ID, existing[0].ID);
+                this.Role_IDMap.Add(entity.ID, existing[0].ID);
                 if (!existing[0].IsDescriptionLoaded)
                 {
-                    existing[0].Description = self.Role_repo.LoadEntityDescription(self.cntx, existing[0].ID);
+                    existing[0].Description = this.Role_repo.LoadEntityDescription(this.cntx, existing[0].ID);
                     existing[0].IsDescriptionLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<Role>> ...");
-                    ChangeOpResults<RoleUpdateResult> result = self.Role_repo.AddOrUpdateEntities(self.cntx, new RoleSet(), new Role[] { existing[0] });
+                    ChangeOpResults<RoleUpdateResult> result = this.Role_repo.AddOrUpdateEntities(this.cntx, new RoleSet(), new Role[] { existing[0] });
                 }
                 else
                 {
@@ -576,10 +552,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.ShortMessageAttachment_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/ShortMessageAttachmentSet2.svc");
-                self.ShortMessageAttachment_repo = new ShortMessageAttachmentServiceProxy(binding, address);
+                this.ShortMessageAttachment_repo = new ShortMessageAttachmentServiceProxy(binding, address);
             }
             ShortMessageAttachmentServiceProxy repo = this.ShortMessageAttachment_repo;
             LoadDelays.Invoke(entity);
@@ -588,19 +563,18 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<ShortMessageAttachment> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 // The deferred MsgData is fetched before UpdateChanges so it takes part in the
                 // comparison.
                 if (!existing[0].IsMsgDataLoaded)
                 {
-                    existing[0].MsgData = self.ShortMessageAttachment_repo.LoadEntityMsgData(self.cntx, existing[0].ID);
+                    existing[0].MsgData = this.ShortMessageAttachment_repo.LoadEntityMsgData(this.cntx, existing[0].ID);
                     existing[0].IsMsgDataLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<ShortMessageAttachment>> ...");
-                    ChangeOpResults<ShortMessageAttachmentUpdateResult> result = self.ShortMessageAttachment_repo.AddOrUpdateEntities(self.cntx, new ShortMessageAttachmentSet(), new ShortMessageAttachment[] { existing[0] });
+                    ChangeOpResults<ShortMessageAttachmentUpdateResult> result = this.ShortMessageAttachment_repo.AddOrUpdateEntities(this.cntx, new ShortMessageAttachmentSet(), new ShortMessageAttachment[] { existing[0] });
                 }
                 else
                 {
@@ -621,10 +595,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.ShortMessageAudience_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/ShortMessageAudienceSet2.svc");
-                self.ShortMessageAudience_repo = new ShortMessageAudienceServiceProxy(binding, address);
+                this.ShortMessageAudience_repo = new ShortMessageAudienceServiceProxy(binding, address);
             }
             ShortMessageAudienceServiceProxy repo = this.ShortMessageAudience_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -632,12 +605,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<ShortMessageAudience> existing = repo.LoadEntityByNature(this.cntx, entity.MsgID, entity.UserID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<ShortMessageAudience>> ...");
-                    ChangeOpResults<ShortMessageAudienceUpdateResult> result = self.ShortMessageAudience_repo.AddOrUpdateEntities(self.cntx, new ShortMessageAudienceSet(), new ShortMessageAudience[] { existing[0] });
+                    ChangeOpResults<ShortMessageAudienceUpdateResult> result = this.ShortMessageAudience_repo.AddOrUpdateEntities(this.cntx, new ShortMessageAudienceSet(), new ShortMessageAudience[] { existing[0] });
                 }
                 else
                 {
@@ -659,10 +631,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.ShortMessage_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/ShortMessageSet2.svc");
-                self.ShortMessage_repo = new ShortMessageServiceProxy(binding, address);
+                this.ShortMessage_repo = new ShortMessageServiceProxy(binding, address);
             }
             ShortMessageServiceProxy repo = this.ShortMessage_repo;
             LoadDelays.Invoke(entity);
@@ -671,17 +642,16 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<ShortMessage> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 if (!existing[0].IsMsgDataLoaded)
                 {
-                    existing[0].MsgData = self.ShortMessage_repo.LoadEntityMsgData(self.cntx, existing[0].ID);
+                    existing[0].MsgData = this.ShortMessage_repo.LoadEntityMsgData(this.cntx, existing[0].ID);
                     existing[0].IsMsgDataLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<ShortMessage>> ...");
-                    ChangeOpResults<ShortMessageUpdateResult> result = self.ShortMessage_repo.AddOrUpdateEntities(self.cntx, new ShortMessageSet(), new ShortMessage[] { existing[0] });
+                    ChangeOpResults<ShortMessageUpdateResult> result = this.ShortMessage_repo.AddOrUpdateEntities(this.cntx, new ShortMessageSet(), new ShortMessage[] { existing[0] });
                 }
                 else
                 {
@@ -702,10 +672,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.ShortMessageType_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/ShortMessageTypeSet2.svc");
-                self.ShortMessageType_repo = new ShortMessageTypeServiceProxy(binding, address);
+                this.ShortMessageType_repo = new ShortMessageTypeServiceProxy(binding, address);
             }
             ShortMessageTypeServiceProxy repo = this.ShortMessageType_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -713,12 +682,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<ShortMessageType> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<ShortMessageType>> ...");
-                    ChangeOpResults<ShortMessageTypeUpdateResult> result = self.ShortMessageType_repo.AddOrUpdateEntities(self.cntx, new ShortMessageTypeSet(), new ShortMessageType[] { existing[0] });
+                    ChangeOpResults<ShortMessageTypeUpdateResult> result = this.ShortMessageType_repo.AddOrUpdateEntities(this.cntx, new ShortMessageTypeSet(), new ShortMessageType[] { existing[0] });
                 }
                 else
                 {
@@ -739,10 +707,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.SignalRHostState_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/SignalRHostStateSet2.svc");
-                self.SignalRHostState_repo = new SignalRHostStateServiceProxy(binding, address);
+                this.SignalRHostState_repo = new SignalRHostStateServiceProxy(binding, address);
             }
             SignalRHostStateServiceProxy repo = this.SignalRHostState_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -750,12 +717,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<SignalRHostState> existing = repo.LoadEntityByNature(this.cntx, entity.HostName, entity.ApplicationID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<SignalRHostState>> ...");
-                    ChangeOpResults<SignalRHostStateUpdateResult> result = self.SignalRHostState_repo.AddOrUpdateEntities(self.cntx, new SignalRHostStateSet(), new SignalRHostState[] { existing[0] });
+                    ChangeOpResults<SignalRHostStateUpdateResult> result = this.SignalRHostState_repo.AddOrUpdateEntities(this.cntx, new SignalRHostStateSet(), new SignalRHostState[] { existing[0] });
                 }
                 else
                 {
@@ -776,10 +742,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.SignalRMessage_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/SignalRMessageSet2.svc");
-                self.SignalRMessage_repo = new SignalRMessageServiceProxy(binding, address);
+                this.SignalRMessage_repo = new SignalRMessageServiceProxy(binding, address);
             }
             SignalRMessageServiceProxy repo = this.SignalRMessage_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -802,10 +767,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserAppMember_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserAppMemberSet2.svc");
-                self.UserAppMember_repo = new UserAppMemberServiceProxy(binding, address);
+                this.UserAppMember_repo = new UserAppMemberServiceProxy(binding, address);
             }
             UserAppMemberServiceProxy repo = this.UserAppMember_repo;
             LoadDelays.Invoke(entity);
@@ -815,22 +779,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<UserAppMember> existing = repo.LoadEntityByNature(this.cntx, entity.ApplicationID, entity.UserID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 if (!existing[0].IsCommentLoaded)
                 {
-                    existing[0].Comment = self.UserAppMember_repo.LoadEntityComment(self.cntx, existing[0].ApplicationID, existing[0].UserID);
+                    existing[0].Comment = this.UserAppMember_repo.LoadEntityComment(this.cntx, existing[0].ApplicationID, existing[0].UserID);
                     existing[0].IsCommentLoaded = true;
                 }
                 if (!existing[0].IsIconImgLoaded)
                 {
-                    existing[0].IconImg = self.UserAppMember_repo.LoadEntityIconImg(self.cntx, existing[0].ApplicationID, existing[0].UserID);
+                    existing[0].IconImg = this.UserAppMember_repo.LoadEntityIconImg(this.cntx, existing[0].ApplicationID, existing[0].UserID);
                     existing[0].IsIconImgLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<UserAppMember>> ...");
-                    ChangeOpResults<UserAppMemberUpdateResult> result = self.UserAppMember_repo.AddOrUpdateEntities(self.cntx, new UserAppMemberSet(), new UserAppMember[] { existing[0] });
+                    ChangeOpResults<UserAppMemberUpdateResult> result = this.UserAppMember_repo.AddOrUpdateEntities(this.cntx, new UserAppMemberSet(), new UserAppMember[] { existing[0] });
                 }
                 else
                 {
@@ -851,10 +814,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserAssociation_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserAssociationSet2.svc");
-                self.UserAssociation_repo = new UserAssociationServiceProxy(binding, address);
+                this.UserAssociation_repo = new UserAssociationServiceProxy(binding, address);
             }
             UserAssociationServiceProxy repo = this.UserAssociation_repo;
             LoadDelays.Invoke(entity);
@@ -864,19 +826,18 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<UserAssociation> existing = repo.LoadEntityByNature(this.cntx, entity.FromUserID, entity.ToUserID, entity.TypeID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 if (!existing[0].IsAssocMemoLoaded)
                 {
                     // AssocMemo is fetched with the full three-part key, in the same order as the
                     // lookup.
-                    existing[0].AssocMemo = self.UserAssociation_repo.LoadEntityAssocMemo(self.cntx, existing[0].FromUserID, existing[0].ToUserID, existing[0].TypeID);
+                    existing[0].AssocMemo = this.UserAssociation_repo.LoadEntityAssocMemo(this.cntx, existing[0].FromUserID, existing[0].ToUserID, existing[0].TypeID);
                     existing[0].IsAssocMemoLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<UserAssociation>> ...");
-                    ChangeOpResults<UserAssociationUpdateResult> result = self.UserAssociation_repo.AddOrUpdateEntities(self.cntx, new UserAssociationSet(), new UserAssociation[] { existing[0] });
+                    ChangeOpResults<UserAssociationUpdateResult> result = this.UserAssociation_repo.AddOrUpdateEntities(this.cntx, new UserAssociationSet(), new UserAssociation[] { existing[0] });
                 }
                 else
                 {
@@ -897,10 +858,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserAssociationType_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserAssociationTypeSet2.svc");
-                self.UserAssociationType_repo = new UserAssociationTypeServiceProxy(binding, address);
+                this.UserAssociationType_repo = new UserAssociationTypeServiceProxy(binding, address);
             }
             UserAssociationTypeServiceProxy repo = this.UserAssociationType_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -922,10 +882,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserAssocInvitation_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserAssocInvitationSet2.svc");
-                self.UserAssocInvitation_repo = new UserAssocInvitationServiceProxy(binding, address);
+                this.UserAssocInvitation_repo = new UserAssocInvitationServiceProxy(binding, address);
             }
             UserAssocInvitationServiceProxy repo = this.UserAssocInvitation_repo;
             LoadDelays.Invoke(entity);
@@ -935,17 +894,16 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<UserAssocInvitation> existing = repo.LoadEntityByNature(this.cntx, entity.FromUserID, entity.ToUserID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 if (!existing[0].IsInvitationMessageLoaded)
                 {
-                    existing[0].InvitationMessage = self.UserAssocInvitation_repo.LoadEntityInvitationMessage(self.cntx, existing[0].FromUserID, existing[0].ToUserID);
+                    existing[0].InvitationMessage = this.UserAssocInvitation_repo.LoadEntityInvitationMessage(this.cntx, existing[0].FromUserID, existing[0].ToUserID);
                     existing[0].IsInvitationMessageLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<UserAssocInvitation>> ...");
-                    ChangeOpResults<UserAssocInvitationUpdateResult> result = self.UserAssocInvitation_repo.AddOrUpdateEntities(self.cntx, new UserAssocInvitationSet(), new UserAssocInvitation[] { existing[0] });
+                    ChangeOpResults<UserAssocInvitationUpdateResult> result = this.UserAssocInvitation_repo.AddOrUpdateEntities(this.cntx, new UserAssocInvitationSet(), new UserAssocInvitation[] { existing[0] });
                 }
                 else
                 {
@@ -966,10 +924,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserDetail_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserDetailSet2.svc");
-                self.UserDetail_repo = new UserDetailServiceProxy(binding, address);
+                this.UserDetail_repo = new UserDetailServiceProxy(binding, address);
             }
             UserDetailServiceProxy repo = this.UserDetail_repo;
             LoadDelays.Invoke(entity);
@@ -979,22 +936,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<UserDetail> existing = repo.LoadEntityByNature(this.cntx, entity.ApplicationID, entity.UserID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 if (!existing[0].IsDescriptionLoaded)
                 {
-                    existing[0].Description = self.UserDetail_repo.LoadEntityDescription(self.cntx, existing[0].ID);
+                    existing[0].Description = this.UserDetail_repo.LoadEntityDescription(this.cntx, existing[0].ID);
                     existing[0].IsDescriptionLoaded = true;
                 }
                 if (!existing[0].IsPhotoLoaded)
                 {
-                    existing[0].Photo = self.UserDetail_repo.LoadEntityPhoto(self.cntx, existing[0].ID);
+                    existing[0].Photo = this.UserDetail_repo.LoadEntityPhoto(this.cntx, existing[0].ID);
                     existing[0].IsPhotoLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<UserDetail>> ...");
-                    ChangeOpResults<UserDetailUpdateResult> result = self.UserDetail_repo.AddOrUpdateEntities(self.cntx, new UserDetailSet(), new UserDetail[] { existing[0] });
+                    ChangeOpResults<UserDetailUpdateResult> result = this.UserDetail_repo.AddOrUpdateEntities(this.cntx, new UserDetailSet(), new UserDetail[] { existing[0] });
                 }
                 else
                 {
@@ -1015,10 +971,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserGroupAdminRole_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserGroupAdminRoleSet2.svc");
-                self.UserGroupAdminRole_repo = new UserGroupAdminRoleServiceProxy(binding, address);
+                this.UserGroupAdminRole_repo = new UserGroupAdminRoleServiceProxy(binding, address);
             }
             UserGroupAdminRoleServiceProxy repo = this.UserGroupAdminRole_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -1027,12 +982,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<UserGroupAdminRole> existing = repo.LoadEntityByNature(this.cntx, entity.GroupID, this.Role_IDMap[entity.RoleID]);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<UserGroupAdminRole>> ...");
-                    ChangeOpResults<UserGroupAdminRoleUpdateResult> result = self.UserGroupAdminRole_repo.AddOrUpdateEntities(self.cntx, new UserGroupAdminRoleSet(), new UserGroupAdminRole[] { existing[0] });
+                    ChangeOpResults<UserGroupAdminRoleUpdateResult> result = this.UserGroupAdminRole_repo.AddOrUpdateEntities(this.cntx, new UserGroupAdminRoleSet(), new UserGroupAdminRole[] { existing[0] });
                 }
                 else
                 {
@@ -1056,10 +1010,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserGroupMember_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserGroupMemberSet2.svc");
-                self.UserGroupMember_repo = new UserGroupMemberServiceProxy(binding, address);
+                this.UserGroupMember_repo = new UserGroupMemberServiceProxy(binding, address);
             }
             UserGroupMemberServiceProxy repo = this.UserGroupMember_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -1068,12 +1021,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<UserGroupMember> existing = repo.LoadEntityByNature(this.cntx, entity.UserGroupID, entity.UserID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<UserGroupMember>> ...");
-                    ChangeOpResults<UserGroupMemberUpdateResult> result = self.UserGroupMember_repo.AddOrUpdateEntities(self.cntx, new UserGroupMemberSet(), new UserGroupMember[] { existing[0] });
+                    ChangeOpResults<UserGroupMemberUpdateResult> result = this.UserGroupMember_repo.AddOrUpdateEntities(this.cntx, new UserGroupMemberSet(), new UserGroupMember[] { existing[0] });
                 }
                 else
                 {
@@ -1094,10 +1046,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserGroup_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserGroupSet2.svc");
-                self.UserGroup_repo = new UserGroupServiceProxy(binding, address);
+                this.UserGroup_repo = new UserGroupServiceProxy(binding, address);
             }
             UserGroupServiceProxy repo = this.UserGroup_repo;
             LoadDelays.Invoke(entity);
@@ -1106,18 +1057,17 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<UserGroup> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 // GroupDescription is loaded, if needed, before the comparison.
                 if (!existing[0].IsGroupDescriptionLoaded)
                 {
-                    existing[0].GroupDescription = self.UserGroup_repo.LoadEntityGroupDescription(self.cntx, existing[0].ID);
+                    existing[0].GroupDescription = this.UserGroup_repo.LoadEntityGroupDescription(this.cntx, existing[0].ID);
                     existing[0].IsGroupDescriptionLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<UserGroup>> ...");
-                    ChangeOpResults<UserGroupUpdateResult> result = self.UserGroup_repo.AddOrUpdateEntities(self.cntx, new UserGroupSet(), new UserGroup[] { existing[0] });
+                    ChangeOpResults<UserGroupUpdateResult> result = this.UserGroup_repo.AddOrUpdateEntities(this.cntx, new UserGroupSet(), new UserGroup[] { existing[0] });
                 }
                 else
                 {
@@ -1138,10 +1088,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserGroupType_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserGroupTypeSet2.svc");
-                self.UserGroupType_repo = new UserGroupTypeServiceProxy(binding, address);
+                this.UserGroupType_repo = new UserGroupTypeServiceProxy(binding, address);
             }
             UserGroupTypeServiceProxy repo = this.UserGroupType_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -1149,12 +1098,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<UserGroupType> existing = repo.LoadEntityByNature(this.cntx, entity.ID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<UserGroupType>> ...");
-                    ChangeOpResults<UserGroupTypeUpdateResult> result = self.UserGroupType_repo.AddOrUpdateEntities(self.cntx, new UserGroupTypeSet(), new UserGroupType[] { existing[0] });
+                    ChangeOpResults<UserGroupTypeUpdateResult> result = this.UserGroupType_repo.AddOrUpdateEntities(this.cntx, new UserGroupTypeSet(), new UserGroupType[] { existing[0] });
                 }
                 else
                 {
@@ -1175,10 +1123,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserProfile_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserProfileSet2.svc");
-                self.UserProfile_repo = new UserProfileServiceProxy(binding, address);
+                this.UserProfile_repo = new UserProfileServiceProxy(binding, address);
             }
             UserProfileServiceProxy repo = this.UserProfile_repo;
             LoadDelays.Invoke(entity);
@@ -1189,22 +1136,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<UserProfile> existing = repo.LoadEntityByNature(this.cntx, entity.PropName, entity.ApplicationID, entity.UserID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 if (!existing[0].IsBinaryValueLoaded)
                 {
-                    existing[0].BinaryValue = self.UserProfile_repo.LoadEntityBinaryValue(self.cntx, existing[0].ID);
+                    existing[0].BinaryValue = this.UserProfile_repo.LoadEntityBinaryValue(this.cntx, existing[0].ID);
                     existing[0].IsBinaryValueLoaded = true;
                 }
                 if (!existing[0].IsStringValueLoaded)
                 {
-                    existing[0].StringValue = self.UserProfile_repo.LoadEntityStringValue(self.cntx, existing[0].ID);
+                    existing[0].StringValue = this.UserProfile_repo.LoadEntityStringValue(this.cntx, existing[0].ID);
                     existing[0].IsStringValueLoaded = true;
                 }
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<UserProfile>> ...");
-                    ChangeOpResults<UserProfileUpdateResult> result = self.UserProfile_repo.AddOrUpdateEntities(self.cntx, new UserProfileSet(), new UserProfile[] { existing[0] });
+                    ChangeOpResults<UserProfileUpdateResult> result = this.UserProfile_repo.AddOrUpdateEntities(this.cntx, new UserProfileSet(), new UserProfile[] { existing[0] });
                 }
                 else
                 {
@@ -1225,10 +1171,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UserProfileType_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserProfileTypeSet2.svc");
-                self.UserProfileType_repo = new UserProfileTypeServiceProxy(binding, address);
+                this.UserProfileType_repo = new UserProfileTypeServiceProxy(binding, address);
             }
             UserProfileTypeServiceProxy repo = this.UserProfileType_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -1251,10 +1196,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.User_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UserSet2.svc");
-                self.User_repo = new UserServiceProxy(binding, address);
+                this.User_repo = new UserServiceProxy(binding, address);
             }
             UserServiceProxy repo = this.User_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -1263,12 +1207,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<User> existing = repo.LoadEntityByNature(this.cntx, entity.Username);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<User>> ...");
-                    ChangeOpResults<UserUpdateResult> result = self.User_repo.AddOrUpdateEntities(self.cntx, new UserSet(), new User[] { existing[0] });
+                    ChangeOpResults<UserUpdateResult> result = this.User_repo.AddOrUpdateEntities(this.cntx, new UserSet(), new User[] { existing[0] });
                 }
                 else
                 {
@@ -1289,10 +1232,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UsersInRole_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UsersInRoleSet2.svc");
-                self.UsersInRole_repo = new UsersInRoleServiceProxy(binding, address);
+                this.UsersInRole_repo = new UsersInRoleServiceProxy(binding, address);
             }
             UsersInRoleServiceProxy repo = this.UsersInRole_repo;
             this.cntx.UpdateSyncTimeStamp = false;
@@ -1301,7 +1243,6 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<UsersInRole> existing = repo.LoadEntityByNature(this.cntx, this.Role_IDMap[entity.RoleID], entity.UserID);
             if (existing != null && existing.Count > 0)
             {
-                var self = this;
                 existing[0].UpdateChanges(entity);
                 if (existing[0].IsEntityChanged)
                 {
@@ -1310,7 +1251,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     // writing it.
                     existing[0].User_AdminID = entity.User_AdminID;
                     log.Info("[" + this.TargetInfo + "] Adding/updating entity of type <<UsersInRole>> ...");
-                    ChangeOpResults<UsersInRoleUpdateResult> result = self.UsersInRole_repo.AddOrUpdateEntities(self.cntx, new UsersInRoleSet(), new UsersInRole[] { existing[0] });
+                    ChangeOpResults<UsersInRoleUpdateResult> result = this.UsersInRole_repo.AddOrUpdateEntities(this.cntx, new UsersInRoleSet(), new UsersInRole[] { existing[0] });
                 }
                 else
                 {
@@ -1334,10 +1275,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
             if (this.UsersRoleHistory_repo == null)
             {
-                var self = this;
                 BasicHttpBinding binding = this. GetServiceBinding();
                 EndpointAddress address = new EndpointAddress(this.SinkBaseAddress.TrimEnd(new[] { '/' }) + "/Services/DataService/MembershipPlus/UsersRoleHistorySet2.svc");
-                self.UsersRoleHistory_repo = new UsersRoleHistoryServiceProxy(binding, address);
+                this.UsersRoleHistory_repo = new UsersRoleHistoryServiceProxy(binding, address);
             }
             UsersRoleHistoryServiceProxy repo = this.UsersRoleHistory_repo;
             this.cntx.UpdateSyncTimeStamp = false;
