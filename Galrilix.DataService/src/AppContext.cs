@@ -26,9 +26,7 @@ namespace Galrilix.DataService {
 		public static string AppDataPath {
 			get {
 				if (appdatapath == null) {
-					string envappdata = "APPDATA";
-
-					appdatapath = Environment.GetEnvironmentVariable(envappdata).TrimEnd('\\');
+					appdatapath = Environment.GetEnvironmentVariable("APPDATA").TrimEnd('\\');
 					appdatapath += @"\Galrilix\MembershipPlusDataSync";
 					
 					if (!Directory.Exists(appdatapath))
@@ -155,8 +153,7 @@ namespace Galrilix.DataService {
 				.Where(d => d != "Unknown").ToArray();
 
 			foreach (string name in setnames) {
-				var ess = new EntitySetProgress() { SetName = name };
-				tab.SetProgresses.Add(ess);
+				tab.SetProgresses.Add(new EntitySetProgress() { SetName = name });
 			}
 		}
 

@@ -339,9 +339,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 				var temp = Channel.LoadEntityByNature(cntx, _ID);
 				// ToList forces the marking before returning, so every item is flagged by the time
 				// the caller gets the list. A null reply stays null instead of throwing in Select.
-				var result = temp == null ? null :
+				return temp == null ? null :
 					temp.Select(d => { d.StartAutoUpdating = true ; return d;} ).ToList();
-				return result;
 			}
 			catch (System.Exception ex)
 			{
@@ -766,9 +765,8 @@ namespace GarreLix.RDB.Data.MembershipPlus
 			{
 				var temp = Channel.LoadEntityByNature(cntx, _FromUserID, _ToUserID);
 				// ToList makes the marking eager, and a null reply is kept as null.
-				var result = temp == null ? null :
+				return temp == null ? null :
 					temp.Select(d => { d.StartAutoUpdating = true ; return d;} ).ToList();
-				return result;
 			}
 			catch (System.Exception ex)
 			{

@@ -434,7 +434,7 @@ namespace Galrilix.DataService.ViewModels
             }
         }
 
-        private TimeSpan _approximateTime = TimeSpan.FromSeconds(0.0);
+        private TimeSpan _approximateTime = TimeSpan.Zero;
         public TimeSpan ApproximateTime {
             get { return _approximateTime; }
             set { 
