@@ -12,7 +12,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Diagnostics;
-using AppLogger = log4net.ILog;
+using log4net;
 using LogManager = log4net.LogManager;
 using Lucene.Net;
 
@@ -33,7 +33,7 @@ internal class UserGroupTypeRunner : IDataSetRunner
 		set { _dataEntityBlockSize = value; }
 	}
 
-    private static AppLogger log = LogManager.GetLogger(typeof(UserGroupTypeRunner)) ;
+    private static ILog log = LogManager.GetLogger(typeof(UserGroupTypeRunner)) ;
     private long _totalEntities = 0;
     public  long TotalEntities { 
 		get { return _totalEntities; }
