@@ -239,8 +239,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     // Every processed type is checked for linked communications; only types with
                     // at least one get their ID passed to the communication pass, so that pass
                     // depends on this loop finishing.
-                    var refTag = repo.MaterializeCommunications(cntx, item);
-                    if (CommunicationEnum.GetEntityCount(refTag) > 0) CommunicationEnum.CommunicationTypeRefKeyAvailable(item.ID);
+                    var communications = repo.MaterializeCommunications(cntx, item);
+                    if (CommunicationEnum.GetEntityCount(communications) > 0) CommunicationEnum.CommunicationTypeRefKeyAvailable(item.ID);
                 }
 
                 OpContext.OnEnumStateChanged(new EnumProgressStateEvent() { SetType = GarreLix.RDB.Data.MembershipPlus.EntitySetType.CommunicationType, ProcState = EntitySetProcState.Idle, TotalItems = TotalEntities });

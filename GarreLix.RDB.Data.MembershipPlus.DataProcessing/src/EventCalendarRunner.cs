@@ -485,21 +485,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             // When the existing combinations are known, only keys that appear in at least one of
             // them are kept, which makes the nested loops smaller.
-            var _IdtypaBS = (CurrAvailableCcs == null) ? this.EventTypeRefKeys.ToArray() : this.EventTypeRefKeys.Where(d => CurrAvailableCcs.Where(x => x.EventTypeIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _abBS = (CurrAvailableCcs == null) ? this.UserGroupRefKeys.ToArray() : this.UserGroupRefKeys.Where(d => CurrAvailableCcs.Where(x => x.GroupIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _IdrabwBS = (CurrAvailableCcs == null) ? this.User_UserIDKeys.ToArray() : this.User_UserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.UserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _tsBS = (CurrAvailableCcs == null) ? this.User_CreatedUserIDKeys.ToArray() : this.User_CreatedUserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.CreatedUserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var eventTypeKeys = (CurrAvailableCcs == null) ? this.EventTypeRefKeys.ToArray() : this.EventTypeRefKeys.Where(d => CurrAvailableCcs.Where(x => x.EventTypeIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var userGroupKeys = (CurrAvailableCcs == null) ? this.UserGroupRefKeys.ToArray() : this.UserGroupRefKeys.Where(d => CurrAvailableCcs.Where(x => x.GroupIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var userIdKeys = (CurrAvailableCcs == null) ? this.User_UserIDKeys.ToArray() : this.User_UserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.UserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var createdUserIdKeys = (CurrAvailableCcs == null) ? this.User_CreatedUserIDKeys.ToArray() : this.User_CreatedUserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.CreatedUserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
 
-            foreach (var ABS in _IdtypaBS)
+            foreach (var eventTypeKey in eventTypeKeys)
             {
-            foreach (var BBS in _abBS)
+            foreach (var userGroupKey in userGroupKeys)
             {
-            foreach (var CBS in _IdrabwBS)
+            foreach (var userIdKey in userIdKeys)
             {
-            foreach (var DBS in _tsBS)
+            foreach (var createdUserIdKey in createdUserIdKeys)
             {
               
-                    var key = new EventCalendarSetConstraints() { ApplicationIDWrap = Application_RefKey, CreatedUserIDWrap = DBS, EventTypeIDWrap = ABS, GroupIDWrap = BBS, UserIDWrap = CBS};
+                    var key = new EventCalendarSetConstraints() { ApplicationIDWrap = Application_RefKey, CreatedUserIDWrap = createdUserIdKey, EventTypeIDWrap = eventTypeKey, GroupIDWrap = userGroupKey, UserIDWrap = userIdKey};
                     
                     // Without a known list, combinations are sent to the service in batches of
                     // FKSetBlockSize to find which of them match records.
@@ -556,21 +556,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             EventCalendarSetConstraints vcache;
 
-            var _ardwBS = (CurrAvailableCcs == null) ? this.Application_RefKeys.ToArray() : this.Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _abBS = (CurrAvailableCcs == null) ? this.UserGroupRefKeys.ToArray() : this.UserGroupRefKeys.Where(d => CurrAvailableCcs.Where(x => x.GroupIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _IdrabwBS = (CurrAvailableCcs == null) ? this.User_UserIDKeys.ToArray() : this.User_UserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.UserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _tsBS = (CurrAvailableCcs == null) ? this.User_CreatedUserIDKeys.ToArray() : this.User_CreatedUserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.CreatedUserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var applicationKeys = (CurrAvailableCcs == null) ? this.Application_RefKeys.ToArray() : this.Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var userGroupKeys = (CurrAvailableCcs == null) ? this.UserGroupRefKeys.ToArray() : this.UserGroupRefKeys.Where(d => CurrAvailableCcs.Where(x => x.GroupIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var userIdKeys = (CurrAvailableCcs == null) ? this.User_UserIDKeys.ToArray() : this.User_UserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.UserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var createdUserIdKeys = (CurrAvailableCcs == null) ? this.User_CreatedUserIDKeys.ToArray() : this.User_CreatedUserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.CreatedUserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
 
-            foreach (var ARDWBS in _ardwBS)
+            foreach (var applicationKey in applicationKeys)
             {
-            foreach (var BBS in _abBS)
+            foreach (var userGroupKey in userGroupKeys)
             {
-            foreach (var CBS in _IdrabwBS)
+            foreach (var userIdKey in userIdKeys)
             {
-            foreach (var DBS in _tsBS)
+            foreach (var createdUserIdKey in createdUserIdKeys)
             {
               
-                    var key = new EventCalendarSetConstraints() { ApplicationIDWrap = ARDWBS, CreatedUserIDWrap = DBS, EventTypeIDWrap = EventTypeRefKey, GroupIDWrap = BBS, UserIDWrap = CBS};
+                    var key = new EventCalendarSetConstraints() { ApplicationIDWrap = applicationKey, CreatedUserIDWrap = createdUserIdKey, EventTypeIDWrap = EventTypeRefKey, GroupIDWrap = userGroupKey, UserIDWrap = userIdKey};
                     
                     if (acomp == null)
                     {
@@ -620,21 +620,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             EventCalendarSetConstraints vcache;
 
-            var _ardwBS = (CurrAvailableCcs == null) ? this.Application_RefKeys.ToArray() : this.Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _IdtypaBS = (CurrAvailableCcs == null) ? this.EventTypeRefKeys.ToArray() : this.EventTypeRefKeys.Where(d => CurrAvailableCcs.Where(x => x.EventTypeIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _IdrabwBS = (CurrAvailableCcs == null) ? this.User_UserIDKeys.ToArray() : this.User_UserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.UserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _tsBS = (CurrAvailableCcs == null) ? this.User_CreatedUserIDKeys.ToArray() : this.User_CreatedUserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.CreatedUserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var applicationKeys = (CurrAvailableCcs == null) ? this.Application_RefKeys.ToArray() : this.Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var eventTypeKeys = (CurrAvailableCcs == null) ? this.EventTypeRefKeys.ToArray() : this.EventTypeRefKeys.Where(d => CurrAvailableCcs.Where(x => x.EventTypeIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var userIdKeys = (CurrAvailableCcs == null) ? this.User_UserIDKeys.ToArray() : this.User_UserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.UserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var createdUserIdKeys = (CurrAvailableCcs == null) ? this.User_CreatedUserIDKeys.ToArray() : this.User_CreatedUserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.CreatedUserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
 
-            foreach (var ARDWBS in _ardwBS)
+            foreach (var applicationKey in applicationKeys)
             {
-            foreach (var ABS in _IdtypaBS)
+            foreach (var eventTypeKey in eventTypeKeys)
             {
-            foreach (var CBS in _IdrabwBS)
+            foreach (var userIdKey in userIdKeys)
             {
-            foreach (var DBS in _tsBS)
+            foreach (var createdUserIdKey in createdUserIdKeys)
             {
               
-                    var key = new EventCalendarSetConstraints() { ApplicationIDWrap = ARDWBS, CreatedUserIDWrap = DBS, EventTypeIDWrap = ABS, GroupIDWrap = UserGroupRefKey, UserIDWrap = CBS};
+                    var key = new EventCalendarSetConstraints() { ApplicationIDWrap = applicationKey, CreatedUserIDWrap = createdUserIdKey, EventTypeIDWrap = eventTypeKey, GroupIDWrap = UserGroupRefKey, UserIDWrap = userIdKey};
                     
                     if (acomp == null)
                     {
@@ -684,21 +684,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             EventCalendarSetConstraints vcache;
 
-            var _ardwBS = (CurrAvailableCcs == null) ? this.Application_RefKeys.ToArray() : this.Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _IdtypaBS = (CurrAvailableCcs == null) ? this.EventTypeRefKeys.ToArray() : this.EventTypeRefKeys.Where(d => CurrAvailableCcs.Where(x => x.EventTypeIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _abBS = (CurrAvailableCcs == null) ? this.UserGroupRefKeys.ToArray() : this.UserGroupRefKeys.Where(d => CurrAvailableCcs.Where(x => x.GroupIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _tsBS = (CurrAvailableCcs == null) ? this.User_CreatedUserIDKeys.ToArray() : this.User_CreatedUserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.CreatedUserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var applicationKeys = (CurrAvailableCcs == null) ? this.Application_RefKeys.ToArray() : this.Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var eventTypeKeys = (CurrAvailableCcs == null) ? this.EventTypeRefKeys.ToArray() : this.EventTypeRefKeys.Where(d => CurrAvailableCcs.Where(x => x.EventTypeIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var userGroupKeys = (CurrAvailableCcs == null) ? this.UserGroupRefKeys.ToArray() : this.UserGroupRefKeys.Where(d => CurrAvailableCcs.Where(x => x.GroupIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var createdUserIdKeys = (CurrAvailableCcs == null) ? this.User_CreatedUserIDKeys.ToArray() : this.User_CreatedUserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.CreatedUserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
 
-            foreach (var ARDWBS in _ardwBS)
+            foreach (var applicationKey in applicationKeys)
             {
-            foreach (var ABS in _IdtypaBS)
+            foreach (var eventTypeKey in eventTypeKeys)
             {
-            foreach (var BBS in _abBS)
+            foreach (var userGroupKey in userGroupKeys)
             {
-            foreach (var DBS in _tsBS)
+            foreach (var createdUserIdKey in createdUserIdKeys)
             {
               
-                    var key = new EventCalendarSetConstraints() { ApplicationIDWrap = ARDWBS, CreatedUserIDWrap = DBS, EventTypeIDWrap = ABS, GroupIDWrap = BBS, UserIDWrap = User_UserIDKey};
+                    var key = new EventCalendarSetConstraints() { ApplicationIDWrap = applicationKey, CreatedUserIDWrap = createdUserIdKey, EventTypeIDWrap = eventTypeKey, GroupIDWrap = userGroupKey, UserIDWrap = User_UserIDKey};
                     
                     if (acomp == null)
                     {
@@ -748,21 +748,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             EventCalendarSetConstraints vcache;
 
-            var _ardwBS = (CurrAvailableCcs == null) ? this.Application_RefKeys.ToArray() : this.Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _IdtypaBS = (CurrAvailableCcs == null) ? this.EventTypeRefKeys.ToArray() : this.EventTypeRefKeys.Where(d => CurrAvailableCcs.Where(x => x.EventTypeIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _abBS = (CurrAvailableCcs == null) ? this.UserGroupRefKeys.ToArray() : this.UserGroupRefKeys.Where(d => CurrAvailableCcs.Where(x => x.GroupIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
-            var _IdrabwBS = (CurrAvailableCcs == null) ? this.User_UserIDKeys.ToArray() : this.User_UserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.UserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var applicationKeys = (CurrAvailableCcs == null) ? this.Application_RefKeys.ToArray() : this.Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var eventTypeKeys = (CurrAvailableCcs == null) ? this.EventTypeRefKeys.ToArray() : this.EventTypeRefKeys.Where(d => CurrAvailableCcs.Where(x => x.EventTypeIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var userGroupKeys = (CurrAvailableCcs == null) ? this.UserGroupRefKeys.ToArray() : this.UserGroupRefKeys.Where(d => CurrAvailableCcs.Where(x => x.GroupIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
+            var userIdKeys = (CurrAvailableCcs == null) ? this.User_UserIDKeys.ToArray() : this.User_UserIDKeys.Where(d => CurrAvailableCcs.Where(x => x.UserIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
 
-            foreach (var ARDWBS in _ardwBS)
+            foreach (var applicationKey in applicationKeys)
             {
-            foreach (var ABS in _IdtypaBS)
+            foreach (var eventTypeKey in eventTypeKeys)
             {
-            foreach (var BBS in _abBS)
+            foreach (var userGroupKey in userGroupKeys)
             {
-            foreach (var CBS in _IdrabwBS)
+            foreach (var userIdKey in userIdKeys)
             {
               
-                    var key = new EventCalendarSetConstraints() { ApplicationIDWrap = ARDWBS, CreatedUserIDWrap = User_CreatedUserIDKey, EventTypeIDWrap = ABS, GroupIDWrap = BBS, UserIDWrap = CBS};
+                    var key = new EventCalendarSetConstraints() { ApplicationIDWrap = applicationKey, CreatedUserIDWrap = User_CreatedUserIDKey, EventTypeIDWrap = eventTypeKey, GroupIDWrap = userGroupKey, UserIDWrap = userIdKey};
                     
                     if (acomp == null)
                     {
@@ -818,11 +818,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             {
                 foreach (var ctup in counts)
                 {
-                    var ccalls = fkeyslist[ctup.FkeysIndex];
+                    var matched = fkeyslist[ctup.FkeysIndex];
                     // ItemCount must be set before the call, because HandleConstraints uses it to
                     // choose paged or single loading and to advance the load counter.
-                    ccalls.ItemCount = ctup.ItemCount;
-                    HandleConstraints(name,ccalls);
+                    matched.ItemCount = ctup.ItemCount;
+                    HandleConstraints(name,matched);
                         
                 }
             }
@@ -980,18 +980,18 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             
             // All keys null selects records that link to nothing. Records with linked keys are
             // handled later by the KeyAvailable methods.
-            var expr = new EventCalendarSetConstraints()
+            var fkeys = new EventCalendarSetConstraints()
                 {ApplicationIDWrap=new ForeignKeyData<string>() { KeyValue = null}
 ,CreatedUserIDWrap=new ForeignKeyData<string>() { KeyValue = null}
 ,EventTypeIDWrap=new ForeignKeyData<int?>() { KeyValue = null}
 ,GroupIDWrap=new ForeignKeyData<string>() { KeyValue = null}
 ,UserIDWrap=new ForeignKeyData<string>() { KeyValue = null}
 };
-            var expr2 = getBaseQueryExpr();
+            var expr = getBaseQueryExpr();
             if( CurrFilter != null && CurrFilter.Count > 0 )
-                expr2.FilterTks = CurrFilter;
+                expr.FilterTks = CurrFilter;
 
-            var ccount = repo.ConstraintQueryEntityCount(cntx,_set,expr,expr2);
+            var ccount = repo.ConstraintQueryEntityCount(cntx,_set,fkeys,expr);
             log.Info("[[StartProcess]] independent entities of type <<EventCalendar>>, "+ccount+" found ...");
 
 
@@ -1005,10 +1005,10 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             IEnumerable<EventCalendar> ojtList;
             if( ccount > DataEntityBlockSize )
-                ojtList = PagedEntityEnum(cntx, expr, ccount);
+                ojtList = PagedEntityEnum(cntx, fkeys, ccount);
             else
             {
-                ojtList = repo.ConstraintQuery(cntx, this._set, expr, expr2);
+                ojtList = repo.ConstraintQuery(cntx, this._set, fkeys, expr);
                 
                 LoadedEntities +=  ccount;
 

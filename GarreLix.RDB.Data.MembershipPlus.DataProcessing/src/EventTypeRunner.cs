@@ -166,7 +166,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             _set.PageSize_ = DataEntityBlockSize;
             _set.PageBlockSize = 10;
 
-            EventTypePage prev_item = null;
+            EventTypePage prev_page = null;
 
             //first block
             EventTypePageBlock subset = repo.NextPageBlock(cntx, _set, query_expr, null);
@@ -185,7 +185,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         //*** call data-service to extract one page-worth of
                         //    eventtype items
                         page.Items = repo.GetPageItems(cntx, _set, query_expr
-                                        , prev_item != null ? prev_item.Items[(prev_item.Items.Count - 1)] : null)
+                                        , prev_page != null ? prev_page.Items[(prev_page.Items.Count - 1)] : null)
                                         .ToList();
 
                         this.LoadedEntities += page.Items.Count;
@@ -214,16 +214,16 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         foreach (var item in page.Items)
                             yield return item;
 
-                        prev_item = page;
+                        prev_page = page;
                     }
                 }
                 if (subset.IsLastBlock)
                     break;
                 // The next block is keyed on the last item already yielded, so paging relies on
-                // the stable ID ascending order set in getBaseQueryExpr. prev_item is only set
+                // the stable ID ascending order set in getBaseQueryExpr. prev_page is only set
                 // after a page was fetched; a block whose pages were all skipped leaves it null
                 // here.
-                subset = repo.NextPageBlock(cntx, _set, query_expr, prev_item.Items[prev_item.Items.Count - 1]);
+                subset = repo.NextPageBlock(cntx, _set, query_expr, prev_page.Items[prev_page.Items.Count - 1]);
                 if (subset == null || subset.Pages.Length == 0)
                     break;
                 Debug.Assert(subset.Pages.Length == subset.BlockCount);

@@ -184,41 +184,41 @@ internal class MemberCallbackRunner : IDataSetRunner
 	/// </summary>
 	private IEnumerable<MemberCallback> PagedEntityEnum(CallContext cntx, MemberCallbackSetConstraints constraints, long total)
 	{
-		QueryExpresion opDic = getBaseQueryExpr();
+		QueryExpresion expr = getBaseQueryExpr();
 		if (CurrFilter == null || CurrFilter.Count == 0)
 		{
-			opDic.FilterTks.Add(new QToken { TkName = "ApplicationID" });
-			opDic.FilterTks.Add(new QToken { TkName = "==" });
-			opDic.FilterTks.Add(new QToken { TkName = "\"" + constraints.ApplicationIDWrap.KeyValue + "\"" });
-			opDic.FilterTks.Add(new QToken { TkName = "&&" });
-			opDic.FilterTks.Add(new QToken { TkName = "UserID" });
-			opDic.FilterTks.Add(new QToken { TkName = "==" });
-			opDic.FilterTks.Add(new QToken { TkName = "\"" + constraints.UserIDWrap.KeyValue + "\"" });
+			expr.FilterTks.Add(new QToken { TkName = "ApplicationID" });
+			expr.FilterTks.Add(new QToken { TkName = "==" });
+			expr.FilterTks.Add(new QToken { TkName = "\"" + constraints.ApplicationIDWrap.KeyValue + "\"" });
+			expr.FilterTks.Add(new QToken { TkName = "&&" });
+			expr.FilterTks.Add(new QToken { TkName = "UserID" });
+			expr.FilterTks.Add(new QToken { TkName = "==" });
+			expr.FilterTks.Add(new QToken { TkName = "\"" + constraints.UserIDWrap.KeyValue + "\"" });
 		}
 		else
 		{
 			// The key condition and CurrFilter are each wrapped in parentheses, so a "||" inside
 			// the filter cannot widen the match beyond this user.
-			opDic.FilterTks.Add(new QToken { TkName = "(" });
-			opDic.FilterTks.Add(new QToken { TkName = "ApplicationID" });
-			opDic.FilterTks.Add(new QToken { TkName = "==" });
-			opDic.FilterTks.Add(new QToken { TkName = "\"" + constraints.ApplicationIDWrap.KeyValue + "\"" });
-			opDic.FilterTks.Add(new QToken { TkName = "&&" });
-			opDic.FilterTks.Add(new QToken { TkName = "UserID" });
-			opDic.FilterTks.Add(new QToken { TkName = "==" });
-			opDic.FilterTks.Add(new QToken { TkName = "\"" + constraints.UserIDWrap.KeyValue + "\"" });
-			opDic.FilterTks.Add(new QToken { TkName = ")" });
-			opDic.FilterTks.Add(new QToken { TkName = "&&" });
-			opDic.FilterTks.Add(new QToken { TkName = "(" });
-			opDic.FilterTks.AddRange(CurrFilter);
-			opDic.FilterTks.Add(new QToken { TkName = ")" });
+			expr.FilterTks.Add(new QToken { TkName = "(" });
+			expr.FilterTks.Add(new QToken { TkName = "ApplicationID" });
+			expr.FilterTks.Add(new QToken { TkName = "==" });
+			expr.FilterTks.Add(new QToken { TkName = "\"" + constraints.ApplicationIDWrap.KeyValue + "\"" });
+			expr.FilterTks.Add(new QToken { TkName = "&&" });
+			expr.FilterTks.Add(new QToken { TkName = "UserID" });
+			expr.FilterTks.Add(new QToken { TkName = "==" });
+			expr.FilterTks.Add(new QToken { TkName = "\"" + constraints.UserIDWrap.KeyValue + "\"" });
+			expr.FilterTks.Add(new QToken { TkName = ")" });
+			expr.FilterTks.Add(new QToken { TkName = "&&" });
+			expr.FilterTks.Add(new QToken { TkName = "(" });
+			expr.FilterTks.AddRange(CurrFilter);
+			expr.FilterTks.Add(new QToken { TkName = ")" });
 		}
 		// One block covers up to PageSize_ times PageBlockSize items. Example: 50 items per page
 		// and 10 pages per block give up to 500 items per NextPageBlock call.
 		this._set.PageSize_ = this.DataEntityBlockSize;
 		this._set.PageBlockSize = 10;
 		MemberCallbackPage lastPage = null;
-		MemberCallbackPageBlock currBlock = repo.NextPageBlock(cntx, this._set, opDic, null);
+		MemberCallbackPageBlock currBlock = repo.NextPageBlock(cntx, this._set, expr, null);
 		while (true)
 		{
 			for (int i = 0; i < currBlock.Pages.Length; ++i)
@@ -229,7 +229,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 					continue;
 				// Items are fetched after the last item of the previous page. Null means the start
 				// of the set.
-				currPage.Items = repo.GetPageItems(cntx, this._set, opDic, lastPage == null ? null : lastPage.Items[lastPage.Items.Count - 1]).ToList();
+				currPage.Items = repo.GetPageItems(cntx, this._set, expr, lastPage == null ? null : lastPage.Items[lastPage.Items.Count - 1]).ToList();
 				LoadedEntities += currPage.Items.Count;
 				// Percent of the whole set, not of this user's share. Example: 120 loaded of 400
 				// total gives 30. TotalEntities should already be set by InitSetSummary.
@@ -252,7 +252,7 @@ internal class MemberCallbackRunner : IDataSetRunner
 			if (currBlock.IsLastBlock)
 				break;
 			// The next block continues after the last item already read.
-			currBlock = repo.NextPageBlock(cntx, this._set, opDic, lastPage.Items[lastPage.Items.Count - 1]);
+			currBlock = repo.NextPageBlock(cntx, this._set, expr, lastPage.Items[lastPage.Items.Count - 1]);
 			if (currBlock == null || currBlock.Pages.Length == 0)
 				break;
 			Debug.Assert(currBlock.Pages.Length == currBlock.BlockCount);

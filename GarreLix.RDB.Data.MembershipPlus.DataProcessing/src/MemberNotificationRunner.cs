@@ -580,10 +580,10 @@ if(!item.IsNoticeDataLoaded)
                     });
                     prev_percent = doneper;
                 }
-        NotificationTaskScheduleSet NotificationTaskSchedule_enums = repo.MaterializeNotificationTaskSchedules(cntx, item);
+        NotificationTaskScheduleSet schedules = repo.MaterializeNotificationTaskSchedules(cntx, item);
         // Schedule records are passed on only for notifications that have at least one, so the
         // schedule runner gets keys only for items that have them.
-        if(NotificationTaskScheduleEnum.GetEntityCount(NotificationTaskSchedule_enums) > 0)
+        if(NotificationTaskScheduleEnum.GetEntityCount(schedules) > 0)
           NotificationTaskScheduleEnum.MemberNotificationRefKeyAvailable(item.ID);
       }
     }

@@ -364,8 +364,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     }
 
                     //...for associations, get set and loop with the set delegate 
-                    var asc_mnt_result = repo.MaterializeMemberNotifications(cntx, item);
-                    if (MemberNotificationEnum.GetEntityCount(asc_mnt_result) > 0)
+                    var notifications = repo.MaterializeMemberNotifications(cntx, item);
+                    if (MemberNotificationEnum.GetEntityCount(notifications) > 0)
                         MemberNotificationEnum.MemberNotificationTypeRefKeyAvailable(item.ID);
                 }
 

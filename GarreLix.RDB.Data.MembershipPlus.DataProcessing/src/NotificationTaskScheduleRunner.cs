@@ -350,15 +350,15 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<NotificationTaskScheduleSetConstraints> constraintsList = new List<NotificationTaskScheduleSetConstraints>();
             ForeignKeyData<string> d = new ForeignKeyData<string>() { KeyValue = _EventID };
             EventCalendarRefKeys.Add(d);
-            Dictionary<string, NotificationTaskScheduleSetConstraints> constraintsBatch = null;
+            Dictionary<string, NotificationTaskScheduleSetConstraints> availableByCacheKey = null;
             // When the available constraints were fetched by GetEntityCount, only combinations
             // present there are handled, and each is looked up by CacheKey. Dictionary.Add throws
             // if two available constraints share a CacheKey.
             if (CurrAvailableCcs != null)
             {
-                constraintsBatch = new Dictionary<string, NotificationTaskScheduleSetConstraints>();
+                availableByCacheKey = new Dictionary<string, NotificationTaskScheduleSetConstraints>();
                 foreach (var index in CurrAvailableCcs)
-                    constraintsBatch.Add(index.CacheKey, index);
+                    availableByCacheKey.Add(index.CacheKey, index);
             }
             // With available constraints known, the other key lists are first narrowed to values
             // that occur in them, which shrinks the cross product.
@@ -380,7 +380,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 {
                     var constraints = new NotificationTaskScheduleSetConstraints() { EventIDWrap = d, NotificationIDWrap = x, AssignerIDWrap = y };
 
-                    if (constraintsBatch == null)
+                    if (availableByCacheKey == null)
                     {
                         constraintsList.Add(constraints);
                         // Without known available constraints, triples are sent to the service in
@@ -395,7 +395,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     else
                     {
                         NotificationTaskScheduleSetConstraints ccitem;
-                        if (constraintsBatch.TryGetValue(constraints.CacheKey, out ccitem))
+                        if (availableByCacheKey.TryGetValue(constraints.CacheKey, out ccitem))
                             HandleConstraints("[[EventCalendarRefKeyAvailable]]", ccitem);
                     }
                 }
@@ -403,7 +403,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             // Sends the last partial batch. This path is taken only when no available-constraint
             // list exists.
-            if (constraintsBatch == null)
+            if (availableByCacheKey == null)
             {
                 if (constraintsList.Count > 0)
                 {
@@ -428,12 +428,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<NotificationTaskScheduleSetConstraints> constraintsList = new List<NotificationTaskScheduleSetConstraints>();
             ForeignKeyData<string> d = new ForeignKeyData<string>() { KeyValue = _NotificationID };
             MemberNotificationRefKeys.Add(d);
-            Dictionary<string, NotificationTaskScheduleSetConstraints> constraintsBatch = null;
+            Dictionary<string, NotificationTaskScheduleSetConstraints> availableByCacheKey = null;
             if (CurrAvailableCcs != null)
             {
-                constraintsBatch = new Dictionary<string, NotificationTaskScheduleSetConstraints>();
+                availableByCacheKey = new Dictionary<string, NotificationTaskScheduleSetConstraints>();
                 foreach (var index in CurrAvailableCcs)
-                    constraintsBatch.Add(index.CacheKey, index);
+                    availableByCacheKey.Add(index.CacheKey, index);
             }
             var leftKeys = CurrAvailableCcs == null
                 ? EventCalendarRefKeys.ToArray()
@@ -453,7 +453,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 {
                     var constraints = new NotificationTaskScheduleSetConstraints() { EventIDWrap = x, NotificationIDWrap = d, AssignerIDWrap = y };
 
-                    if (constraintsBatch == null)
+                    if (availableByCacheKey == null)
                     {
                         constraintsList.Add(constraints);
                         if (constraintsList.Count >= OpContext.FKSetBlockSize)
@@ -465,13 +465,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     else
                     {
                         NotificationTaskScheduleSetConstraints ccitem;
-                        if (constraintsBatch.TryGetValue(constraints.CacheKey, out ccitem))
+                        if (availableByCacheKey.TryGetValue(constraints.CacheKey, out ccitem))
                             HandleConstraints("[[MemberNotificationRefKeyAvailable]]", ccitem);
                     }
                 }
             }
 
-            if (constraintsBatch == null)
+            if (availableByCacheKey == null)
             {
                 if (constraintsList.Count > 0)
                 {
@@ -494,12 +494,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             List<NotificationTaskScheduleSetConstraints> constraintsList = new List<NotificationTaskScheduleSetConstraints>();
             ForeignKeyData<string> d = new ForeignKeyData<string>() { KeyValue = _AssignerID };
             UserRefKeys.Add(d);
-            Dictionary<string, NotificationTaskScheduleSetConstraints> constraintsBatch = null;
+            Dictionary<string, NotificationTaskScheduleSetConstraints> availableByCacheKey = null;
             if (CurrAvailableCcs != null)
             {
-                constraintsBatch = new Dictionary<string, NotificationTaskScheduleSetConstraints>();
+                availableByCacheKey = new Dictionary<string, NotificationTaskScheduleSetConstraints>();
                 foreach (var index in CurrAvailableCcs)
-                    constraintsBatch.Add(index.CacheKey, index);
+                    availableByCacheKey.Add(index.CacheKey, index);
             }
             var leftKeys = CurrAvailableCcs == null
                 ? EventCalendarRefKeys.ToArray()
@@ -519,7 +519,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 {
                     var constraints = new NotificationTaskScheduleSetConstraints() { EventIDWrap = x, NotificationIDWrap = y, AssignerIDWrap = d };
 
-                    if (constraintsBatch == null)
+                    if (availableByCacheKey == null)
                     {
                         constraintsList.Add(constraints);
                         if (constraintsList.Count >= OpContext.FKSetBlockSize)
@@ -531,13 +531,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     else
                     {
                         NotificationTaskScheduleSetConstraints ccitem;
-                        if (constraintsBatch.TryGetValue(constraints.CacheKey, out ccitem))
+                        if (availableByCacheKey.TryGetValue(constraints.CacheKey, out ccitem))
                             HandleConstraints("[[UserRefKeyAvailable]]", ccitem);
                     }
                 }
             }
 
-            if (constraintsBatch == null)
+            if (availableByCacheKey == null)
             {
                 if (constraintsList.Count > 0)
                 {

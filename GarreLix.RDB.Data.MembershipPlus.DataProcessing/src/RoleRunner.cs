@@ -212,7 +212,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
             _set.PageSize_ = DataEntityBlockSize;
             _set.PageBlockSize = 10;
-            RolePage page = null;
+            RolePage prev_page = null;
             var pgblock = repo.NextPageBlock(cntx, _set, query, null);
 
             while (true)
@@ -225,9 +225,9 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         continue;
 
                     pg.Items = repo.GetPageItems(cntx, _set, query,
-                                        page == null ?
+                                        prev_page == null ?
                                             null :
-                                            page.Items[page.Items.Count - 1]).ToList();
+                                            prev_page.Items[prev_page.Items.Count - 1]).ToList();
                     LoadedEntities += pg.Items.Count;
                     double loadPercent = (100.0 * LoadedEntities / TotalEntities);
                     if (((loadPercent - prev_loadpercent) > percent_threshold)
@@ -241,11 +241,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         yield return item;
                     }
 
-                    page = pg;
+                    prev_page = pg;
                 }
                 if (pgblock.IsLastBlock)
                     break;
-                pgblock = repo.NextPageBlock(cntx, _set, query, page.Items[page.Items.Count - 1]);
+                pgblock = repo.NextPageBlock(cntx, _set, query, prev_page.Items[prev_page.Items.Count - 1]);
                 if (pgblock == null || pgblock.Pages.Length == 0)
                     break;
                 Debug.Assert(pgblock.Pages.Length == pgblock.BlockCount);
@@ -519,21 +519,21 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
                 // Process children
 
-                var UserGroupAdminRoleSet = repo.MaterializeUserGroupAdminRoles(cntx, item);
-                if (UserGroupAdminRoleEnum.GetEntityCount(UserGroupAdminRoleSet) > 0)
+                var userGroupAdminRoles = repo.MaterializeUserGroupAdminRoles(cntx, item);
+                if (UserGroupAdminRoleEnum.GetEntityCount(userGroupAdminRoles) > 0)
                     UserGroupAdminRoleEnum.RoleRefKeyAvailable(item.ID);
 
-                var UsersInRoleSet = repo.MaterializeUsersInRoles(cntx, item);
-                if (UsersInRoleEnum.GetEntityCount(UsersInRoleSet) > 0)
+                var usersInRoles = repo.MaterializeUsersInRoles(cntx, item);
+                if (UsersInRoleEnum.GetEntityCount(usersInRoles) > 0)
                     UsersInRoleEnum.RoleRefKeyAvailable(item.ID);
 
-                var UsersRoleHistorySet = repo.MaterializeUsersRoleHistorys(cntx, item);
-                if (UsersRoleHistoryEnum.GetEntityCount(UsersRoleHistorySet) > 0)
+                var usersRoleHistories = repo.MaterializeUsersRoleHistorys(cntx, item);
+                if (UsersRoleHistoryEnum.GetEntityCount(usersRoleHistories) > 0)
                     UsersRoleHistoryEnum.RoleRefKeyAvailable(item.ID);
 
                 // This role is now processed, so its ID becomes a parent key for its child roles.
-                var RoleSet = repo.MaterializeRoles(cntx, item);
-                if (RoleEnum.GetEntityCount(RoleSet) > 0)
+                var childRoles = repo.MaterializeRoles(cntx, item);
+                if (RoleEnum.GetEntityCount(childRoles) > 0)
                     RoleEnum.UpperRefKeyAvailable(item.ID);
             }
         }

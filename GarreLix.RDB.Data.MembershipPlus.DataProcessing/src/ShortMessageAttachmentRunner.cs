@@ -62,10 +62,10 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                       }
         }
 
-        private MembershipPlusVisitor kq;
+        private MembershipPlusVisitor _opContext;
         public MembershipPlusVisitor OpContext {
-					get { return kq; }
-					private set { kq = value; }
+					get { return _opContext; }
+					private set { _opContext = value; }
 				}
 
         private bool _updateContextState = true;
@@ -90,18 +90,18 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         {
         }
 
-        private ShortMessageAttachmentServiceProxy kr;
+        private ShortMessageAttachmentServiceProxy _repo;
         public ShortMessageAttachmentServiceProxy repo
         {
-          get {return kr;}
-          private set { kr = value; }
+          get {return _repo;}
+          private set { _repo = value; }
         }
 
-        private CallContext ks;
+        private CallContext _cntx;
         public CallContext cntx
 				{
-					get {return ks;}
-          private set { ks = value; }
+					get {return _cntx;}
+          private set { _cntx = value; }
         }
 
         public void InitDependencies(CallContext ccntxt, MembershipPlusVisitor visitor, string baseAddress)

@@ -471,7 +471,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
-            List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
+            List<ShortMessageSetConstraints> pendingConstraints = new List<ShortMessageSetConstraints>();
 
             var kdata = new ForeignKeyData<string>()
             {
@@ -480,15 +480,15 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // The key is added before the loops run, so combinations formed by later key arrivals
             // include it.
             this.Application_RefKeys.Add(kdata);
-            Dictionary<string, ShortMessageSetConstraints> cconsts = null;
+            Dictionary<string, ShortMessageSetConstraints> availableByKey = null;
             // When GetEntityCount has produced the list of combinations that actually hold
             // messages, it is indexed by CacheKey. Only combinations found there are handled.
             // Dictionary.Add throws if two entries share a CacheKey.
             if (CurrAvailableCcs != null)
             {
-                cconsts = new Dictionary<string, ShortMessageSetConstraints>();
+                availableByKey = new Dictionary<string, ShortMessageSetConstraints>();
                 foreach (var c in CurrAvailableCcs)
-                    cconsts.Add(c.CacheKey, c);
+                    availableByKey.Add(c.CacheKey, c);
             }
 
             // Keys that appear in no available combination are dropped first, which shrinks the
@@ -511,7 +511,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         {
                             foreach (var key_2 in avToIDKeys)
                             {
-                                var ccntx = new ShortMessageSetConstraints()
+                                var candidate = new ShortMessageSetConstraints()
                                 {
                                     ApplicationIDWrap = kdata,
                                     FromIDWrap = ftype_2, TypeIDWrap = ftype_1, GroupIDWrap = key_0, ReplyToIDWrap = ftype_5, ToIDWrap = key_2
@@ -520,19 +520,19 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                                 // in batches of FKSetBlockSize to be counted. With the list, the
                                 // cached entry is handled directly, and it already carries its
                                 // ItemCount.
-                                if (cconsts == null)
+                                if (availableByKey == null)
                                 {
-                                    ccntxs.Add(ccntx);
-                                    if (ccntxs.Count >= OpContext.FKSetBlockSize)
+                                    pendingConstraints.Add(candidate);
+                                    if (pendingConstraints.Count >= OpContext.FKSetBlockSize)
                                     {
-                                        HandleConstraintBlock("[[Application_RefKeyAvailable]]", ccntxs.ToArray());
-                                        ccntxs.Clear();
+                                        HandleConstraintBlock("[[Application_RefKeyAvailable]]", pendingConstraints.ToArray());
+                                        pendingConstraints.Clear();
                                     }
                                 }
                                 else
                                 {
                                     ShortMessageSetConstraints c;
-                                    if (cconsts.TryGetValue(ccntx.CacheKey, out c))
+                                    if (availableByKey.TryGetValue(candidate.CacheKey, out c))
                                         HandleConstraints("[[Application_RefKeyAvailable]]", c);
                                 }
                             }
@@ -542,12 +542,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
 
             // Sends the last partial batch, which is smaller than FKSetBlockSize.
-            if (cconsts == null)
+            if (availableByKey == null)
             {
-                if (ccntxs.Count > 0)
+                if (pendingConstraints.Count > 0)
                 {
-                    HandleConstraintBlock("[[Application_RefKeyAvailable]]", ccntxs.ToArray());
-                    ccntxs.Clear();
+                    HandleConstraintBlock("[[Application_RefKeyAvailable]]", pendingConstraints.ToArray());
+                    pendingConstraints.Clear();
                 }
             }
             // Restores the Idle state that was left on entry, when Processing was announced.
@@ -574,7 +574,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
-            List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
+            List<ShortMessageSetConstraints> pendingConstraints = new List<ShortMessageSetConstraints>();
 
             var kdata = new ForeignKeyData<string>()
             {
@@ -583,12 +583,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // Appending here while an outer call is still iterating is possible because every loop
             // runs over an array snapshot taken before it.
             this.UpperRefKeys.Add(kdata);
-            Dictionary<string, ShortMessageSetConstraints> cconsts = null;
+            Dictionary<string, ShortMessageSetConstraints> availableByKey = null;
             if (CurrAvailableCcs != null)
             {
-                cconsts = new Dictionary<string, ShortMessageSetConstraints>();
+                availableByKey = new Dictionary<string, ShortMessageSetConstraints>();
                 foreach (var c in CurrAvailableCcs)
-                    cconsts.Add(c.CacheKey, c);
+                    availableByKey.Add(c.CacheKey, c);
             }
 
             var avApplicationIDKeys = CurrAvailableCcs == null ? Application_RefKeys.ToArray() : Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
@@ -607,24 +607,24 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         {
                             foreach (var key_2 in avToIDKeys)
                             {
-                                var ccntx = new ShortMessageSetConstraints()
+                                var candidate = new ShortMessageSetConstraints()
                                 {
                                     ApplicationIDWrap = ftype_6,
                                     FromIDWrap = ftype_2, TypeIDWrap = ftype_1, GroupIDWrap = key_0, ReplyToIDWrap = kdata, ToIDWrap = key_2
                                 };
-                                if (cconsts == null)
+                                if (availableByKey == null)
                                 {
-                                    ccntxs.Add(ccntx);
-                                    if (ccntxs.Count >= OpContext.FKSetBlockSize)
+                                    pendingConstraints.Add(candidate);
+                                    if (pendingConstraints.Count >= OpContext.FKSetBlockSize)
                                     {
-                                        HandleConstraintBlock("[[UpperRefKeyAvailable]]", ccntxs.ToArray());
-                                        ccntxs.Clear();
+                                        HandleConstraintBlock("[[UpperRefKeyAvailable]]", pendingConstraints.ToArray());
+                                        pendingConstraints.Clear();
                                     }
                                 }
                                 else
                                 {
                                     ShortMessageSetConstraints c;
-                                    if (cconsts.TryGetValue(ccntx.CacheKey, out c))
+                                    if (availableByKey.TryGetValue(candidate.CacheKey, out c))
                                         HandleConstraints("[[UpperRefKeyAvailable]]", c);
                                 }
                             }
@@ -633,12 +633,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 }
             }
 
-            if (cconsts == null)
+            if (availableByKey == null)
             {
-                if (ccntxs.Count > 0)
+                if (pendingConstraints.Count > 0)
                 {
-                    HandleConstraintBlock("[[UpperRefKeyAvailable]]", ccntxs.ToArray());
-                    ccntxs.Clear();
+                    HandleConstraintBlock("[[UpperRefKeyAvailable]]", pendingConstraints.ToArray());
+                    pendingConstraints.Clear();
                 }
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
@@ -659,19 +659,19 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
-            List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
+            List<ShortMessageSetConstraints> pendingConstraints = new List<ShortMessageSetConstraints>();
 
             var kdata = new ForeignKeyData<int>()
             {
                 KeyValue = _TypeID
             };
             this.ShortMessageTypeRefKeys.Add(kdata);
-            Dictionary<string, ShortMessageSetConstraints> cconsts = null;
+            Dictionary<string, ShortMessageSetConstraints> availableByKey = null;
             if (CurrAvailableCcs != null)
             {
-                cconsts = new Dictionary<string, ShortMessageSetConstraints>();
+                availableByKey = new Dictionary<string, ShortMessageSetConstraints>();
                 foreach (var c in CurrAvailableCcs)
-                    cconsts.Add(c.CacheKey, c);
+                    availableByKey.Add(c.CacheKey, c);
             }
 
             var avApplicationIDKeys = CurrAvailableCcs == null ? Application_RefKeys.ToArray() : Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
@@ -690,24 +690,24 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         {
                             foreach (var key_2 in avToIDKeys)
                             {
-                                var ccntx = new ShortMessageSetConstraints()
+                                var candidate = new ShortMessageSetConstraints()
                                 {
                                     ApplicationIDWrap = ftype_6,
                                     FromIDWrap = ftype_2, TypeIDWrap = kdata, GroupIDWrap = key_0, ReplyToIDWrap = ftype_5, ToIDWrap = key_2
                                 };
-                                if (cconsts == null)
+                                if (availableByKey == null)
                                 {
-                                    ccntxs.Add(ccntx);
-                                    if (ccntxs.Count >= OpContext.FKSetBlockSize)
+                                    pendingConstraints.Add(candidate);
+                                    if (pendingConstraints.Count >= OpContext.FKSetBlockSize)
                                     {
-                                        HandleConstraintBlock("[[ShortMessageTypeRefKeyAvailable]]", ccntxs.ToArray());
-                                        ccntxs.Clear();
+                                        HandleConstraintBlock("[[ShortMessageTypeRefKeyAvailable]]", pendingConstraints.ToArray());
+                                        pendingConstraints.Clear();
                                     }
                                 }
                                 else
                                 {
                                     ShortMessageSetConstraints c;
-                                    if (cconsts.TryGetValue(ccntx.CacheKey, out c))
+                                    if (availableByKey.TryGetValue(candidate.CacheKey, out c))
                                         HandleConstraints("[[ShortMessageTypeRefKeyAvailable]]", c);
                                 }
                             }
@@ -716,12 +716,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 }
             }
 
-            if (cconsts == null)
+            if (availableByKey == null)
             {
-                if (ccntxs.Count > 0)
+                if (pendingConstraints.Count > 0)
                 {
-                    HandleConstraintBlock("[[ShortMessageTypeRefKeyAvailable]]", ccntxs.ToArray());
-                    ccntxs.Clear();
+                    HandleConstraintBlock("[[ShortMessageTypeRefKeyAvailable]]", pendingConstraints.ToArray());
+                    pendingConstraints.Clear();
                 }
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
@@ -742,19 +742,19 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
-            List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
+            List<ShortMessageSetConstraints> pendingConstraints = new List<ShortMessageSetConstraints>();
 
             var kdata = new ForeignKeyData<string>()
             {
                 KeyValue = _GroupID
             };
             this.UserGroupRefKeys.Add(kdata);
-            Dictionary<string, ShortMessageSetConstraints> cconsts = null;
+            Dictionary<string, ShortMessageSetConstraints> availableByKey = null;
             if (CurrAvailableCcs != null)
             {
-                cconsts = new Dictionary<string, ShortMessageSetConstraints>();
+                availableByKey = new Dictionary<string, ShortMessageSetConstraints>();
                 foreach (var c in CurrAvailableCcs)
-                    cconsts.Add(c.CacheKey, c);
+                    availableByKey.Add(c.CacheKey, c);
             }
 
             var avApplicationIDKeys = CurrAvailableCcs == null ? Application_RefKeys.ToArray() : Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
@@ -773,24 +773,24 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         {
                             foreach (var key_2 in avToIDKeys)
                             {
-                                var ccntx = new ShortMessageSetConstraints()
+                                var candidate = new ShortMessageSetConstraints()
                                 {
                                     ApplicationIDWrap = ftype_6,
                                     FromIDWrap = ftype_2, TypeIDWrap = ftype_1, GroupIDWrap = kdata, ReplyToIDWrap = ftype_5, ToIDWrap = key_2
                                 };
-                                if (cconsts == null)
+                                if (availableByKey == null)
                                 {
-                                    ccntxs.Add(ccntx);
-                                    if (ccntxs.Count >= OpContext.FKSetBlockSize)
+                                    pendingConstraints.Add(candidate);
+                                    if (pendingConstraints.Count >= OpContext.FKSetBlockSize)
                                     {
-                                        HandleConstraintBlock("[[UserGroupRefKeyAvailable]]", ccntxs.ToArray());
-                                        ccntxs.Clear();
+                                        HandleConstraintBlock("[[UserGroupRefKeyAvailable]]", pendingConstraints.ToArray());
+                                        pendingConstraints.Clear();
                                     }
                                 }
                                 else
                                 {
                                     ShortMessageSetConstraints c;
-                                    if (cconsts.TryGetValue(ccntx.CacheKey, out c))
+                                    if (availableByKey.TryGetValue(candidate.CacheKey, out c))
                                         HandleConstraints("[[UserGroupRefKeyAvailable]]", c);
                                 }
                             }
@@ -799,12 +799,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 }
             }
 
-            if (cconsts == null)
+            if (availableByKey == null)
             {
-                if (ccntxs.Count > 0)
+                if (pendingConstraints.Count > 0)
                 {
-                    HandleConstraintBlock("[[UserGroupRefKeyAvailable]]", ccntxs.ToArray());
-                    ccntxs.Clear();
+                    HandleConstraintBlock("[[UserGroupRefKeyAvailable]]", pendingConstraints.ToArray());
+                    pendingConstraints.Clear();
                 }
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
@@ -825,19 +825,19 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
-            List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
+            List<ShortMessageSetConstraints> pendingConstraints = new List<ShortMessageSetConstraints>();
 
             var kdata = new ForeignKeyData<string>()
             {
                 KeyValue = _FromID
             };
             this.User_FromIDKeys.Add(kdata);
-            Dictionary<string, ShortMessageSetConstraints> cconsts = null;
+            Dictionary<string, ShortMessageSetConstraints> availableByKey = null;
             if (CurrAvailableCcs != null)
             {
-                cconsts = new Dictionary<string, ShortMessageSetConstraints>();
+                availableByKey = new Dictionary<string, ShortMessageSetConstraints>();
                 foreach (var c in CurrAvailableCcs)
-                    cconsts.Add(c.CacheKey, c);
+                    availableByKey.Add(c.CacheKey, c);
             }
 
             var avApplicationIDKeys = CurrAvailableCcs == null ? Application_RefKeys.ToArray() : Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
@@ -856,24 +856,24 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         {
                             foreach (var key_2 in avToIDKeys)
                             {
-                                var ccntx = new ShortMessageSetConstraints()
+                                var candidate = new ShortMessageSetConstraints()
                                 {
                                     ApplicationIDWrap = ftype_6,
                                     FromIDWrap = kdata, TypeIDWrap = ftype_1, GroupIDWrap = key_0, ReplyToIDWrap = ftype_5, ToIDWrap = key_2
                                 };
-                                if (cconsts == null)
+                                if (availableByKey == null)
                                 {
-                                    ccntxs.Add(ccntx);
-                                    if (ccntxs.Count >= OpContext.FKSetBlockSize)
+                                    pendingConstraints.Add(candidate);
+                                    if (pendingConstraints.Count >= OpContext.FKSetBlockSize)
                                     {
-                                        HandleConstraintBlock("[[User_FromIDKeyAvailable]]", ccntxs.ToArray());
-                                        ccntxs.Clear();
+                                        HandleConstraintBlock("[[User_FromIDKeyAvailable]]", pendingConstraints.ToArray());
+                                        pendingConstraints.Clear();
                                     }
                                 }
                                 else
                                 {
                                     ShortMessageSetConstraints c;
-                                    if (cconsts.TryGetValue(ccntx.CacheKey, out c))
+                                    if (availableByKey.TryGetValue(candidate.CacheKey, out c))
                                         HandleConstraints("[[User_FromIDKeyAvailable]]", c);
                                 }
                             }
@@ -882,12 +882,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 }
             }
 
-            if (cconsts == null)
+            if (availableByKey == null)
             {
-                if (ccntxs.Count > 0)
+                if (pendingConstraints.Count > 0)
                 {
-                    HandleConstraintBlock("[[User_FromIDKeyAvailable]]", ccntxs.ToArray());
-                    ccntxs.Clear();
+                    HandleConstraintBlock("[[User_FromIDKeyAvailable]]", pendingConstraints.ToArray());
+                    pendingConstraints.Clear();
                 }
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
@@ -908,19 +908,19 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 ProcState = EntitySetProcState.Processing,
                 TotalItems = this.TotalEntities
             });
-            List<ShortMessageSetConstraints> ccntxs = new List<ShortMessageSetConstraints>();
+            List<ShortMessageSetConstraints> pendingConstraints = new List<ShortMessageSetConstraints>();
 
             var kdata = new ForeignKeyData<string>()
             {
                 KeyValue = _ToID
             };
             this.User_ToIDKeys.Add(kdata);
-            Dictionary<string, ShortMessageSetConstraints> cconsts = null;
+            Dictionary<string, ShortMessageSetConstraints> availableByKey = null;
             if (CurrAvailableCcs != null)
             {
-                cconsts = new Dictionary<string, ShortMessageSetConstraints>();
+                availableByKey = new Dictionary<string, ShortMessageSetConstraints>();
                 foreach (var c in CurrAvailableCcs)
-                    cconsts.Add(c.CacheKey, c);
+                    availableByKey.Add(c.CacheKey, c);
             }
 
             var avApplicationIDKeys = CurrAvailableCcs == null ? Application_RefKeys.ToArray() : Application_RefKeys.Where(d => CurrAvailableCcs.Where(x => x.ApplicationIDWrap.KeyValue == d.KeyValue).Any()).ToArray();
@@ -939,24 +939,24 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         {
                             foreach (var ftype_2 in avFromIDKeys)
                             {
-                                var ccntx = new ShortMessageSetConstraints()
+                                var candidate = new ShortMessageSetConstraints()
                                 {
                                     ApplicationIDWrap = ftype_6,
                                     FromIDWrap = ftype_2, TypeIDWrap = ftype_1, GroupIDWrap = key_0, ReplyToIDWrap = ftype_5, ToIDWrap = kdata
                                 };
-                                if (cconsts == null)
+                                if (availableByKey == null)
                                 {
-                                    ccntxs.Add(ccntx);
-                                    if (ccntxs.Count >= OpContext.FKSetBlockSize)
+                                    pendingConstraints.Add(candidate);
+                                    if (pendingConstraints.Count >= OpContext.FKSetBlockSize)
                                     {
-                                        HandleConstraintBlock("[[User_ToIDKeyAvailable]]", ccntxs.ToArray());
-                                        ccntxs.Clear();
+                                        HandleConstraintBlock("[[User_ToIDKeyAvailable]]", pendingConstraints.ToArray());
+                                        pendingConstraints.Clear();
                                     }
                                 }
                                 else
                                 {
                                     ShortMessageSetConstraints c;
-                                    if (cconsts.TryGetValue(ccntx.CacheKey, out c))
+                                    if (availableByKey.TryGetValue(candidate.CacheKey, out c))
                                         HandleConstraints("[[User_ToIDKeyAvailable]]", c);
                                 }
                             }
@@ -965,12 +965,12 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 }
             }
 
-            if (cconsts == null)
+            if (availableByKey == null)
             {
-                if (ccntxs.Count > 0)
+                if (pendingConstraints.Count > 0)
                 {
-                    HandleConstraintBlock("[[User_ToIDKeyAvailable]]", ccntxs.ToArray());
-                    ccntxs.Clear();
+                    HandleConstraintBlock("[[User_ToIDKeyAvailable]]", pendingConstraints.ToArray());
+                    pendingConstraints.Clear();
                 }
             }
             OpContext.OnEnumStateChanged(new EnumProgressStateEvent()

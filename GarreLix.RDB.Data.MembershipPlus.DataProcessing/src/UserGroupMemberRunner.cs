@@ -180,7 +180,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             _set.PageSize_ = DataEntityBlockSize;
             _set.PageBlockSize = 10;
             
-            UserGroupMemberPage currpage = null;
+            UserGroupMemberPage prev_page = null;
             
             var bpage = repo.NextPageBlock(cntx, _set, qexpr, null);
             while (bpage != null)
@@ -197,7 +197,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     // Items are fetched after the last item of the previous page, or from the
                     // start when there is no previous page. This keyset style of paging only works
                     // because getBaseQueryExpr always orders by UserGroupID and then UserID.
-                    page.Items = repo.GetPageItems(cntx, _set, qexpr, currpage == null ? (UserGroupMember)null : currpage.Items[currpage.Items.Count - 1]).ToList();
+                    page.Items = repo.GetPageItems(cntx, _set, qexpr, prev_page == null ? (UserGroupMember)null : prev_page.Items[prev_page.Items.Count - 1]).ToList();
 
                     LoadedEntities += page.Items.Count;
                     // A zero TotalEntities gives double division, so the result is Infinity or NaN
@@ -220,15 +220,15 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     {
                         yield return row;
                     }
-                    currpage = page;
+                    prev_page = page;
                 }
                 if (bpage.IsLastBlock)
                     break;
 
-                // The next block starts after the last row already returned. This assumes currpage
+                // The next block starts after the last row already returned. This assumes prev_page
                 // was set in the loop above, which means at least one page in the block had to be
                 // loaded.
-                bpage = repo.NextPageBlock(cntx, _set, qexpr, currpage.Items[currpage.Items.Count - 1]);
+                bpage = repo.NextPageBlock(cntx, _set, qexpr, prev_page.Items[prev_page.Items.Count - 1]);
                 if (bpage != null && bpage.Pages.Length > 0)
                 {
                     System.Diagnostics.Debug.Assert(bpage.Pages.Length == bpage.BlockCount);

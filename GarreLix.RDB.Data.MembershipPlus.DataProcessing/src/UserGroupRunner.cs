@@ -343,7 +343,7 @@ internal class UserGroupRunner : IDataSetRunner
 
             _set.PageSize_ = DataEntityBlockSize;
             _set.PageBlockSize = 10;
-            UserGroupPage page = null;
+            UserGroupPage prev_page = null;
             // The first block is asked for with no previous item, so it starts from the first
             // matching ID.
             var pgblock = repo.NextPageBlock(cntx, _set, query, null);
@@ -361,9 +361,9 @@ internal class UserGroupRunner : IDataSetRunner
                     // Items are fetched after the last item of the previous page, or from the
                     // start when there is none yet.
                     pg.Items = repo.GetPageItems(cntx, _set, query, 
-                                        page == null? 
+                                        prev_page == null? 
                                             null : 
-                                            page.Items[page.Items.Count - 1]).ToList();
+                                            prev_page.Items[prev_page.Items.Count - 1]).ToList();
                     LoadedEntities += pg.Items.Count;
                 // Example: 50 loaded out of 200 total gives 25%. An event is raised only when that
                 // is more than the threshold above the last reported value, or when everything is
@@ -380,13 +380,13 @@ internal class UserGroupRunner : IDataSetRunner
                         yield return item;
                     }
 
-                    page = pg;
+                    prev_page = pg;
                     }
                 if (pgblock.IsLastBlock)
                     break;
                 // The next block continues after the last item seen. An empty or null block also
                 // ends the loop, even when IsLastBlock was false.
-                pgblock = repo.NextPageBlock(cntx, _set, query, page.Items[page.Items.Count - 1]);
+                pgblock = repo.NextPageBlock(cntx, _set, query, prev_page.Items[prev_page.Items.Count - 1]);
                 if (pgblock == null || pgblock.Pages.Length == 0)
                     break;
                 Debug.Assert(pgblock.Pages.Length == pgblock.BlockCount);
@@ -861,30 +861,30 @@ internal class UserGroupRunner : IDataSetRunner
                     // Each child runner is told about this group only when it has at least one
                     // matching record. GetEntityCount also refreshes that runner's list of
                     // available combinations.
-                    var AnnouncementSet = repo.MaterializeAnnouncements(cntx, item);
-                    if (AnnouncementEnum.GetEntityCount(AnnouncementSet) > 0)
+                    var announcements = repo.MaterializeAnnouncements(cntx, item);
+                    if (AnnouncementEnum.GetEntityCount(announcements) > 0)
                     AnnouncementEnum.UserGroupRefKeyAvailable(item.ID);
 
-                    var EventCalendarSet = repo.MaterializeEventCalendars(cntx, item);
-                    if (EventCalendarEnum.GetEntityCount(EventCalendarSet) > 0)
+                    var eventCalendars = repo.MaterializeEventCalendars(cntx, item);
+                    if (EventCalendarEnum.GetEntityCount(eventCalendars) > 0)
                     EventCalendarEnum.UserGroupRefKeyAvailable(item.ID);
 
-                    var ShortMessageSet = repo.MaterializeShortMessages(cntx, item);
-                    if (ShortMessageEnum.GetEntityCount(ShortMessageSet) > 0)
+                    var shortMessages = repo.MaterializeShortMessages(cntx, item);
+                    if (ShortMessageEnum.GetEntityCount(shortMessages) > 0)
                     ShortMessageEnum.UserGroupRefKeyAvailable(item.ID);
 
-                    var UserGroupAdminRoleSet = repo.MaterializeUserGroupAdminRoles(cntx, item);
-                    if (UserGroupAdminRoleEnum.GetEntityCount(UserGroupAdminRoleSet) > 0)
+                    var userGroupAdminRoles = repo.MaterializeUserGroupAdminRoles(cntx, item);
+                    if (UserGroupAdminRoleEnum.GetEntityCount(userGroupAdminRoles) > 0)
                     UserGroupAdminRoleEnum.UserGroupRefKeyAvailable(item.ID);
 
-                    var UserGroupMemberSet = repo.MaterializeUserGroupMembers(cntx, item);
-                    if (UserGroupMemberEnum.GetEntityCount(UserGroupMemberSet) > 0)
+                    var userGroupMembers = repo.MaterializeUserGroupMembers(cntx, item);
+                    if (UserGroupMemberEnum.GetEntityCount(userGroupMembers) > 0)
                     UserGroupMemberEnum.UserGroupRefKeyAvailable(item.ID);
 
                     // Subgroups are fed back into this same runner as a new parent key, so the
                     // walk goes down the hierarchy one level at a time.
-                    var UserGroupSet = repo.MaterializeUserGroups(cntx, item);
-                    if (UserGroupEnum.GetEntityCount(UserGroupSet) > 0)
+                    var subGroups = repo.MaterializeUserGroups(cntx, item);
+                    if (UserGroupEnum.GetEntityCount(subGroups) > 0)
                     UserGroupEnum.UpperRefKeyAvailable(item.ID);
 
                 }

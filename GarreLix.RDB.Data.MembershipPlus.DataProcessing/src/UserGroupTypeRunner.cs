@@ -137,21 +137,21 @@ internal class UserGroupTypeRunner : IDataSetRunner
 		
     	_set.PageSize_ = DataEntityBlockSize ;
     	_set.PageBlockSize = 10;
-    	UserGroupTypePage currPage=null;
+    	UserGroupTypePage prev_page=null;
 
     	UserGroupTypePageBlock pgBlk = repo.NextPageBlock(cntx, _set, baseqex, default(UserGroupType));
     	while (pgBlk != null)
     	{
         	for (int k = 0; k < pgBlk.Pages.Length; k ++)
         	{
-			     UserGroupTypePage currPg = pgBlk.Pages[k];
+			     UserGroupTypePage page = pgBlk.Pages[k];
 
-			     if ((k == 0) && (currPg.LastItem == null))
+			     if ((k == 0) && (page.LastItem == null))
 			         continue;
 
-                 currPg.Items = repo.GetPageItems(cntx, _set, baseqex, currPage == null ? default(UserGroupType) : currPage.Items[currPage.Items.Count - 1]).ToList();
+                 page.Items = repo.GetPageItems(cntx, _set, baseqex, prev_page == null ? default(UserGroupType) : prev_page.Items[prev_page.Items.Count - 1]).ToList();
 
-                 LoadedEntities += currPg.Items.Count;
+                 LoadedEntities += page.Items.Count;
                  double percent = (100.0 * LoadedEntities) / TotalEntities;
                  if ((percent - prev_loadpercent > percent_threshold) || (LoadedEntities == TotalEntities))
                  {
@@ -163,19 +163,19 @@ internal class UserGroupTypeRunner : IDataSetRunner
                     prev_loadpercent = percent;
                  }
  
-                 foreach (var item in currPg.Items)
+                 foreach (var item in page.Items)
                  {
                       yield return item;
                  }
      		
 
-                 currPage = currPg ;
+                 prev_page = page ;
     		}
 
             if (pgBlk.IsLastBlock)
                 break;
 
-            pgBlk = repo.NextPageBlock(cntx, _set, baseqex, currPage.Items[currPage.Items.Count - 1]);
+            pgBlk = repo.NextPageBlock(cntx, _set, baseqex, prev_page.Items[prev_page.Items.Count - 1]);
             if ((pgBlk == null) || (pgBlk.Pages.Length == 0)) 
                 break;
             Debug.Assert(pgBlk.Pages.Length == pgBlk.BlockCount);
@@ -229,7 +229,7 @@ internal class UserGroupTypeRunner : IDataSetRunner
     	long total = repo.QueryEntityCount(cntx, _set, rootqex) ;
     	log.Info("[[StartProcess]] Root entities of type <<UserGroupType>>, " + total + " found ...") ;
     	
-    	IEnumerable<UserGroupType> agr ;
+    	IEnumerable<UserGroupType> entities ;
     	if (total == 0) {
     		OpContext.OnEnumStateChanged(new EnumProgressStateEvent(){ 
 					SetType = EntitySetType.UserGroupType,
@@ -240,7 +240,7 @@ internal class UserGroupTypeRunner : IDataSetRunner
 
     	if (total <= DataEntityBlockSize)
     	{
-        	agr =  repo.QueryDatabase(cntx, _set, rootqex) ;
+        	entities =  repo.QueryDatabase(cntx, _set, rootqex) ;
             LoadedEntities += total;
             double percent = (100.0 * LoadedEntities) / TotalEntities;
             if ((percent < prev_loadpercent) || (percent - prev_loadpercent > percent_threshold) || (LoadedEntities == TotalEntities))
@@ -251,10 +251,10 @@ internal class UserGroupTypeRunner : IDataSetRunner
                   DonePercent = percent } ) ;
                 prev_loadpercent = percent;
              }
-    	} else { agr = PagedEntityEnum(cntx, total) ; }
+    	} else { entities = PagedEntityEnum(cntx, total) ; }
 
     	 
-    	foreach (UserGroupType _tmpItem in agr)
+    	foreach (UserGroupType _tmpItem in entities)
     	{
     		// rel is UserGroupType; 1 :: 0,1 ;  rp is UserGroup ;   
             if (OpContext.EntityProc != null)

@@ -228,7 +228,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             }
             _set.PageSize_ = DataEntityBlockSize;
             _set.PageBlockSize = 10;
-            UserProfilePage currpage = null;
+            UserProfilePage prev_page = null;
             UserProfilePageBlock block = this.repo.NextPageBlock(cntx, _set, QExpr, null as UserProfile);
             while (block != null)
             {
@@ -238,7 +238,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     if (i == 0 && pg.LastItem == null)
                         continue;
                     // Each page is fetched after the last item of the previous page.
-                    pg.Items = repo.GetPageItems(cntx, _set, QExpr, currpage == null ? null : currpage.Items[currpage.Items.Count - 1]).ToList();
+                    pg.Items = repo.GetPageItems(cntx, _set, QExpr, prev_page == null ? null : prev_page.Items[prev_page.Items.Count - 1]).ToList();
                     this.LoadedEntities += pg.Items.Count;
                     double currpercent = (100.0 * this.LoadedEntities / this.TotalEntities);
                     if ((currpercent - prev_loadpercent) > percent_threshold ||
@@ -254,11 +254,11 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     }
                     foreach (UserProfile item in pg.Items)
                         yield return item;
-                    currpage = pg;
+                    prev_page = pg;
                 }
                 if (block.IsLastBlock)
                     break;
-                block = this.repo.NextPageBlock(cntx, _set, QExpr, currpage.Items[currpage.Items.Count - 1]);
+                block = this.repo.NextPageBlock(cntx, _set, QExpr, prev_page.Items[prev_page.Items.Count - 1]);
                 if (block == null || block.Pages.Length == 0)
                     break;
                 Debug.Assert(block.Pages.Length == block.BlockCount);

@@ -11,7 +11,6 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
     
     internal class UserProfileTypeRunner : IDataSetRunner
     {
-        private static System.Action<UserProfileType> __ABuildDependOnsAct = null;
         private static ILog log = LogManager.GetLogger(typeof(UserProfileTypeRunner));
         private int _dataEntityBlockSize = 50;
 
@@ -132,7 +131,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         private IEnumerable<UserProfileType> PagedEntityEnum(CallContext cntx, long total) 
         {
             QueryExpresion qterm = getBaseQueryExpr();
-            UserProfileTypePage pg = null;
+            UserProfileTypePage prev_page = null;
 
             if (CurrFilter != null && CurrFilter.Count > 0)
                 qterm.FilterTks.AddRange(CurrFilter);
@@ -146,19 +145,19 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 // are then never fetched or counted.
                 for (int i=0; i<blk.Pages.Length; i++)
                 {
-                    UserProfileTypePage pg2 = blk.Pages[i];
+                    UserProfileTypePage page = blk.Pages[i];
                     if (i == 0)
                     {
-                        if (pg2.LastItem == null)
+                        if (page.LastItem == null)
                             continue;
                     }
                     // Each page is fetched relative to the last item of the previously fetched
                     // page, or from the start when none has been fetched yet, so pages must be
                     // read in order.
-                    pg2.Items = repo.GetPageItems(cntx, _set, qterm, 
-                                    (pg == null) ? null : pg.Items[pg.Items.Count-1]).ToList();
+                    page.Items = repo.GetPageItems(cntx, _set, qterm, 
+                                    (prev_page == null) ? null : prev_page.Items[prev_page.Items.Count-1]).ToList();
 
-                    LoadedEntities += pg2.Items.Count;
+                    LoadedEntities += page.Items.Count;
                     // TotalEntities comes from the filtered count in InitSetSummary; if it is
                     // zero, the quotient is infinity or NaN rather than an exception.
                     double dblPerc = 100.0 * LoadedEntities / TotalEntities;
@@ -177,19 +176,19 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         prev_loadpercent = dblPerc;
                     }
 
-                    foreach (UserProfileType uaa in pg2.Items)
+                    foreach (UserProfileType uaa in page.Items)
                     {
                         yield return uaa;
                     }
 
-                    pg = pg2;
+                    prev_page = page;
                 }
 
                 // if LastPage, then break this while loop
                 if (blk.IsLastBlock)
                     break;
                 // fetch next block
-                blk = repo.NextPageBlock(cntx, _set, qterm, pg.Items[pg.Items.Count - 1]);
+                blk = repo.NextPageBlock(cntx, _set, qterm, prev_page.Items[prev_page.Items.Count - 1]);
                 if (blk == null || blk.Pages.Length == 0)
                     break;
                 // Checked only in debug builds; release builds keep looping even if the counts

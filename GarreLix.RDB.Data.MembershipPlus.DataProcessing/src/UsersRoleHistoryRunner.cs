@@ -150,9 +150,9 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		prev_loadpercent = 0.0;
 		_StartVisited = false;
 		// Deignated key collections
-		_NDKs_RoleRef = new List<ForeignKeyData<int>>();
-		_NDKs_User_UserID = new List<ForeignKeyData<string>>();
-		_NDKs_User_OperatorID = new List<ForeignKeyData<string>>();
+		RoleRefKeys = new List<ForeignKeyData<int>>();
+		User_UserIDKeys = new List<ForeignKeyData<string>>();
+		User_OperatorIDKeys = new List<ForeignKeyData<string>>();
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent()
 		                             {
 		                             	SetType = EntitySetType.UsersRoleHistory,
@@ -185,7 +185,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 	                                    UsersRoleHistorySetConstraints constraints,
 	                                    long total)
 	{
-		UsersRoleHistoryPage CurrentPage = null;
+		UsersRoleHistoryPage prev_page = null;
 		UsersRoleHistoryPageBlock pageBlock = null;
 		// read each entity set page block by block
 		QueryExpresion query = getBaseQueryExpr();
@@ -231,7 +231,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		// A block holds up to 10 pages of DataEntityBlockSize items each. With the default of 50,
 		// one block covers 500 records.
 		_set.PageBlockSize = 10;
-		CurrentPage = null;
+		prev_page = null;
 		pageBlock = repo.NextPageBlock(cntx,_set,query,null);
 		while (pageBlock != null)
 		{
@@ -239,13 +239,13 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 			{
 				var page = pageBlock.Pages[i];
 				// A first page with no LastItem has nothing to fetch, so it is skipped and
-				// CurrentPage stays unchanged.
+				// prev_page stays unchanged.
 				if (i == 0 && page.LastItem == null)
 					continue;
 				
 				// Each page is requested by the last item of the previous page, or by null for the
 				// first page. This depends on the ID order set in getBaseQueryExpr.
-				page.Items = (repo.GetPageItems(cntx,_set,query,CurrentPage == null?null:CurrentPage.Items[CurrentPage.Items.Count - 1])).ToList();
+				page.Items = (repo.GetPageItems(cntx,_set,query,prev_page == null?null:prev_page.Items[prev_page.Items.Count - 1])).ToList();
 				LoadedEntities += page.Items.Count;
 				// When TotalEntities is 0, this divides by zero and gives NaN or Infinity, not an
 				// exception.
@@ -264,15 +264,15 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 				{
 					yield return item;
 				}
-				// CurrentPage is set only after the page's items have been yielded, so the next
+				// prev_page is set only after the page's items have been yielded, so the next
 				// request continues from this page's last item.
-				CurrentPage = page;
+				prev_page = page;
 			}
 			if (pageBlock.IsLastBlock)
 				break;
-			// This needs CurrentPage to be non-null with at least one item. Otherwise indexing at
+			// This needs prev_page to be non-null with at least one item. Otherwise indexing at
 			// Count - 1 throws.
-			pageBlock = repo.NextPageBlock(cntx,_set,query,CurrentPage.Items[CurrentPage.Items.Count - 1]);
+			pageBlock = repo.NextPageBlock(cntx,_set,query,prev_page.Items[prev_page.Items.Count - 1]);
 			if (pageBlock == null || pageBlock.Pages.Length == 0)
 				break;
 			Debug.Assert(pageBlock.Pages.Length == pageBlock.BlockCount);
@@ -315,7 +315,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 	}
 	#endregion
 	#region List of NewNonDuplicate key set
-	List<ForeignKeyData<int>> _NDKs_RoleRef;
+	List<ForeignKeyData<int>> RoleRefKeys;
 	/// <summary>
 	/// A new role key pairs with every user and operator key already known. Without cached
 	/// constraints, the pairs are sent to the server in batches of FKSetBlockSize. With cached
@@ -331,7 +331,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		             });
 		var Constraints = new List<UsersRoleHistorySetConstraints>();
 		var d = new ForeignKeyData<int>(){KeyValue = _RoleID};
-		_NDKs_RoleRef.Add(d);
+		RoleRefKeys.Add(d);
 		Dictionary<string, UsersRoleHistorySetConstraints> ccs = null;
 		// The ccs.Add call throws if two cached constraints share a CacheKey.
 		if (CurrAvailableCcs != null)
@@ -344,15 +344,15 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		UsersRoleHistorySetConstraints cc2;
 		// With cached constraints, keys that occur in no cached combination are dropped here,
 		// which keeps the cross product smaller.
-		var _NDKs_User_UserID_tmp = CurrAvailableCcs == null ? 
-						_NDKs_User_UserID.ToArray() : 
-						_NDKs_User_UserID. Where(fk => CurrAvailableCcs. Where(x => x.UserIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
-		var _NDKs_User_OperatorID_tmp = CurrAvailableCcs == null ? 
-						_NDKs_User_OperatorID.ToArray() : 
-						_NDKs_User_OperatorID. Where(fk => CurrAvailableCcs. Where(x => x.OperatorIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
-		foreach (var _UserID in _NDKs_User_UserID_tmp)
+		var userIdKeys = CurrAvailableCcs == null ? 
+						User_UserIDKeys.ToArray() : 
+						User_UserIDKeys. Where(fk => CurrAvailableCcs. Where(x => x.UserIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
+		var operatorIdKeys = CurrAvailableCcs == null ? 
+						User_OperatorIDKeys.ToArray() : 
+						User_OperatorIDKeys. Where(fk => CurrAvailableCcs. Where(x => x.OperatorIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
+		foreach (var _UserID in userIdKeys)
 		{
-			foreach (var _OperatorID in _NDKs_User_OperatorID_tmp)
+			foreach (var _OperatorID in operatorIdKeys)
 			{
 				var _constraints = new UsersRoleHistorySetConstraints(){OperatorIDWrap=_OperatorID,RoleIDWrap=d,UserIDWrap=_UserID};
 				if (ccs == null)
@@ -389,7 +389,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		             });
 	}
 	
-	List<ForeignKeyData<string>> _NDKs_User_UserID;
+	List<ForeignKeyData<string>> User_UserIDKeys;
 	/// <summary>
 	/// This mirrors RoleRefKeyAvailable for a new UserID key, pairing it with the known role and
 	/// operator keys.
@@ -404,7 +404,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		             });
 		var Constraints = new List<UsersRoleHistorySetConstraints>();
 		var d = new ForeignKeyData<string>(){KeyValue = _UserID};
-		_NDKs_User_UserID.Add(d);
+		User_UserIDKeys.Add(d);
 		Dictionary<string, UsersRoleHistorySetConstraints> ccs = null;
 		if (CurrAvailableCcs != null)
 		{
@@ -414,15 +414,15 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		}
 		
 		UsersRoleHistorySetConstraints cc2;
-		var _NDKs_RoleRef_tmp = CurrAvailableCcs == null ? 
-						_NDKs_RoleRef.ToArray() : 
-						_NDKs_RoleRef. Where(fk => CurrAvailableCcs. Where(x => x.RoleIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
-		var _NDKs_User_OperatorID_tmp = CurrAvailableCcs == null ? 
-						_NDKs_User_OperatorID.ToArray() : 
-						_NDKs_User_OperatorID. Where(fk => CurrAvailableCcs. Where(x => x.OperatorIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
-		foreach (var _RoleID in _NDKs_RoleRef_tmp)
+		var roleRefKeys = CurrAvailableCcs == null ? 
+						RoleRefKeys.ToArray() : 
+						RoleRefKeys. Where(fk => CurrAvailableCcs. Where(x => x.RoleIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
+		var operatorIdKeys = CurrAvailableCcs == null ? 
+						User_OperatorIDKeys.ToArray() : 
+						User_OperatorIDKeys. Where(fk => CurrAvailableCcs. Where(x => x.OperatorIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
+		foreach (var _RoleID in roleRefKeys)
 		{
-			foreach (var _OperatorID in _NDKs_User_OperatorID_tmp)
+			foreach (var _OperatorID in operatorIdKeys)
 			{
 				var _constraints = new UsersRoleHistorySetConstraints(){OperatorIDWrap=_OperatorID,RoleIDWrap=_RoleID,UserIDWrap=d};
 				if (ccs == null)
@@ -457,7 +457,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		             });
 	}
 	
-	List<ForeignKeyData<string>> _NDKs_User_OperatorID;
+	List<ForeignKeyData<string>> User_OperatorIDKeys;
 	/// <summary>
 	/// This mirrors RoleRefKeyAvailable for a new OperatorID key, pairing it with the known role
 	/// and user keys.
@@ -472,7 +472,7 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		             });
 		var Constraints = new List<UsersRoleHistorySetConstraints>();
 		var d = new ForeignKeyData<string>(){KeyValue = _OperatorID};
-		_NDKs_User_OperatorID.Add(d);
+		User_OperatorIDKeys.Add(d);
 		Dictionary<string, UsersRoleHistorySetConstraints> ccs = null;
 		if (CurrAvailableCcs != null)
 		{
@@ -482,15 +482,15 @@ internal  class UsersRoleHistoryRunner:IDataSetRunner
 		}
 		
 		UsersRoleHistorySetConstraints cc2;
-		var _NDKs_RoleRef_tmp = CurrAvailableCcs == null ? 
-						_NDKs_RoleRef.ToArray() : 
-						_NDKs_RoleRef. Where(fk => CurrAvailableCcs. Where(x => x.RoleIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
-		var _NDKs_User_UserID_tmp = CurrAvailableCcs == null ? 
-						_NDKs_User_UserID.ToArray() : 
-						_NDKs_User_UserID. Where(fk => CurrAvailableCcs. Where(x => x.UserIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
-		foreach (var _RoleID in _NDKs_RoleRef_tmp)
+		var roleRefKeys = CurrAvailableCcs == null ? 
+						RoleRefKeys.ToArray() : 
+						RoleRefKeys. Where(fk => CurrAvailableCcs. Where(x => x.RoleIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
+		var userIdKeys = CurrAvailableCcs == null ? 
+						User_UserIDKeys.ToArray() : 
+						User_UserIDKeys. Where(fk => CurrAvailableCcs. Where(x => x.UserIDWrap.KeyValue == fk.KeyValue). Any()). ToArray();
+		foreach (var _RoleID in roleRefKeys)
 		{
-			foreach (var _UserID in _NDKs_User_UserID_tmp)
+			foreach (var _UserID in userIdKeys)
 			{
 				var _constraints = new UsersRoleHistorySetConstraints(){OperatorIDWrap=d,RoleIDWrap=_RoleID,UserIDWrap=_UserID};
 				if (ccs == null)
