@@ -232,7 +232,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         // Paging is keyed on the last item of the previous page. The first page
                         // passes null, so it starts from the beginning of the ordered set.
                         page.Items = repo.GetPageItems(cntx, _set, qel, page_prev == null ? null : page_prev.Items[page_prev.Items.Count - 1]).ToList();
-                        LoadedEntities += (long)page.Items.Count;
+                        LoadedEntities += page.Items.Count;
                         // Example: 120 loaded of 400 total gives 30.0.
                         percent = (100.0 * LoadedEntities) / TotalEntities;
                         // A load event fires only when progress has advanced by more than
@@ -417,72 +417,51 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 }
                 //---! Materialize N Dependent Set(s)
 
-                var _child_set_0 = repo.MaterializeAnnouncements(cntx, item);
                 // A user ID is passed on only when at least one related record exists, so each
                 // dependent runner sees only users that have related data.
-                if (AnnouncementEnum.GetEntityCount(_child_set_0) > 0)
+                if (AnnouncementEnum.GetEntityCount(repo.MaterializeAnnouncements(cntx, item)) > 0)
                     AnnouncementEnum.UserRefKeyAvailable(item.ID);
-                var _child_set_1 = repo.MaterializeCommunications(cntx, item);
-                if (CommunicationEnum.GetEntityCount(_child_set_1) > 0)
+                if (CommunicationEnum.GetEntityCount(repo.MaterializeCommunications(cntx, item)) > 0)
                     CommunicationEnum.UserRefKeyAvailable(item.ID);
-                var _child_set_2 = repo.MaterializeEventCalendar_UserIDs(cntx, item);
                 // EventCalendar runs twice through the same runner, once keyed on UserID and once
                 // on CreatedUserID, each with its own notification method.
-                if (EventCalendar_UserIDEnum.GetEntityCount(_child_set_2) > 0)
+                if (EventCalendar_UserIDEnum.GetEntityCount(repo.MaterializeEventCalendar_UserIDs(cntx, item)) > 0)
                     EventCalendar_UserIDEnum.User_UserIDKeyAvailable(item.ID);
-                var _child_set_3 = repo.MaterializeEventCalendar_CreatedUserIDs(cntx, item);
-                if (EventCalendar_CreatedUserIDEnum.GetEntityCount(_child_set_3) > 0)
+                if (EventCalendar_CreatedUserIDEnum.GetEntityCount(repo.MaterializeEventCalendar_CreatedUserIDs(cntx, item)) > 0)
                     EventCalendar_CreatedUserIDEnum.User_CreatedUserIDKeyAvailable(item.ID);
-                var _child_set_4 = repo.MaterializeMemberNotifications(cntx, item);
-                if (MemberNotificationEnum.GetEntityCount(_child_set_4) > 0)
+                if (MemberNotificationEnum.GetEntityCount(repo.MaterializeMemberNotifications(cntx, item)) > 0)
                     MemberNotificationEnum.UserRefKeyAvailable(item.ID);
-                var _child_set_5 = repo.MaterializeNotificationTaskSchedules(cntx, item);
-                if (NotificationTaskScheduleEnum.GetEntityCount(_child_set_5) > 0)
+                if (NotificationTaskScheduleEnum.GetEntityCount(repo.MaterializeNotificationTaskSchedules(cntx, item)) > 0)
                     NotificationTaskScheduleEnum.UserRefKeyAvailable(item.ID);
-                var _child_set_6 = repo.MaterializeShortMessageAudiences(cntx, item);
-                if (ShortMessageAudienceEnum.GetEntityCount(_child_set_6) > 0)
+                if (ShortMessageAudienceEnum.GetEntityCount(repo.MaterializeShortMessageAudiences(cntx, item)) > 0)
                     ShortMessageAudienceEnum.UserRefKeyAvailable(item.ID);
-                var _child_set_7 = repo.MaterializeShortMessage_FromIDs(cntx, item);
-                if (ShortMessage_FromIDEnum.GetEntityCount(_child_set_7) > 0)
+                if (ShortMessage_FromIDEnum.GetEntityCount(repo.MaterializeShortMessage_FromIDs(cntx, item)) > 0)
                     ShortMessage_FromIDEnum.User_FromIDKeyAvailable(item.ID);
-                var _child_set_8 = repo.MaterializeShortMessage_ToIDs(cntx, item);
-                if (ShortMessage_ToIDEnum.GetEntityCount(_child_set_8) > 0)
+                if (ShortMessage_ToIDEnum.GetEntityCount(repo.MaterializeShortMessage_ToIDs(cntx, item)) > 0)
                     ShortMessage_ToIDEnum.User_ToIDKeyAvailable(item.ID);
-                var _child_set_9 = repo.MaterializeUserAppMembers(cntx, item);
-                if (UserAppMemberEnum.GetEntityCount(_child_set_9) > 0)
+                if (UserAppMemberEnum.GetEntityCount(repo.MaterializeUserAppMembers(cntx, item)) > 0)
                     UserAppMemberEnum.UserRefKeyAvailable(item.ID);
-                var _child_set_10 = repo.MaterializeUserAssociation_FromUserIDs(cntx, item);
-                if (UserAssociation_FromUserIDEnum.GetEntityCount(_child_set_10) > 0)
+                if (UserAssociation_FromUserIDEnum.GetEntityCount(repo.MaterializeUserAssociation_FromUserIDs(cntx, item)) > 0)
                     UserAssociation_FromUserIDEnum.User_FromUserIDKeyAvailable(item.ID);
-                var _child_set_11 = repo.MaterializeUserAssociation_ToUserIDs(cntx, item);
-                if (UserAssociation_ToUserIDEnum.GetEntityCount(_child_set_11) > 0)
+                if (UserAssociation_ToUserIDEnum.GetEntityCount(repo.MaterializeUserAssociation_ToUserIDs(cntx, item)) > 0)
                     UserAssociation_ToUserIDEnum.User_ToUserIDKeyAvailable(item.ID);
-                var _child_set_12 = repo.MaterializeUserAssocInvitation_FromUserIDs(cntx, item);
-                if (UserAssocInvitation_FromUserIDEnum.GetEntityCount(_child_set_12) > 0)
+                if (UserAssocInvitation_FromUserIDEnum.GetEntityCount(repo.MaterializeUserAssocInvitation_FromUserIDs(cntx, item)) > 0)
                     UserAssocInvitation_FromUserIDEnum.User_FromUserIDKeyAvailable(item.ID);
-                var _child_set_13 = repo.MaterializeUserAssocInvitation_ToUserIDs(cntx, item);
-                if (UserAssocInvitation_ToUserIDEnum.GetEntityCount(_child_set_13) > 0)
+                if (UserAssocInvitation_ToUserIDEnum.GetEntityCount(repo.MaterializeUserAssocInvitation_ToUserIDs(cntx, item)) > 0)
                     UserAssocInvitation_ToUserIDEnum.User_ToUserIDKeyAvailable(item.ID);
-                var _child_set_14 = repo.MaterializeUserDetails(cntx, item);
-                if (UserDetailEnum.GetEntityCount(_child_set_14) > 0)
+                if (UserDetailEnum.GetEntityCount(repo.MaterializeUserDetails(cntx, item)) > 0)
                     UserDetailEnum.UserRefKeyAvailable(item.ID);
-                var _child_set_15 = repo.MaterializeUserGroupMembers(cntx, item);
-                if (UserGroupMemberEnum.GetEntityCount(_child_set_15) > 0)
+                if (UserGroupMemberEnum.GetEntityCount(repo.MaterializeUserGroupMembers(cntx, item)) > 0)
                     UserGroupMemberEnum.UserRefKeyAvailable(item.ID);
-                var _child_set_16 = repo.MaterializeUserProfiles(cntx, item);
-                if (UserProfileEnum.GetEntityCount(_child_set_16) > 0)
+                if (UserProfileEnum.GetEntityCount(repo.MaterializeUserProfiles(cntx, item)) > 0)
                     UserProfileEnum.UserRefKeyAvailable(item.ID);
-                var _child_set_17 = repo.MaterializeUsersInRole_UserIDs(cntx, item);
-                if (UsersInRole_UserIDEnum.GetEntityCount(_child_set_17) > 0)
+                if (UsersInRole_UserIDEnum.GetEntityCount(repo.MaterializeUsersInRole_UserIDs(cntx, item)) > 0)
                     UsersInRole_UserIDEnum.User_UserIDKeyAvailable(item.ID);
-                var _child_set_18 = repo.MaterializeUsersInRole_AdminIDs(cntx, item);
-                if (UsersInRole_AdminIDEnum.GetEntityCount(_child_set_18) > 0)
+                if (UsersInRole_AdminIDEnum.GetEntityCount(repo.MaterializeUsersInRole_AdminIDs(cntx, item)) > 0)
                     UsersInRole_AdminIDEnum.User_AdminIDKeyAvailable(item.ID);
-                var _child_set_19 = repo.MaterializeUsersRoleHistory_UserIDs(cntx, item);
-                if (UsersRoleHistory_UserIDEnum.GetEntityCount(_child_set_19) > 0)
+                if (UsersRoleHistory_UserIDEnum.GetEntityCount(repo.MaterializeUsersRoleHistory_UserIDs(cntx, item)) > 0)
                     UsersRoleHistory_UserIDEnum.User_UserIDKeyAvailable(item.ID);
-                var _child_set_20 = repo.MaterializeUsersRoleHistory_OperatorIDs(cntx, item);
-                if (UsersRoleHistory_OperatorIDEnum.GetEntityCount(_child_set_20) > 0)
+                if (UsersRoleHistory_OperatorIDEnum.GetEntityCount(repo.MaterializeUsersRoleHistory_OperatorIDs(cntx, item)) > 0)
                     UsersRoleHistory_OperatorIDEnum.User_OperatorIDKeyAvailable(item.ID);
             }
 
