@@ -243,7 +243,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     // it is 30.0. Progress is raised only when it has grown by more than
                     // PercentageQuanta since the last report, or on reaching the total, which
                     // limits how many events are sent.
-                    double ldonepercent = ((double)(100.0 * LoadedEntities) / this.TotalEntities);
+                    double ldonepercent = (100.0 * LoadedEntities / this.TotalEntities);
                     if (ldonepercent - this.prev_loadpercent > percent_threshold || LoadedEntities == this.TotalEntities)
                     {
                         OpContext.OnEnumProgress(new EnumProgressEvent()
@@ -593,7 +593,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 // The small path counts all items as loaded before they are enumerated, since one
                 // query returns them all.
                 LoadedEntities += constraints.ItemCount;
-                double ldonepercent = ((double)(100.0 * LoadedEntities) / this.TotalEntities);
+                double ldonepercent = (100.0 * LoadedEntities / this.TotalEntities);
                 // A drop below the last reported value also triggers a report, which covers the
                 // counters having been reset between runs.
                 if (ldonepercent < this.prev_loadpercent ||
@@ -628,7 +628,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 ProcessedEntities++;
                 // Processing percentage uses the same rule as loading; with 200 of 400 processed
                 // it is 50.0.
-                double pdonepercent = ((double)(100.0 * ProcessedEntities) / this.TotalEntities);
+                double pdonepercent = (100.0 * ProcessedEntities / this.TotalEntities);
                 if (pdonepercent < this.prev_percent ||
                     pdonepercent - this.prev_percent > percent_threshold ||
                     LoadedEntities == this.TotalEntities)
@@ -759,7 +759,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             {
                 readerSource = repo.ConstraintQuery(cntx, this._set, fkeys, qryexpr);
                 LoadedEntities += count;
-                double ldonepercent = ((double)(100.0 * LoadedEntities) / this.TotalEntities);
+                double ldonepercent = (100.0 * LoadedEntities / this.TotalEntities);
                 if (ldonepercent < this.prev_loadpercent ||
                     ldonepercent - this.prev_loadpercent > percent_threshold ||
                     LoadedEntities == this.TotalEntities)
@@ -789,7 +789,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                                                 );
                 }
                 ProcessedEntities++;
-                double pdonepercent = ((double)(100.0 * ProcessedEntities) / this.TotalEntities);
+                double pdonepercent = (100.0 * ProcessedEntities / this.TotalEntities);
                 if (pdonepercent < this.prev_percent ||
                     pdonepercent - this.prev_percent > percent_threshold ||
                     LoadedEntities == this.TotalEntities)

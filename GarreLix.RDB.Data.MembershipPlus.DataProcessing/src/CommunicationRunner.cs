@@ -264,7 +264,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             ///[PageBlockSize]
             _set.PageBlockSize = 10;
             CommunicationPage currpage = null;
-            CommunicationPageBlock block = this.repo.NextPageBlock(cntx, _set, QExpr, null as Communication);
+            CommunicationPageBlock block = this.repo.NextPageBlock(cntx, _set, QExpr, null);
             while (block != null)
             {
                 for (int i = 0; i < block.Pages.Length; i++)
@@ -591,7 +591,6 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         }
         private void HandleConstraints(string name, CommunicationSetConstraints constraints)
         {
-            long total = constraints.ItemCount;
             LogConstraintQuery(name, constraints.ItemCount, constraints);
             IEnumerable<Communication> lst;
             // Sets larger than one page stream lazily through PagedEntityEnum, and its load
@@ -599,7 +598,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             // counted as loaded immediately.
             if (constraints.ItemCount > DataEntityBlockSize)
             {
-                lst = PagedEntityEnum(cntx, constraints, total);
+                lst = PagedEntityEnum(cntx, constraints, constraints.ItemCount);
             }
             else
             {

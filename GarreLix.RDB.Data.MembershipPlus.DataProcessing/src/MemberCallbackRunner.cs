@@ -320,7 +320,6 @@ internal class MemberCallbackRunner : IDataSetRunner
 	public void UserAppMemberRefKeyAvailable(String _ApplicationID, String _UserID)
 	{
 		OpContext.OnEnumStateChanged(new EnumProgressStateEvent { SetType = EntitySetType.MemberCallback, ProcState = EntitySetProcState.Processing, TotalItems = TotalEntities });
-		List<MemberCallbackSetConstraints> CcsToStore = new List<MemberCallbackSetConstraints>();
 		UserAppMemberRefKeyHolder fkh = new UserAppMemberRefKeyHolder
 		{
 			ApplicationIDKey = new ForeignKeyData<String> { KeyValue = _ApplicationID }  ,

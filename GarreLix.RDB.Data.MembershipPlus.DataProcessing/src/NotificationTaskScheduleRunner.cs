@@ -605,7 +605,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
 
                 // Load progress in this branch counts the ItemCount from the match query, not the
                 // number of rows returned.
-                Debug.Assert(constraints.ItemCount == (long)items.Count());
+                Debug.Assert(constraints.ItemCount == items.Count());
 
                 LoadedEntities += constraints.ItemCount;
                 var percent = 100.0 * LoadedEntities / TotalEntities;

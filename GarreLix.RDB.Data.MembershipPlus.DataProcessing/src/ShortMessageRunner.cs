@@ -239,9 +239,8 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 qexpr.FilterTks.Add(new QToken() { TkName = "&&" });
                 qexpr.FilterTks.Add(new QToken() { TkName = "TypeID" });
                 qexpr.FilterTks.Add(new QToken() { TkName = "==" });
-                // TypeIDWrap.KeyValue is cast to int before it is written out, so the token is a
-                // bare number with no quotes.
-                qexpr.FilterTks.Add(new QToken() { TkName = ((int)constraints.TypeIDWrap.KeyValue).ToString() });
+                // TypeIDWrap.KeyValue is an int, so the token is a bare number with no quotes.
+                qexpr.FilterTks.Add(new QToken() { TkName = constraints.TypeIDWrap.KeyValue.ToString() });
                 qexpr.FilterTks.Add(new QToken() { TkName = "&&" });
                 qexpr.FilterTks.Add(new QToken() { TkName = "GroupID" });
                 if (constraints.GroupIDWrap.KeyValue == null)
@@ -286,7 +285,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                 qexpr.FilterTks.Add(new QToken() { TkName = "&&" });
                 qexpr.FilterTks.Add(new QToken() { TkName = "TypeID" });
                 qexpr.FilterTks.Add(new QToken() { TkName = "==" });
-                qexpr.FilterTks.Add(new QToken() { TkName = ((int)constraints.TypeIDWrap.KeyValue).ToString() });
+                qexpr.FilterTks.Add(new QToken() { TkName = constraints.TypeIDWrap.KeyValue.ToString() });
                 qexpr.FilterTks.Add(new QToken() { TkName = "&&" });
                 qexpr.FilterTks.Add(new QToken() { TkName = "GroupID" });
                 if (constraints.GroupIDWrap.KeyValue == null)
@@ -341,8 +340,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         continue;
                     // Items are fetched after the last item of the previous page. The first page
                     // read passes null and so starts at the beginning.
-                    var items = repo.GetPageItems(cntx, _set, qexpr, prevPage == null ? null : prevPage.Items[prevPage.Items.Count - 1]);
-                    currPage.Items = items.ToList();
+                    currPage.Items = repo.GetPageItems(cntx, _set, qexpr, prevPage == null ? null : prevPage.Items[prevPage.Items.Count - 1]).ToList();
                     this.LoadedEntities += currPage.Items.Count;
                     // Load progress across the whole set. For example, 150 loaded of 600 total
                     // gives 25.0. An event is raised only when progress moves more than the
@@ -1024,7 +1022,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         /// </summary>
         private void HandleConstraints(string name, ShortMessageSetConstraints constraints)
         {
-            this.LogConstraintQuery(name, ((ShortMessageSetConstraints)constraints).ItemCount, (ShortMessageSetConstraints)constraints);
+            this.LogConstraintQuery(name, constraints.ItemCount, constraints);
             IEnumerable<ShortMessage> enumset;
             if (constraints.ItemCount > DataEntityBlockSize)
                 enumset = this.PagedEntityEnum(cntx, constraints, constraints.ItemCount);

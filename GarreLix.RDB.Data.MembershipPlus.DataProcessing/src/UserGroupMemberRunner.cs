@@ -197,7 +197,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                     // Items are fetched after the last item of the previous page, or from the
                     // start when there is no previous page. This keyset style of paging only works
                     // because getBaseQueryExpr always orders by UserGroupID and then UserID.
-                    page.Items = repo.GetPageItems(cntx, _set, qexpr, prev_page == null ? (UserGroupMember)null : prev_page.Items[prev_page.Items.Count - 1]).ToList();
+                    page.Items = repo.GetPageItems(cntx, _set, qexpr, prev_page == null ? null : prev_page.Items[prev_page.Items.Count - 1]).ToList();
 
                     LoadedEntities += page.Items.Count;
                     // A zero TotalEntities gives double division, so the result is Infinity or NaN

@@ -229,7 +229,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
             _set.PageSize_ = DataEntityBlockSize;
             _set.PageBlockSize = 10;
             UserProfilePage prev_page = null;
-            UserProfilePageBlock block = this.repo.NextPageBlock(cntx, _set, QExpr, null as UserProfile);
+            UserProfilePageBlock block = this.repo.NextPageBlock(cntx, _set, QExpr, null);
             while (block != null)
             {
                 for (int i = 0; i < block.Pages.Length; i++)
@@ -531,14 +531,13 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
         }
         private void HandleConstraints(string name, UserProfileSetConstraints constraints)
         {
-            long total = constraints.ItemCount;
             LogConstraintQuery(name, constraints.ItemCount, constraints);
             IEnumerable<UserProfile> lst;
             // Sets larger than one block stream through PagedEntityEnum; smaller ones are fetched
             // in one call.
             if (constraints.ItemCount > DataEntityBlockSize)
             {
-                lst = PagedEntityEnum(cntx, constraints, total);
+                lst = PagedEntityEnum(cntx, constraints, constraints.ItemCount);
             }
             else
             {

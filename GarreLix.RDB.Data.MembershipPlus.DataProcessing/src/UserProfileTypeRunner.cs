@@ -295,7 +295,7 @@ namespace GarreLix.RDB.Data.MembershipPlus.DataProcessing
                         // Items are normalized only when a processor is set. Without one, they are
                         // still counted as processed.
                         uaa.NormalizeValues();
-                        OpContext.EntityProc.Process(uaa, new Action<UserProfileType>(e => { }));
+                        OpContext.EntityProc.Process(uaa, e => { });
                     }
                     ProcessedEntities++;
                     double dblPerc = 100.0 * ProcessedEntities / TotalEntities;
